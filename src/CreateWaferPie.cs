@@ -1,4 +1,4 @@
-using NewImgItem;
+using static Sense.Algorithm.Silicon.NewImgItem;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -1009,7 +1009,7 @@ namespace Sense.Algorithm.Silicon
                                 }
                                 else
                                 {
-                                    OpenCvSharp.Mat imgDecMat = new OpenCvSharp.Mat(
+                                    OpenCvSharp.Mat imgDecMat = OpenCvSharp.Mat.FromPixelData(
                                             AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmHeight,
                                             AppCfg.Cfg.CurrProduct.GetPos(posIndex).ShmWidth,
                                             OpenCvSharp.MatType.CV_8UC3,
@@ -1128,7 +1128,7 @@ namespace Sense.Algorithm.Silicon
                 {
 
 
-                    OpenCvSharp.Mat imgDecMat = new OpenCvSharp.Mat(
+                    OpenCvSharp.Mat imgDecMat = OpenCvSharp.Mat.FromPixelData(
                             height,
                             width,
                             OpenCvSharp.MatType.CV_8UC3,
@@ -1177,7 +1177,7 @@ namespace Sense.Algorithm.Silicon
                 }
                 else
                 {
-                    OpenCvSharp.Mat imgDecMat = new OpenCvSharp.Mat(
+                    OpenCvSharp.Mat imgDecMat = OpenCvSharp.Mat.FromPixelData(
                        height,
                        width,
                        OpenCvSharp.MatType.CV_8UC3,
@@ -1356,7 +1356,7 @@ namespace Sense.Algorithm.Silicon
                 else
                 {
 
-                    OpenCvSharp.Mat imgDecMat = new OpenCvSharp.Mat(
+                    OpenCvSharp.Mat imgDecMat = OpenCvSharp.Mat.FromPixelData(
                             height,
                             width,
                             OpenCvSharp.MatType.CV_8UC3,

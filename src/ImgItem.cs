@@ -151,6 +151,16 @@ namespace Sense.Algorithm.Silicon
 
             [DllImport("Advapi32.DLL")]
             private static extern bool RevertToSelf();
+
+            public SharedTool(string userName, string password, string address)
+            {
+                IntPtr token = IntPtr.Zero;
+                if (LogonUser(userName, address, password, LOGON32_LOGON_NEWCREDENTIALS, LOGON32_PROVIDER_DEFAULT, ref token))
+                {
+                    ImpersonateLoggedOnUser(token);
+                    CloseHandle(token);
+                }
+            }
             bool disposed = false;
             protected virtual void Dispose(bool disposing)
             {

@@ -73,6 +73,8 @@ namespace Sense.Algorithm.Silicon
             return chnInfo;
         }
 
+        public PositionInfo GetPos(InspectPos pos) => GetPos((int)pos);
+
 
         [Category("3切割拼接参数")]
         [DisplayName("大图宽度")]
