@@ -375,8 +375,12 @@ namespace Sense.Algorithm.Silicon
                 BaseSvr.SHM2.Close();
                 CWP.Stop();
                 BaseSvr.GC.Stop();
-                // The eight SaveThreads and AppCfg.ImgWriter are not stopped here.
                 BaseSvr.IFW.StopSvr();
+                foreach (ImgFileWriter imgFileWriter in BaseSvr.SaveThreads)
+                {
+                    imgFileWriter.StopSvr();
+                }
+                AppCfg.ImgWriter.StopSvr();
             }
             catch (Exception ex)
             {

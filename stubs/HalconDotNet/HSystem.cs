@@ -51,13 +51,15 @@ namespace HalconDotNet
         }
     }
 
-    /// <summary>Shape model: the module only loads and frees one, it never matches.</summary>
+    /// <summary>Shape model in HALCON's own file format: the module only loads and frees one and never matches,
+    /// so the model keeps the file it was given and nothing reads it back.</summary>
     public class HShapeModel : IDisposable
     {
+        byte[] model;
         public HShapeModel() { }
-        public void Dispose() { }
-        public void ReadShapeModel(string fileName) { throw new NotImplementedException("ReadShapeModel: issue 8"); }
-        public void ClearShapeModel() { }
+        public void Dispose() { model = null; }
+        public void ReadShapeModel(string fileName) { model = System.IO.File.ReadAllBytes(fileName); }
+        public void ClearShapeModel() { model = null; }
     }
 
     public class HOCRMlp { }
