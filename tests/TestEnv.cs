@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -41,7 +42,7 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
       <ShmWidth>{width}</ShmWidth>
       <ShmHeight>{height}</ShmHeight>
       <LightModelEnables><boolean>true</boolean></LightModelEnables>
-      <MulRegions><ChannelDefectInfo>{checks}</ChannelDefectInfo></MulRegions>
+      <MulRegions><ChannelDefectInfo><CheckThreDown>1</CheckThreDown><CheckThreUp>255</CheckThreUp>{checks}</ChannelDefectInfo></MulRegions>
     </PositionInfo>
   </Positions>
   <NGClasses>{ngClasses ?? "<DefectClass><ID>0</ID><DefectName>OK</DefectName></DefectClass><DefectClass><ID>1</ID><DefectName>脏污</DefectName><NGLevel>1</NGLevel></DefectClass>"}</NGClasses>
@@ -71,6 +72,32 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
                 for (int r = s.row; r < s.row + s.size; r++)
                     for (int c = s.col; c < s.col + s.size; c++) f[r * width + c] = s.value;
             return f;
+        }
+    }
+
+    /// <summary>The engine started as the host starts it, with the reported results collected; Dispose releases it.</summary>
+    public sealed class Engine : IDisposable
+    {
+        public readonly BlockingCollection<(int big, int pos, string title, BigResult result)> Events = new BlockingCollection<(int, int, string, BigResult)>();
+
+        public Engine(bool offline = true)
+        {
+            Assert.True(BLL.InitBLL(out string msg, out _, out _, false, offline), msg);
+            BLL.CWP.ImageProcDoneEvent += OnDone;
+        }
+
+        void OnDone(int big, int pos, string title, BigResult result) => Events.Add((big, pos, title, result));
+
+        public (int big, int pos, string title, BigResult result) Next()
+        {
+            Assert.True(Events.TryTake(out var e, 30000), "no result within 30 s");
+            return e;
+        }
+
+        public void Dispose()
+        {
+            BLL.CWP.ImageProcDoneEvent -= OnDone;
+            BLL.Release();
         }
     }
 }

@@ -19,6 +19,27 @@ namespace HalconDotNet
             for (int i = 0; i < channels; i++) Ch[i] = new float[width * height];
             Domain = Region.Rect(0, 0, height - 1, width - 1);
         }
+        // Operators never write into the planes of an existing image (they build new ones), so images may share planes.
+        public Img(int width, int height, string type, float[][] ch, Region domain) { Width = width; Height = height; Type = type; Ch = ch; Domain = domain; }
+
+        public bool IsByte => Type == "byte";
+        public bool FullDomain => Domain.Area == (long)Width * Height;
+
+        Array[] pinned;   // pinned copies of the planes handed out as pointers; they live as long as this image
+        public IntPtr Pointer(int c)
+        {
+            lock (this)
+            {
+                pinned ??= new Array[Ch.Length];
+                if (pinned[c] == null)
+                {
+                    var p = Ch[c];
+                    if (IsByte) { var b = GC.AllocateUninitializedArray<byte>(p.Length, true); for (int i = 0; i < p.Length; i++) b[i] = (byte)p[i]; pinned[c] = b; }
+                    else { var f = GC.AllocateUninitializedArray<float>(p.Length, true); Array.Copy(p, f, p.Length); pinned[c] = f; }
+                }
+                return System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(pinned[c], 0);
+            }
+        }
     }
 
     public partial class HImage : HObject

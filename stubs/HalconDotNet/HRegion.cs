@@ -16,7 +16,7 @@ namespace HalconDotNet
 
         HRegion Map(Func<Region, Region> f) => new HRegion(Regs.Select(f).ToArray());
 
-        public new HRegion Clone() => new HRegion((Region[])Regs.Clone());
+        public HRegion Clone() => new HRegion((Region[])Regs.Clone());
         public HRegion SelectObj(int index)
         {
             var r = Regs;

@@ -7,6 +7,11 @@ namespace HalconDotNet
 {
     public partial class HXLDCont
     {
-        public HRegion GenRegionContourXld(string mode) { throw new NotImplementedException("GenRegionContourXld: issue 3"); }
+        /// <summary>"margin": the pixels on each contour's polyline; "filled": the contour closed into a polygon and filled, its margin included.</summary>
+        public HRegion GenRegionContourXld(string mode)
+        {
+            if (mode != "margin" && mode != "filled") throw new HOperatorException("GenRegionContourXld: unsupported mode " + mode);
+            return new HRegion(Conts.Select(c => Region.FromPolygon(c.Rows, c.Cols, mode == "filled")).ToArray());
+        }
     }
 }

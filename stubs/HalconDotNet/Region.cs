@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace HalconDotNet
 {
     /// <summary>One region: runs (row, first column, last column), sorted by row then column, never touching.</summary>
-    internal sealed class Region
+    internal sealed partial class Region
     {
         public readonly int[] Rows, Cs, Ce;
         public static readonly Region Empty = new Region(new int[0], new int[0], new int[0]);
