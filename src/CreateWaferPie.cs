@@ -343,6 +343,14 @@ namespace Sense.Algorithm.Silicon
                                         ResultInfo result = new ResultInfo();
 
                                         result.Imgs = imgs_seg;
+                                        // Each strip gets its part of the colour-space images and the particle region.
+                                        result.SpaceImgs = CmdResults[id].result.SpaceImgs.Select(s => s.Select(im => im.CropRectangle1(0, j * imageWidth / numSeg, imageHeight, (j + 1) * imageWidth / numSeg)).ToList()).ToList();
+                                        if (CmdResults[id].result.ParticleRegion != null)
+                                        {
+                                            HalconDotNet.HHomMat2D toStrip = new HalconDotNet.HHomMat2D();
+                                            toStrip.VectorAngleToRigid(0, 0, 0, 0, -(j * imageWidth / numSeg), 0);
+                                            result.ParticleRegion = CmdResults[id].result.ParticleRegion.AffineTransRegion(toStrip, "nearest_neighbor");
+                                        }
                                         result.SegIndex = j;
                                         result.BigIndex = CmdResults[id].result.BigIndex;
                                         result.CmdIndex = id;
@@ -1532,6 +1540,12 @@ namespace Sense.Algorithm.Silicon
                         }
                         CmdResults[cmdIndex].result.DefectResults.AddRange(result.DefectResults);
                     }
+                    foreach (ParticleResult item in result.ParticleResults)
+                    {
+                        item.X += result.GlobalColumn;
+                        item.Y += result.GlobalRow;
+                    }
+                    CmdResults[cmdIndex].result.ParticleResults.AddRange(result.ParticleResults);
                 }
 
                 // When saveTxt is on, a coordinate file is rewritten after every strip. Each one
