@@ -218,7 +218,7 @@ namespace Sense.Algorithm.Silicon
                     instance.CfgInfo.products.Clear();
                     foreach (int pID in productIDs)
                     {
-                        string file = baseDirectory + pID + "\\";
+                        string file = baseDirectory + pID + "/";
 
                         ProductInfo one = null;
 
@@ -521,7 +521,7 @@ namespace Sense.Algorithm.Silicon
                     ResponseData<BlobConfigurationBuf> r2 = null;
                     // Outside host mode, each product lives in a folder named after its AiId under
                     // the base directory.
-                    string targetPath = baseDirectory + id + "\\";
+                    string targetPath = baseDirectory + id + "/";
 
                     if (!isHost)
                     {
@@ -531,7 +531,7 @@ namespace Sense.Algorithm.Silicon
                     {
                         // Host mode keys the local folder by materialID, not by AiId. Such a
                         // folder is never created here.
-                        targetPath = Path.Combine(baseDirectory, "AlgorithmConfig", materialID) + "\\";
+                        targetPath = Path.Combine(baseDirectory, "AlgorithmConfig", materialID) + "/";
                     }
 
                     //then get product.xml from blob .
@@ -1051,7 +1051,8 @@ namespace Sense.Algorithm.Silicon
             else
             {
 
-                Logger.LogError("读取数据库所有料型参数出错：" + result.ErrorMsg, null);
+                msg = "读取数据库所有料型参数出错：" + result.ErrorMsg;
+                Logger.LogError(msg, null);
                 return false;
             }
 
@@ -1076,7 +1077,7 @@ namespace Sense.Algorithm.Silicon
                 if (mat != null)
                 {
 
-                    string targetPath = baseDirectory + item.id + "\\";
+                    string targetPath = baseDirectory + item.id + "/";
                     if (!Directory.Exists(targetPath))
                     {
                         continue;
@@ -1092,7 +1093,7 @@ namespace Sense.Algorithm.Silicon
                     foreach (var pos in item.Positions)
                     {
                         string sPos = "Pos" + pos.id;
-                        targetPath = baseDirectory + item.id + "\\" + sPos + "/";
+                        targetPath = baseDirectory + item.id + "/" + sPos + "/";
                         if (!Directory.Exists(targetPath))
                         {
                             continue;
@@ -1163,7 +1164,7 @@ namespace Sense.Algorithm.Silicon
             // This path has an extra separator next to the base directory, so it can differ from
             // the FullName keys that SaveCfg looks up. Only files in the Pos folders are compared
             // there.
-            string targetPath = baseDirectory + "\\" + id + "\\";
+            string targetPath = baseDirectory + "/" + id + "/";
             string file = targetPath + "product.xml";
             FileInfo fileI1 = new FileInfo(file);
             fileLastTime.Add(file, fileI1.LastWriteTime);
@@ -1171,7 +1172,7 @@ namespace Sense.Algorithm.Silicon
             foreach (var pos in one.Positions)
             {
                 string sPos = "Pos" + pos.id;
-                targetPath = baseDirectory + one.id + "\\" + sPos + "\\";
+                targetPath = baseDirectory + one.id + "/" + sPos + "/";
                 if (!Directory.Exists(targetPath))
                 {
                     continue;
@@ -1263,7 +1264,7 @@ namespace Sense.Algorithm.Silicon
                             if (mTypeInfo != null)
                             {
 
-                                string targetPath = baseDirectory + one.id + "\\";
+                                string targetPath = baseDirectory + one.id + "/";
                                 if (!Directory.Exists(targetPath))
                                 {
                                     // This continue moves to the next product, so no station files
@@ -1281,7 +1282,7 @@ namespace Sense.Algorithm.Silicon
                                 foreach (var pos in one.Positions)
                                 {
                                     string sPos = "Pos" + pos.id;
-                                    targetPath = baseDirectory + one.id + "\\" + sPos + "/";
+                                    targetPath = baseDirectory + one.id + "/" + sPos + "/";
                                     if (!Directory.Exists(targetPath))
                                     {
                                         continue;
@@ -1409,7 +1410,7 @@ namespace Sense.Algorithm.Silicon
                                 AppLog.Error($"检测到id重复，{id}已经被上传。model:{model},materialID:{materialID}");
                                 continue;
                             }
-                            string targetPath = baseDirectory + id + "\\";
+                            string targetPath = baseDirectory + id + "/";
                             // The product is read again from disk and given the server's id, model
                             // and material id before it is pushed.
                             ProductInfo one = APSerializer.XmlDeserialize<ProductInfo>(targetPath + "product.xml");
@@ -1432,7 +1433,7 @@ namespace Sense.Algorithm.Silicon
                             APSerializer.XmlSerialize<ProductInfo>(one, one.xmlName);
                             //第一步确定需要修改的料型型号 Pos信息
 
-                            targetPath = baseDirectory + one.id + "\\";
+                            targetPath = baseDirectory + one.id + "/";
                             if (!Directory.Exists(targetPath))
                             {
                                 AppLog.Error("不存在文件夹:" + targetPath);
@@ -1451,7 +1452,7 @@ namespace Sense.Algorithm.Silicon
                             foreach (var pos in one.Positions)
                             {
                                 string sPos = "Pos" + pos.id;
-                                targetPath = baseDirectory + one.id + "\\" + sPos + "/";
+                                targetPath = baseDirectory + one.id + "/" + sPos + "/";
                                 if (!Directory.Exists(targetPath))
                                 {
 
