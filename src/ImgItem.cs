@@ -182,10 +182,9 @@ namespace Sense.Algorithm.Silicon
         public class PingYinHelper
         {
             /// <summary>
-            /// On .NET 6 the GB2312 code page exists only after CodePagesEncodingProvider.Instance
-            /// is registered. Otherwise this initializer throws and the class cannot be used.
+            /// On .NET 6 the GB2312 code page comes from CodePagesEncodingProvider.Instance.
             /// </summary>
-            private static Encoding gb2312 = Encoding.GetEncoding("GB2312");
+            private static Encoding gb2312 = CodePagesEncodingProvider.Instance.GetEncoding("GB2312");
 
             /// <summary>
             /// Concatenates each character's spelling and upper-cases the whole. Empty input

@@ -319,13 +319,21 @@ namespace Sense.Algorithm.Silicon
                         _dataList.Clear();
                     }
                 }
-                foreach(byte[] datasend in list)
+                // Close may dispose the client while a batch is still being written.
+                try
                 {
-                    NetworkStream ns = client.GetStream();
-                    ns.Write(datasend, 0, datasend.Length);
-                    ns.Flush();
+                    foreach (byte[] datasend in list)
+                    {
+                        NetworkStream ns = client.GetStream();
+                        ns.Write(datasend, 0, datasend.Length);
+                        ns.Flush();
 
-                    Thread.Sleep(50);
+                        Thread.Sleep(50);
+                    }
+                }
+                catch (Exception e)
+                {
+                    AppLog.Error(e.ToString());
                 }
             }
             AppLog.Info("发送消息线程退出");
