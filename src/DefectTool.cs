@@ -1393,8 +1393,6 @@ namespace Sense.Algorithm.Silicon
                     // that centre, not the centroid.
                     roiSelect.SmallestCircle(out row, out col, out HTuple r);
                     var grayVal = roiSelect.Intensity(image, out HTuple stdval);
-                    HTuple Width = new HTuple();
-                    HTuple Height = new HTuple();
                     double[] MinDouble = new double[count];
                     double[] MaxDouble = new double[count];
                     double[] RangeDouble = new double[count];
@@ -1425,10 +1423,8 @@ namespace Sense.Algorithm.Silicon
                                 var tmpgray = new HTuple();
                                 tempRegion.GetRegionPoints(out tmpR, out tmpC);
                                 tmpgray = image.GetGrayval(tmpR, tmpC);
-                                Width.Dispose();
-                                Height.Dispose();
-                                Width = (HTuple)tempRegion.RegionFeatures("width");
-                                Height = (HTuple)tempRegion.RegionFeatures("height");
+                                HTuple Width = (HTuple)tempRegion.RegionFeatures("width");
+                                HTuple Height = (HTuple)tempRegion.RegionFeatures("height");
                                 var pr = new ParticleResult();
                                 pr.X = (int)ColumnDouble[i];
                                 pr.Y = (int)RowDouble[i];
@@ -1758,7 +1754,7 @@ namespace Sense.Algorithm.Silicon
                                 // Maps the crop-local spot back by the crop's top-left offset for
                                 // feature reporting.
                                 HHomMat2D trans = new HHomMat2D();
-                                trans.VectorAngleToRigid(0, 0, 0, col1, row1, 0);
+                                trans.VectorAngleToRigid(0, 0, 0, row1, col1, 0);
                                 HRegion singleReg2 = singleReg.AffineTransRegion(trans, "nearest_neighbor");
                                 flawInfo.CalFeatures(singleReg2);
                                 flawInfo.imgChannel = defect.imgchannel;

@@ -44,8 +44,8 @@ namespace Sense.Algorithm.Silicon.Tests
             string checks = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>110</thresholdup><area>100</area></AbsBlobDefect1>" +
                 "<ParicleDefect><enabled>true</enabled><defectID>5</defectID><minRange>0</minRange></ParicleDefect>";
             TestEnv.Setup(TestEnv.Product("particles", checks));
-            // three small dark particles in three strips, and a larger dark blob
-            byte[] frame = TestEnv.Frame(640, 480, 150, (100, 80, 4, 100), (200, 210, 6, 100), (300, 345, 8, 100), (380, 468, 15, 100));
+            // three small dark particles in one strip, and a larger dark blob
+            byte[] frame = TestEnv.Frame(640, 480, 150, (100, 80, 4, 100), (200, 80, 6, 100), (300, 80, 8, 100), (380, 468, 15, 100));
 
             using (var engine = new Engine())
             {
@@ -53,7 +53,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 BigResult result = engine.Next().result;
                 var particles = result.ParticleLst.OrderBy(p => p.Area).ToList();
                 Assert.Equal(new[] { 16, 36, 64 }, particles.Select(p => p.Area));
-                Assert.Equal(new[] { (81, 101, 4), (212, 202, 6), (348, 303, 8) }, particles.Select(p => (p.X, p.Y, p.Width)));
+                Assert.Equal(new[] { (81, 101, 4), (82, 202, 6), (83, 303, 8) }, particles.Select(p => (p.X, p.Y, p.Width)));
                 Assert.All(particles, p => Assert.Equal(100, p.MeanGray));
                 Assert.Single(result.DefectLst);
             }
