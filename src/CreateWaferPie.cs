@@ -1113,10 +1113,10 @@ namespace Sense.Algorithm.Silicon
 
 
         /// <summary>
-        /// Builds a flat-field image from a raw frame and writes it as field_1.bmp under
-        /// "&lt;id&gt;/PosN/" only if that folder already exists. The median_size and target_gray
-        /// arguments are ignored in favour of the position's configuration, and the method always
-        /// returns true.
+        /// Builds a flat-field image from a raw frame and writes it as field_1.tiff, the file Init
+        /// loads for channel 1, under "&lt;id&gt;/PosN/" only if that folder already exists. The
+        /// median_size and target_gray arguments are ignored in favour of the position's
+        /// configuration, and the method always returns true.
         /// </summary>
         public bool CalField(byte[] image_src, int posIndex, int image_channel, int width, int height, int target_width, int target_height, int median_size = 109, int target_gray = 0)
         {
@@ -1154,10 +1154,10 @@ namespace Sense.Algorithm.Silicon
                 CalField(src, target_width, target_height, out fieldImg, out dstImg, AppCfg.Cfg.CurrProduct.GetPos(posIndex).FieldMdeianSize, AppCfg.Cfg.CurrProduct.GetPos(posIndex).FieldTargetGray);
                 string path, fileName;
                 path = CurrProduct.id + "/Pos" + posIndex + "/";
-                fileName = "field_1.bmp";
+                fileName = "field_1.tiff";
                 if (System.IO.Directory.Exists(path))
                 {
-                    fieldImg.WriteImage("bmp", 0, path + fileName);
+                    fieldImg.WriteImage("tiff", 0, path + fileName);
                 }
                 if (fieldImg != null)
                     fieldImg.Dispose();

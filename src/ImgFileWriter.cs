@@ -191,6 +191,10 @@ namespace Sense.Algorithm.Silicon
                     totalSize = drive.TotalFreeSpace / (1024 * 1024);
                 }
             }
+            // Off Windows no drive is named "D:"; there the drive is the relative folder "D:" that
+            // the D:/... paths write into.
+            if (totalSize == 0 && Directory.Exists(str_HardDiskName))
+                totalSize = new DriveInfo(Path.GetFullPath(str_HardDiskName)).TotalFreeSpace / (1024 * 1024);
             return totalSize;
         }
 
