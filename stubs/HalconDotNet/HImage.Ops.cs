@@ -278,28 +278,14 @@ namespace HalconDotNet
                 ImageFilters.Zoom(p, a.Width, a.Height, width, height).Select(v => Store(a, v)).ToArray()).ToArray(), Region.Rect(0, 0, height - 1, width - 1)));
         }
 
-        /// <summary>Gray values of channel 1 in the region within the domain.</summary>
-        static IEnumerable<float> Values(Img a, HRegion regions) =>
-            regions.Single.Intersect(a.Domain).Points().Select(q => a.Ch[0][q.r * a.Width + q.c]);
-
         /// <summary>Mean and population deviation of channel 1 over region ∩ domain (0, 0 when empty).</summary>
-        public double Intensity(HRegion regions, out double deviation)
-        {
-            double n = 0, s = 0, q = 0;
-            foreach (double v in Values(First, regions)) { n++; s += v; q += v * v; }
-            double m = n == 0 ? 0 : s / n;
-            deviation = n == 0 ? 0 : Math.Sqrt(Math.Max(0, q / n - m * m));
-            return m;
-        }
+        public double Intensity(HRegion regions, out double deviation) => regions.Intensity(this, out deviation);
 
         /// <summary>Minimum and maximum of channel 1 over region ∩ domain after dropping percent % of the pixels at each end.</summary>
         public void MinMaxGray(HRegion regions, double percent, out double min, out double max, out double range)
         {
-            var v = Values(First, regions).ToArray();
-            if (v.Length == 0) { min = max = range = 0; return; }
-            Array.Sort(v);
-            int k = Math.Min((v.Length - 1) / 2, (int)(v.Length * Math.Clamp(percent, 0, 50) / 100));
-            min = v[k]; max = v[v.Length - 1 - k]; range = max - min;
+            var g = HRegion.Gray(regions.Single, this, percent);
+            min = g[2]; max = g[3]; range = max - min;
         }
     }
 }

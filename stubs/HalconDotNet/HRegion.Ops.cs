@@ -123,7 +123,7 @@ namespace HalconDotNet
         }
 
         /// <summary>Mean, population deviation, minimum and maximum of channel 1 over region ∩ domain; min/max skip percent % at each end.</summary>
-        static double[] Gray(Region region, HImage image, double percent)
+        internal static double[] Gray(Region region, HImage image, double percent)
         {
             var im = image.First; var g = im.Ch[0]; var r = region.Intersect(im.Domain);
             double n = 0, s = 0, s2 = 0, lo = double.MaxValue, hi = double.MinValue;
