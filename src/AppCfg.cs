@@ -1504,7 +1504,7 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public static void LoadData() //using这个方法会将所有型号的记录写到本地文件夹中，后续优化 在此基础上确保1个晶圆型号参数不会出错。 
         {
-            string localPath = "D:\\Project\\config";
+            string localPath = "D:/Project/config";
 
             List<MaterialTypeBuf> data = PlatformSocketHandler.GetAllMaterial(PlatformSocketClient.Instance, true).Datas;
             foreach (var mTypeBuf in data)

@@ -344,7 +344,17 @@ namespace Sense.Algorithm.Silicon
 
                                         result.Imgs = imgs_seg;
                                         // Each strip gets its part of the colour-space images and the particle region.
-                                        result.SpaceImgs = CmdResults[id].result.SpaceImgs.Select(s => s.Select(im => im.CropRectangle1(0, j * imageWidth / numSeg, imageHeight, (j + 1) * imageWidth / numSeg)).ToList()).ToList();
+                                        result.SpaceImgs = new List<List<HalconDotNet.HImage>>();
+                                        for (int sp = 0; sp < CmdResults[id].result.SpaceImgs.Count; sp++)
+                                        {
+                                            List<HalconDotNet.HImage> space_seg = new List<HalconDotNet.HImage>();
+                                            for (int c = 0; c < CmdResults[id].result.SpaceImgs[sp].Count; c++)
+                                            {
+                                                space_seg.Add(CmdResults[id].result.SpaceImgs[sp][c].CropRectangle1
+                                                                    (0, j * imageWidth / numSeg, imageHeight, (j + 1) * imageWidth / numSeg));
+                                            }
+                                            result.SpaceImgs.Add(space_seg);
+                                        }
                                         if (CmdResults[id].result.ParticleRegion != null)
                                         {
                                             HalconDotNet.HHomMat2D toStrip = new HalconDotNet.HHomMat2D();

@@ -73,7 +73,14 @@ namespace Sense.Algorithm.Silicon
             return chnInfo;
         }
 
-        public PositionInfo GetPos(InspectPos pos) => GetPos((int)pos);
+        /// <summary>
+        /// 通过检测位置查寻位置信息
+        /// </summary>
+        /// <returns></returns>
+        public PositionInfo GetPos(InspectPos pos)
+        {
+            return GetPos((int)pos);
+        }
 
 
         [Category("3切割拼接参数")]

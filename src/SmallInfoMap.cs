@@ -124,8 +124,8 @@ namespace Sense.Algorithm.Silicon
         public HClassMlp ClassifyMlp { get; set; }
 
         /// <summary>
-        /// An entry of paramFile.Regions for this position needs at least ChannelCount region lists.
-        /// Without an entry, hMulRegions stays null and each channel gets an empty RegionTime list.
+        /// paramFile.Regions must hold an entry for this position with at least ChannelCount region
+        /// lists. Otherwise hMulRegions is null and the loop below throws.
         /// </summary>
         public SmallInfoMap(string cmdIndex, string waferTitle, ProductInfo currProduct, ParamFile paramFile, InspectPos pos)
         {
@@ -154,7 +154,7 @@ namespace Sense.Algorithm.Silicon
 
                 // One timing slot per region, starting at 0, so RegionTime[channel][region] lines
                 // up with hMulRegions.
-                for (int j = 0; hMulRegions != null && j < hMulRegions[i].Count; j++)
+                for (int j = 0; j < hMulRegions[i].Count; j++)
                 {
                     timeLst.Add(0);
                 }

@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using HalconDotNet;
 using Sense.Algorithm.Silicon;
 using Xunit;
@@ -16,15 +15,7 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, false, true), msg);
         }
 
-        static HImage Image(params (int row, int col, int size, byte value)[] squares)
-        {
-            byte[] pixels = TestEnv.Frame(100, 100, 150, squares);
-            GCHandle pin = GCHandle.Alloc(pixels, GCHandleType.Pinned);
-            HImage image = new HImage();
-            image.GenImage1("byte", 100, 100, pin.AddrOfPinnedObject());
-            pin.Free();
-            return image;
-        }
+        static HImage Image(params (int row, int col, int size, byte value)[] squares) => TestEnv.Image(TestEnv.Frame(100, 100, 150, squares), 100, 100);
 
         static DefectAbsInfo Dark() => new DefectAbsInfo { enabled = true, defectID = 1, thresholddown = 0, thresholdup = 60, area = 0, areaScale = 0, areaAdd = 0 };
 

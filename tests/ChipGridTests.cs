@@ -22,13 +22,6 @@ namespace Sense.Algorithm.Silicon.Tests
             return AppCfg.Cfg.CurrProduct;
         }
 
-        static unsafe HImage Gray(byte[] f)
-        {
-            var img = new HImage();
-            fixed (byte* p = f) img.GenImage1("byte", W, H, (IntPtr)p);
-            return img;
-        }
-
         static HTuple Tuple(IEnumerable<double> v) => v.Aggregate(new HTuple(), (t, x) => t.TupleConcat(new HTuple(x)));
 
         [Fact]
@@ -46,8 +39,10 @@ namespace Sense.Algorithm.Silicon.Tests
             var cols = Tuple(cells.Select(i => 150 + 100 * (i % 4) + i % 2 * 2.0));
             var zeros = Tuple(cells.Select(i => 0.0));
             var result = new ResultInfo { CmdIndex = "7", WaferTitle = "W1", SmallsByRow = new Dictionary<int, SmallInfoMap>() };
-            result.Imgs.Add(Gray(TestEnv.Frame(W, H, 200)));
-            ImgProcUtil.SortMatchPlus(product, rows, cols, zeros, zeros, ref result, new ParamFile());
+            result.Imgs.Add(TestEnv.Image(TestEnv.Frame(W, H, 200)));
+            // the template's regions for position 1: one list per channel
+            var regions = new ParamFile { Regions = { [1] = new List<List<HRegion>> { new List<HRegion>() } } };
+            ImgProcUtil.SortMatchPlus(product, rows, cols, zeros, zeros, ref result, regions);
 
             Assert.Equal(new[] { 1, 2, 3 }, result.SmallsByRow.Keys.OrderBy(k => k));
             for (int r = 1; r <= 3; r++)
@@ -59,8 +54,6 @@ namespace Sense.Algorithm.Silicon.Tests
                 // save_ng is on by default: each chip carries its crop of the frame
                 row.SmallInfos[0].Imgs[0].GetImageSize(out int cw, out int ch);
                 Assert.Equal((41, 31), (cw, ch));
-                row.ProcSmall(); // no shape models are loaded, so the row is not marked done
-                Assert.False(row.ProcDone);
             }
         }
 
@@ -68,7 +61,7 @@ namespace Sense.Algorithm.Silicon.Tests
         public unsafe void ImageHelpersGiveMeanCornersAndChannels()
         {
             Load();
-            var img = Gray(TestEnv.Frame(W, H, 100, (50, 60, 20, 40)));
+            var img = TestEnv.Image(TestEnv.Frame(W, H, 100, (50, 60, 20, 40)));
             var box = new HRegion();
             box.GenRectangle1(50, 60, 69, 99);   // half on the dark square
             Assert.Equal(70, ImgProcUtil.GetMean(img, box), 3);

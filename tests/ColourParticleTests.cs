@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using HalconDotNet;
 using Sense.Algorithm.Silicon;
 using Xunit;
@@ -61,11 +60,7 @@ namespace Sense.Algorithm.Silicon.Tests
             // particle.tif (white = region) covering the larger blob keeps it out of the blob check
             Directory.CreateDirectory("1/Pos1");
             byte[] mask = TestEnv.Frame(640, 480, 0, (375, 463, 25, 255));
-            GCHandle pin = GCHandle.Alloc(mask, GCHandleType.Pinned);
-            HImage image = new HImage();
-            image.GenImage1("byte", 640, 480, pin.AddrOfPinnedObject());
-            pin.Free();
-            image.WriteImage("tiff", 0, "1/Pos1/particle.tif");
+            TestEnv.Image(mask).WriteImage("tiff", 0, "1/Pos1/particle.tif");
             using (var engine = new Engine())
             {
                 BLL.CWP.AddProcImages(2, 1, "P01", new List<byte[]> { frame });

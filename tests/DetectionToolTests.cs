@@ -19,7 +19,7 @@ namespace Sense.Algorithm.Silicon.Tests
         }
 
         // A gray frame with a little noise; dark rectangles (row, col, rows, cols) drawn in at gray 20.
-        static unsafe HImage Image(byte gray, params (int r, int c, int h, int w)[] dark)
+        static HImage Image(byte gray, params (int r, int c, int h, int w)[] dark)
         {
             var rnd = new Random(7);
             var f = new byte[W * H];
@@ -27,9 +27,7 @@ namespace Sense.Algorithm.Silicon.Tests
             foreach (var d in dark)
                 for (int r = d.r; r < d.r + d.h; r++)
                     for (int c = d.c; c < d.c + d.w; c++) f[r * W + c] = 20;
-            var img = new HImage();
-            fixed (byte* p = f) img.GenImage1("byte", W, H, (IntPtr)p);
-            return img;
+            return TestEnv.Image(f, W, H);
         }
 
         [Fact]

@@ -13,17 +13,6 @@ namespace Sense.Algorithm.Silicon.Tests
 {
     public class FieldAndFilesTests
     {
-        const string Dark = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>60</thresholdup><area>20</area></AbsBlobDefect1>";
-
-        static HImage Image(byte[] frame, int width = 640, int height = 480)
-        {
-            GCHandle pin = GCHandle.Alloc(frame, GCHandleType.Pinned);
-            var image = new HImage();
-            image.GenImage1("byte", width, height, pin.AddrOfPinnedObject());
-            pin.Free();
-            return image;
-        }
-
         static byte[] Bytes(HImage image)
         {
             IntPtr p = image.GetImagePointer1(out _, out int w, out int h);
@@ -36,12 +25,6 @@ namespace Sense.Algorithm.Silicon.Tests
         {
             var means = Enumerable.Range(0, f.Length / width).Select(r => f.Skip(r * width).Take(width).Average(v => (double)v)).ToList();
             return means.Max() - means.Min();
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
-            Assert.True(done(), "not done within 10 s");
         }
 
         [Fact]
@@ -61,7 +44,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 var field = new HImage();
                 field.ReadImage("1/Pos1/field_1.tiff");
                 Assert.Equal(Bytes(field), Bytes(fromColour));
-                Assert.True(BLL.CWP.CalField(Image(slope), 640, 480, out HImage _, out HImage dst, 109, 0));
+                Assert.True(BLL.CWP.CalField(TestEnv.Image(slope), 640, 480, out HImage _, out HImage dst, 109, 0));
                 Assert.True(RowMeanSpread(Bytes(dst)) < 3);
             }
             using (var engine = new Engine())
@@ -69,7 +52,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 Assert.True(BLL.CWP.ApplyField(slope, 1, 0, 1, 640, 480, out byte[] flat));
                 Assert.Equal(100, RowMeanSpread(slope), 0);
                 Assert.True(RowMeanSpread(flat) < 3);
-                Assert.True(BLL.CWP.ApplyField(Image(slope), out HImage applied, 1, 0));
+                Assert.True(BLL.CWP.ApplyField(TestEnv.Image(slope), out HImage applied, 1, 0));
                 Assert.Equal(flat, Bytes(applied));
             }
         }
@@ -84,15 +67,15 @@ namespace Sense.Algorithm.Silicon.Tests
             byte[] dark = TestEnv.Frame(640, 480, 20);
             Assert.True(BLL.CWP.CheckMaterial(wafer, 1, 1, 640, 480));
             Assert.False(BLL.CWP.CheckMaterial(dark, 1, 1, 640, 480));
-            Assert.True(BLL.CWP.CheckMaterial(Image(wafer), 1, 1, 640, 480));
-            Assert.False(BLL.CWP.CheckMaterial(Image(dark), 1, 1, 640, 480));
+            Assert.True(BLL.CWP.CheckMaterial(TestEnv.Image(wafer), 1, 1, 640, 480));
+            Assert.False(BLL.CWP.CheckMaterial(TestEnv.Image(dark), 1, 1, 640, 480));
         }
 
         [Fact]
         public void HostBuiltCommandInTwoCallsComesBackOnceThroughItsOwnEvent()
         {
-            string channel = $"<ChannelDefectInfo><CheckThreDown>1</CheckThreDown><CheckThreUp>255</CheckThreUp>{Dark}</ChannelDefectInfo>";
-            TestEnv.Setup(TestEnv.Product("two", Dark).Replace("<ChannelCount>1<", "<ChannelCount>2<")
+            string channel = $"<ChannelDefectInfo><CheckThreDown>1</CheckThreDown><CheckThreUp>255</CheckThreUp>{TestEnv.Dark}</ChannelDefectInfo>";
+            TestEnv.Setup(TestEnv.Product("two", TestEnv.Dark).Replace("<ChannelCount>1<", "<ChannelCount>2<")
                 .Replace("<boolean>true</boolean>", "<boolean>true</boolean><boolean>true</boolean>").Replace("</MulRegions>", channel + "</MulRegions>"));
             using var engine = new Engine();
             var done = new BlockingCollection<(int big, ResultInfo result)>();
@@ -103,8 +86,8 @@ namespace Sense.Algorithm.Silicon.Tests
                 r.Imgs.Add(second);
                 return new ICmd(r) { title = "H01", CmdIndex = "H01|1|7", InspectDoneEvent = (big, result) => done.Add((big, result)) };
             }
-            BLL.CWP.AddShmImg(Cmd(Image(TestEnv.Frame(640, 480, 150, (100, 80, 30, 20))), null));
-            BLL.CWP.AddShmImg(Cmd(null, Image(TestEnv.Frame(640, 480, 150, (300, 340, 20, 20)))));
+            BLL.CWP.AddShmImg(Cmd(TestEnv.Image(TestEnv.Frame(640, 480, 150, (100, 80, 30, 20))), null));
+            BLL.CWP.AddShmImg(Cmd(null, TestEnv.Image(TestEnv.Frame(640, 480, 150, (300, 340, 20, 20)))));
 
             Assert.True(done.TryTake(out var got, 30000), "no result within 30 s");
             Assert.Equal(7, got.big);
@@ -129,7 +112,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 ParticleResult p = Assert.Single(engine.Next().result.ParticleLst);
                 // J9: "D" + "/npy_path/..." is relative; the file is rewritten per strip until it holds every particle
                 string txt = "D/npy_path/pos_set/F01/1-3.txt";
-                WaitFor(() => File.Exists(txt) && File.ReadAllLines(txt).Length == 2);
+                TestEnv.WaitFor(() => File.Exists(txt) && File.ReadAllLines(txt).Length == 2);
                 Assert.StartsWith($"{p.X},{p.Y},{p.Width},{p.Height},{p.Area},", File.ReadAllLines(txt)[1]);
                 // J10: the received frame as BMP
                 var kept = new HImage();
@@ -145,11 +128,11 @@ namespace Sense.Algorithm.Silicon.Tests
 
                 // J14: the writer started by InitBLL saves queued images, jpg and bmp
                 byte[] gradient = Enumerable.Range(0, 640 * 480).Select(i => (byte)(i % 640 / 4 + i / 640 / 8)).ToArray();
-                BaseSvr.IFW.AddFile("D:/npy_path/Images/F01/", "3-1.jpg", Image(gradient), "jpg");
-                BaseSvr.IFW.AddFiles(new List<ImgFileWriter.FileItem> { new ImgFileWriter.FileItem("D:/npy_path/Images/F01/", "3-2.bmp", Image(frame), "bmp") });
+                BaseSvr.IFW.AddFile("D:/npy_path/Images/F01/", "3-1.jpg", TestEnv.Image(gradient), "jpg");
+                BaseSvr.IFW.AddFiles(new List<ImgFileWriter.FileItem> { new ImgFileWriter.FileItem("D:/npy_path/Images/F01/", "3-2.bmp", TestEnv.Image(frame), "bmp") });
                 var jpg = new HImage();
                 var bmp = new HImage();
-                WaitFor(() => { try { jpg.ReadImage("D:/npy_path/Images/F01/3-1.jpg"); bmp.ReadImage("D:/npy_path/Images/F01/3-2.bmp"); return true; } catch (HOperatorException) { return false; } });
+                TestEnv.WaitFor(() => { try { jpg.ReadImage("D:/npy_path/Images/F01/3-1.jpg"); bmp.ReadImage("D:/npy_path/Images/F01/3-2.bmp"); return true; } catch (HOperatorException) { return false; } });
                 Assert.Equal(frame, Bytes(bmp));
                 Assert.True(Bytes(jpg).Zip(gradient, (a, b) => Math.Abs(a - b)).Average() < 2);
                 Assert.True(BaseSvr.IFW.GetHardDiskSpace("D") > 0);

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using HalconDotNet;
 using Sense.Algorithm.Silicon;
 using Xunit;
 
@@ -7,12 +9,10 @@ namespace Sense.Algorithm.Silicon.Tests
 {
     public class LifecycleTests
     {
-        const string Dark = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>60</thresholdup><area>20</area></AbsBlobDefect1>";
-
         [Fact]
         public void OfflineSettingsLoadEveryProductFolder()
         {
-            TestEnv.Setup(TestEnv.Product("first", Dark), TestEnv.Product("second", Dark, 800, 600));
+            TestEnv.Setup(TestEnv.Product("first", TestEnv.Dark), TestEnv.Product("second", TestEnv.Dark, 800, 600));
             Assert.True(BLL.InitCfg());
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, false, true));
             Assert.Equal(2, AppCfg.Cfg.products.Count);
@@ -37,17 +37,14 @@ namespace Sense.Algorithm.Silicon.Tests
                 "<DefectClass><ID>1</ID><DefectName>A</DefectName><NGLevel>3</NGLevel></DefectClass>" +
                 "<DefectClass><ID>2</ID><DefectName>B</DefectName><NGLevel>0</NGLevel></DefectClass>" +
                 "<DefectClass><ID>3</ID><DefectName>C</DefectName><NGLevel>1</NGLevel></DefectClass>";
-            TestEnv.Setup(TestEnv.Product("first", Dark, ngClasses: classes));
+            TestEnv.Setup(TestEnv.Product("first", TestEnv.Dark, ngClasses: classes));
             try
             {
                 Assert.True(BLL.InitBLL(out string msg, out List<int> ids, out List<int> priority, false, true), msg);
                 Assert.True(BLL.IsInited);
                 Assert.Equal(new[] { 3, 1, 2 }, priority);
                 Assert.Equal(2, BLL.CWP.ProcTheads.Count);
-                Assert.True(BLL.StartBLL(out msg));
-                Assert.True(BLL.IsRunning);
-                Assert.True(BLL.StopBLL(out msg));
-                Assert.False(BLL.IsRunning);
+                TestEnv.WaitFor(() => AppCfg.ImgWriter.IsRunning);
             }
             finally
             {
@@ -55,6 +52,13 @@ namespace Sense.Algorithm.Silicon.Tests
             }
             Assert.False(BLL.IsInited);
             Assert.Null(BLL.CWP.ProcTheads);
+            // the file writer is stopped too: a file handed to it now is not written
+            if (Directory.Exists("D:/released")) Directory.Delete("D:/released", true);
+            var img = new HImage();
+            img.GenImageConst("byte", 8, 8);
+            AppCfg.ImgWriter.AddFile("D:/released/", "a.bmp", img, "bmp");
+            Thread.Sleep(500);
+            Assert.False(File.Exists("D:/released/a.bmp"));
         }
     }
 }

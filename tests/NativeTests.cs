@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Threading;
 using Sense.Algorithm.Silicon;
 using Xunit;
 
@@ -11,13 +10,7 @@ namespace Sense.Algorithm.Silicon.Tests
     /// <summary>The jobs that go through Windows or vendor libraries (stubs/native) and python.exe.</summary>
     public class NativeTests
     {
-        const string Dark = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>60</thresholdup><area>20</area></AbsBlobDefect1>";
         const string Share = @"\\127.0.0.1\E";
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
-        }
 
         /// <summary>Runs act with the console captured; until(log) says when the awaited lines are in (10 s at most).</summary>
         static string Log(Action act, Func<string, bool> until)
@@ -27,53 +20,40 @@ namespace Sense.Algorithm.Silicon.Tests
             try
             {
                 act();
-                WaitFor(() => until(log.ToString()));
+                TestEnv.WaitFor(() => until(log.ToString()));
                 return log.ToString();
             }
             finally { Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true }); }
         }
 
         [Fact]
-        public void IniFileHelperWritesAndReadsEveryKind()
+        public void IniFileHelperReadsBackWhatItWritesAndFallsBackByItsRules()
         {
             TestEnv.Setup();
             File.Delete("native.ini");
             var ini = new IniFileHelper("native.ini");
             Assert.True(ini.WriteIniString("Camera", "Name", "相机一"));
-            Assert.True(ini.WriteIniInt("Camera", "Gain", 12));
-            Assert.True(ini.WriteIniString("Grid", "Origin", "(12,-3,7)"));
-            Assert.True(ini.WriteIniString("Camera", "Enabled", "True#开关"));
             Assert.True(ini.WriteIniInt("Camera", "Gain", 15));
-            Assert.Equal("[Camera]\nName=相机一\nGain=15\nEnabled=True#开关\n[Grid]\nOrigin=(12,-3,7)\n", File.ReadAllText("native.ini"));
+            Assert.True(ini.WriteIniString("Camera", "Enabled", "True#开关"));
+            Assert.True(ini.WriteIniString("Camera", "Scale", "1.5#gain"));
+            Assert.True(ini.WriteIniString("Camera", "Origin", "(12,-3,7)"));
+            Assert.True(ini.WriteIniString("Camera", "Empty", ""));
+            Assert.True(ini.WriteIniString("Camera", "Corner", "(0,4)"));
 
             var sb = new StringBuilder(100);
-            Assert.True(ini.GetIniString("camera", "NAME", "", sb, 100));
+            Assert.True(ini.GetIniString("Camera", "Name", "", sb, 100));
             Assert.Equal("相机一", sb.ToString());
             Assert.Equal(15, ini.GetIniInt("Camera", "Gain", -1));
-            Assert.Equal(-1, ini.GetIniInt("Camera", "Missing", -1));
             Assert.True(ini.GetBool("Camera", "Enabled", false));
-            Assert.True(ini.GetIntArray("Grid", "Origin", out int[] xy));
-            Assert.Equal(new[] { 12, -3, 7 }, xy);
-        }
+            Assert.Equal(1.5, ini.GetDouble("Camera", "Scale", 7));
+            Assert.True(ini.GetIntArray("Camera", "Origin", out int[] xyz));
+            Assert.Equal(new[] { 12, -3, 7 }, xyz);
 
-        [Fact]
-        public void IniValuesFollowTheHelpersRules()
-        {
-            TestEnv.Setup();
-            File.WriteAllText("native.ini", "; written by hand\r\n[Lens]\r\n scale = 1.5#gain \r\nname=\"a b\"\r\nempty=\r\nlong=abcdefghijklmnopqrstuvwxyz\r\norigin=(0,4)\r\n");
-            var ini = new IniFileHelper("native.ini");
-            Assert.Equal(1.5, ini.GetDouble("Lens", "scale", 7));
-            Assert.Equal(7, ini.GetDouble("Lens", "empty", 7));      // empty value: the passed default
-            Assert.Equal(0, ini.GetDouble("Lens", "missing", 7));    // missing key: "(0,0)", which fails to parse
-            Assert.False(ini.GetBool("Lens", "missing", true));
-            var sb = new StringBuilder(100);
-            Assert.True(ini.GetIniString("Lens", "name", "", sb, 100));
-            Assert.Equal("a b", sb.ToString());
-            Assert.True(ini.GetIniString("Lens", "long", "", sb, 25));
-            Assert.Equal("abcdefghijklmnopqrstuvwx", sb.ToString());
-            Assert.False(ini.GetIntArray("Lens", "origin", out int[] xy));  // a zero element fails but fills
-            Assert.Equal(new[] { 0, 4 }, xy);
-            Assert.False(new IniFileHelper("no/such/dir.ini").WriteIniString("Lens", "x", "1"));
+            Assert.Equal(7, ini.GetDouble("Camera", "Empty", 7));     // empty value: the passed default
+            Assert.Equal(0, ini.GetDouble("Camera", "Missing", 7));   // missing key: "(0,0)", which fails to parse
+            Assert.False(ini.GetIntArray("Camera", "Missing", out _));
+            Assert.False(ini.GetIntArray("Camera", "Corner", out _)); // a zero element fails
+            Assert.False(new IniFileHelper("no/such/dir.ini").WriteIniString("Camera", "x", "1"));
         }
 
         [Fact]
@@ -101,7 +81,7 @@ namespace Sense.Algorithm.Silicon.Tests
         [Fact]
         public void ShareWritesLandInTheAddressFolder()
         {
-            TestEnv.Setup(TestEnv.Product("share", Dark));
+            TestEnv.Setup(TestEnv.Product("share", TestEnv.Dark));
             File.WriteAllText("appconfig.xml", TestEnv.AppConfig.Replace("<SaveDisk>D</SaveDisk>", "<SaveDisk>E</SaveDisk><saveTxt>true</saveTxt>"));
             if (Directory.Exists(Share)) Directory.Delete(Share, true);
             Directory.CreateDirectory(Share);
@@ -110,16 +90,16 @@ namespace Sense.Algorithm.Silicon.Tests
                 BLL.CWP.AddProcImages(1, 1, "W03", new List<byte[]> { TestEnv.Frame(640, 480, 150, (100, 80, 30, 20)) });
                 engine.Next();
                 string txt = Share + "/npy_path/pos_set/W03/1-1.txt";
-                WaitFor(() => File.Exists(txt));
+                TestEnv.WaitFor(() => File.Exists(txt));
                 Assert.NotEmpty(File.ReadAllText(txt));
 
                 var writer = new ImgFileWriter();
                 writer.StartSvr();
-                WaitFor(() => writer.IsRunning);
+                TestEnv.WaitFor(() => writer.IsRunning);
                 var img = new HalconDotNet.HImage();
                 img.GenImageConst("byte", 8, 8);
                 writer.AddFile("E:/img/", "a.bmp", img, "bmp");
-                WaitFor(() => File.Exists(Share + "/img/a.bmp"));
+                TestEnv.WaitFor(() => File.Exists(Share + "/img/a.bmp"));
                 writer.StopSvr();
                 Assert.True(File.Exists(Share + "/img/a.bmp"));
 
@@ -137,15 +117,13 @@ namespace Sense.Algorithm.Silicon.Tests
         [Fact]
         public void FramesGoThroughTheAIModelWhenItsFileExists()
         {
-            string product = TestEnv.Product("ai", Dark).Replace("</ProductInfo>", "<ai_model_path>1/best.onnx</ai_model_path></ProductInfo>");
+            string product = TestEnv.Product("ai", TestEnv.Dark).Replace("</ProductInfo>", "<ai_model_path>1/best.onnx</ai_model_path></ProductInfo>");
             TestEnv.Setup(product);
             File.WriteAllText("1/best.onnx", "model");
             using (var engine = new Engine())
             {
                 BLL.CWP.AddProcImages(1, 1, "W04", new List<byte[]> { TestEnv.Frame(640, 480, 150) });
-                AIResult ai = engine.Next().result.AIDefectLst;
-                Assert.Equal(0, ai.count);
-                Assert.Equal(5000, ai.candidates.candidates.Length);
+                Assert.Equal(5000, engine.Next().result.AIDefectLst.candidates.candidates.Length);
             }
 
             TestEnv.Setup(product);

@@ -14,9 +14,8 @@ namespace Sense.Algorithm.Silicon.Tests
     /// <summary>Online settings, save and commit, against the platform stand-in's store (platform_store.xml and platform_store/).</summary>
     public class PlatformTests : IDisposable
     {
-        const string Dark = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>60</thresholdup><area>20</area></AbsBlobDefect1>";
         static readonly string Blobs = Path.Combine(TestEnv.Dir, "platform_store");
-        static readonly string LoadDataDir = Path.Combine(TestEnv.Dir, @"D:\Project\config");
+        static readonly string LoadDataDir = Path.Combine(TestEnv.Dir, "D:/Project/config");
 
         static string StoreXml(bool materials = true) => $@"<?xml version=""1.0"" encoding=""utf-8""?>
 <PlatformStore>
@@ -41,8 +40,8 @@ namespace Sense.Algorithm.Silicon.Tests
             Clean();
             File.WriteAllText(Path.Combine(TestEnv.Dir, "platform_store.xml"), StoreXml(materials));
             if (!products) return;
-            PutBlob("M-A", "", "product.xml", Encoding.UTF8.GetBytes(TestEnv.Product("A", Dark)));
-            PutBlob("M-B", "", "product.xml", Encoding.UTF8.GetBytes(TestEnv.Product("B", Dark)));
+            PutBlob("M-A", "", "product.xml", Encoding.UTF8.GetBytes(TestEnv.Product("A", TestEnv.Dark)));
+            PutBlob("M-B", "", "product.xml", Encoding.UTF8.GetBytes(TestEnv.Product("B", TestEnv.Dark)));
         }
 
         static void Clean()
@@ -110,8 +109,8 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.Equal(2, AppCfg.Cfg.CurrProduct.id);
 
             // isHost: product.xml is read from AlgorithmConfig/<materialId>/ as it is, nothing is downloaded.
-            Write("AlgorithmConfig/M-A/product.xml", TestEnv.Product("host A", Dark));
-            Write("AlgorithmConfig/M-B/product.xml", TestEnv.Product("host B", Dark));
+            Write("AlgorithmConfig/M-A/product.xml", TestEnv.Product("host A", TestEnv.Dark));
+            Write("AlgorithmConfig/M-B/product.xml", TestEnv.Product("host B", TestEnv.Dark));
             Directory.Delete(Path.Combine(TestEnv.Dir, "2"), true);
             Assert.True(AppCfg.Instance.ReadCfg(out msg, offline: false, isHost: true), msg);
             Assert.Equal("host A", AppCfg.Cfg.GetProduct(1).name);
@@ -144,7 +143,7 @@ namespace Sense.Algorithm.Silicon.Tests
         [Fact]
         public void SaveWritesSettingsThatTheNextOfflineReadSees()
         {
-            TestEnv.Setup(TestEnv.Product("A", Dark), TestEnv.Product("B", Dark));
+            TestEnv.Setup(TestEnv.Product("A", TestEnv.Dark), TestEnv.Product("B", TestEnv.Dark));
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, offline: true));
             AppCfg.Cfg.procThreadCount = 5;
             AppCfg.Cfg.GetProduct(2).GetPos(1).MulRegions[0].AbsBlobDefect1.thresholdup = 77;
@@ -184,7 +183,7 @@ namespace Sense.Algorithm.Silicon.Tests
         [Fact]
         public void CommitAllUploadsEveryLocalProductFolder()
         {
-            Setup(true, false, TestEnv.Product("A", Dark), TestEnv.Product("B", Dark));
+            Setup(true, false, TestEnv.Product("A", TestEnv.Dark), TestEnv.Product("B", TestEnv.Dark));
             Write("1/Pos1/x.tif", "region");
             Write("2/y.hobj", "model"); // a product without Pos folders: its files move into Pos1
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, offline: true));
@@ -201,7 +200,7 @@ namespace Sense.Algorithm.Silicon.Tests
         [Fact]
         public void LoadDataUploadsEachMaterialsFolder()
         {
-            Setup(true, false, TestEnv.Product("A", Dark));
+            Setup(true, false, TestEnv.Product("A", TestEnv.Dark));
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, offline: true));
             foreach (var f in new[] { "m.hobj", "r.tif", "train.png", "product.xml", "e.trt" })
                 Write(Path.Combine(LoadDataDir, "2", f), f);

@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
+using HalconDotNet;
 using Sense.Algorithm.Silicon;
 using Xunit;
 
@@ -28,6 +30,9 @@ namespace Sense.Algorithm.Silicon.Tests
 
         public const string Socket = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <LanInfo><AccountName>Admin</AccountName><PassWord>secret</PassWord><Address>127.0.0.1</Address></LanInfo>";
+
+        /// <summary>A dark-blob check for product.xml: gray 0..60 of area 20 or more is class 1.</summary>
+        public const string Dark = "<AbsBlobDefect1><enabled>true</enabled><defectID>1</defectID><thresholddown>0</thresholddown><thresholdup>60</thresholdup><area>20</area></AbsBlobDefect1>";
 
         /// <summary>A product.xml with one gray position; checks is the inner XML of its ChannelDefectInfo.</summary>
         public static string Product(string name, string checks, int width = 640, int height = 480, int channels = 1, string ngClasses = null) =>
@@ -72,6 +77,22 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
                 for (int r = s.row; r < s.row + s.size; r++)
                     for (int c = s.col; c < s.col + s.size; c++) f[r * width + c] = s.value;
             return f;
+        }
+
+        /// <summary>A one-channel byte image of the frame's pixels.</summary>
+        public static HImage Image(byte[] frame, int width = 640, int height = 480)
+        {
+            GCHandle pin = GCHandle.Alloc(frame, GCHandleType.Pinned);
+            var image = new HImage();
+            image.GenImage1("byte", width, height, pin.AddrOfPinnedObject());
+            pin.Free();
+            return image;
+        }
+
+        public static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+            Assert.True(done(), "not done within 10 s");
         }
     }
 

@@ -10,7 +10,8 @@ namespace HalconDotNet
         /// <summary>
         /// Joins contours that continue each other: the gap between facing end points is at most maxDistAbs and at
         /// most maxDistRel times the longer contour's length, each facing end point lies within maxShift of the other
-        /// contour's regression line, and the two lines differ by at most maxAngle. Repeats until nothing joins.
+        /// contour's regression line, and the two lines differ by at most maxAngle. Joins in passes: a pass compares
+        /// each pair once and keeps joining into the grown contour; passes repeat until one joins nothing.
         /// </summary>
         public HXLDCont UnionCollinearContoursXld(double maxDistAbs, double maxDistRel, double maxShift, double maxAngle, string mode)
         {
@@ -18,11 +19,11 @@ namespace HalconDotNet
             for (bool joined = true; joined;)
             {
                 joined = false;
-                for (int i = 0; i < list.Count && !joined; i++)
-                    for (int j = i + 1; j < list.Count && !joined; j++)
+                for (int i = 0; i < list.Count; i++)
+                    for (int j = i + 1; j < list.Count; j++)
                     {
                         var m = Join(list[i], list[j], maxDistAbs, maxDistRel, maxShift, maxAngle);
-                        if (m != null) { list[i] = m; list.RemoveAt(j); joined = true; }
+                        if (m != null) { list[i] = m; list.RemoveAt(j--); joined = true; }
                     }
             }
             return new HXLDCont(list.ToArray());
