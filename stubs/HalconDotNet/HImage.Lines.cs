@@ -149,19 +149,12 @@ namespace HalconDotNet
                     double a = 0; int p = alongRow ? x : y;
                     for (int j = -n; j <= n; j++)
                     {
-                        int q = Mirror(p + j, len);
+                        int q = ImageFilters.Mirror(p + j, len);
                         a += k[j + n] * src[alongRow ? y * w + q : q * w + x];
                     }
                     dst[y * w + x] = (float)a;
                 }
             return dst;
-        }
-
-        static int Mirror(int i, int n)
-        {
-            if (n == 1) return 0;
-            while (i < 0 || i >= n) i = i < 0 ? -i : 2 * n - 2 - i;
-            return i;
         }
 
         /// <summary>Derivatives of the smoothed plane: [d/drow, d/dcol] and, with second, [d2/drow2, d2/drowdcol, d2/dcol2].</summary>

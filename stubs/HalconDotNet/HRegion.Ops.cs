@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
 
 namespace HalconDotNet
 {
@@ -12,27 +10,8 @@ namespace HalconDotNet
         /// <summary>One region from an image file: pixels with gray value &gt;= 128 (white) belong to it.</summary>
         public void ReadRegion(string fileName)
         {
-            var runs = new List<(int r, int cs, int ce)>();
-            try
-            {
-                using var img = Image.Load<L8>(fileName);
-                img.ProcessPixelRows(acc =>
-                {
-                    for (int y = 0; y < acc.Height; y++)
-                    {
-                        var row = acc.GetRowSpan(y);
-                        for (int x = 0; x < row.Length; x++)
-                        {
-                            if (row[x].PackedValue < 128) continue;
-                            int s = x;
-                            while (x + 1 < row.Length && row[x + 1].PackedValue >= 128) x++;
-                            runs.Add((y, s, x));
-                        }
-                    }
-                });
-            }
-            catch (Exception e) { throw new HOperatorException("ReadRegion: " + fileName + ": " + e.Message.Split('\n')[0]); }
-            items = new[] { Region.FromRuns(runs) };
+            var img = ImageFile.Read(fileName);
+            items = new[] { Region.FromMask(img.Ch[0].Select(v => v >= 128).ToArray(), img.Width, img.Height, 0, 0) };
         }
         public void GenRectangle2(double row, double column, double phi, double length1, double length2)
         {
