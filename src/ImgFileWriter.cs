@@ -56,11 +56,13 @@ namespace Sense.Algorithm.Silicon
         }
         public void StopSvr()
         {
-            // Setting the event wakes the waiting thread so it sees _StopFlag and exits. Items
-            // still queued are not written.
+            // Setting the event wakes the waiting thread so it sees _StopFlag and exits; it is
+            // waited for, so a StartSvr right after cannot reset the flag before it has seen it.
+            // Items still queued are not written but disposed.
             _NeedStop = true;
             _StopFlag = true;
             newImgEvent.Set();
+            if (_WriteThread != null) _WriteThread.Join();
             _WriteThread = null;
             _IsRunning = false;
         }
@@ -91,7 +93,7 @@ namespace Sense.Algorithm.Silicon
                 {
                     for (int i = 0; i < list.Count; i++)
                     {
-                        // Skipped items are neither saved nor disposed.
+                        // Skipped items are not saved; they are disposed with the list below.
                         if (!(list[i] != null && list[i].FilePath.Length > 0 && list[i].FileName.Length > 0 && list[i].Img != null))
                         {
                             AppLog.Error("something is null!");
@@ -116,10 +118,12 @@ namespace Sense.Algorithm.Silicon
                 if (_NeedStop && list.Count == 0) break;
                 if (list != null)
                 {
+                    foreach (FileItem item in list) if (item != null) item.Dispose();
                     list.Clear();
                     list = null;
                 }
             }
+            foreach (FileItem item in GetFileList()) if (item != null) item.Dispose();
             _IsRunning = false;
         }
 
@@ -153,8 +157,8 @@ namespace Sense.Algorithm.Silicon
                     {
                         string addr = "\\\\" + CreateWaferPie.Address + "\\" + szDisk;
                         DirectoryInfo root = new DirectoryInfo(addr);
-                        // If the share root is not reachable, nothing is written and nothing is
-                        // logged.
+                        // If the share root is not reachable, nothing is written; the catch below
+                        // logs it.
                         if (root.Exists)
                         {
 
@@ -165,6 +169,7 @@ namespace Sense.Algorithm.Silicon
                             szPathLocal = addr + szPath + item.FileName;
                             item.Img.WriteImage(item.Root, 0, szPathLocal);
                         }
+                        else throw new DirectoryNotFoundException(addr);
                     }
                 }
             }

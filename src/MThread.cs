@@ -163,6 +163,7 @@ namespace Sense.Algorithm.Silicon
                     _threadRun.Name = TName;
                 }
                 _threadRun.Start();
+                bRet = true;
             }
 
 

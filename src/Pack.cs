@@ -179,7 +179,8 @@ namespace Sense.Algorithm.Silicon
 
         /// <summary>
         /// Reads 1024 bytes at a time. With clientID not 0, short reads are collected in Minibuffer
-        /// until a full 1024-byte block is ready, and rec_index counts the blocks.
+        /// until a full 1024-byte block is ready, and rec_index counts the blocks. Ends when the
+        /// server closes the connection.
         /// </summary>
         private void ReceiveRun()
         {
@@ -207,7 +208,8 @@ namespace Sense.Algorithm.Silicon
                 {
                     //实际要接收的数据长度
                     Byte[] data = new Byte[nBytesLen];
-                    Int32 _actualLength = client.Client.Receive(data, nBytesLen, System.Net.Sockets.SocketFlags.None);
+                    // While a block is partly gathered, only the bytes still missing from it are read.
+                    Int32 _actualLength = client.Client.Receive(data, nBytesLen - MiniBufferLength, System.Net.Sockets.SocketFlags.None);
                     if (_actualLength != 0)
                     {
                         if (clientID != 0)//机台接收终端数据缓冲区重置
@@ -226,16 +228,10 @@ namespace Sense.Algorithm.Silicon
                                 AppLog.Error("socket丢包：" + _actualLength.ToString() + "，暂存数据:" + MiniBufferLength.ToString());
                                 byte[] tmp = new byte[_actualLength];
                                 tmp = data.Skip(0).Take(_actualLength).ToArray();
-                                // Throws if the partial reads add up to more than 1024 bytes
-                                // without landing exactly on 1024, because Minibuffer holds only
-                                // 1024 bytes. The catch below logs it, and the bytes gathered so
-                                // far stay in the buffer.
                                 tmp.CopyTo(Minibuffer, MiniBufferLength);
                                 MiniBufferLength +=_actualLength;
                                 if (MiniBufferLength >= nBytesLen)
                                 {
-                                    // Only the first 1024 bytes are kept for the block; the buffer
-                                    // is then reset, so any extra bytes are dropped.
                                     byte[] data2 = new byte[nBytesLen];
                                     Minibuffer.CopyTo(data2, 0);
                                     NewImgItem par = new NewImgItem();
@@ -256,6 +252,11 @@ namespace Sense.Algorithm.Silicon
                             par.rec_index = rec_index;
                             rec_index++;
                         }
+                    }
+                    else
+                    {
+                        // 服务器关闭连接
+                        break;
                     }
                 }
                 catch (Exception e)

@@ -40,6 +40,24 @@ namespace Sense.Algorithm.Silicon.Tests
                 client.Close(); // "y" is still queued: dropped, and the sender ends without taking the process down
                 Thread.Sleep(100);
                 Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+
+                // "127.1" is the same loopback address, so the blocks are assembled as on a machine: the read
+                // that passes a block's end fills it and starts the next one; the server's close ends the receive thread
+                var machine = new SocketClient();
+                try
+                {
+                    string log = NativeTests.Log(() =>
+                    {
+                        Assert.True(machine.Connect("127.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                        using var server = listener.AcceptTcpClient();
+                        server.GetStream().Write(new byte[700]);
+                        Thread.Sleep(200);
+                        server.GetStream().Write(new byte[700]);
+                        Thread.Sleep(200);
+                    }, l => l.Contains("接收客户端消息线程退出"));
+                    Assert.Contains("socket丢包：376，暂存数据:0", log);
+                }
+                finally { machine.Close(); }
             }
             finally { listener.Stop(); }
         }

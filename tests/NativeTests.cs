@@ -13,7 +13,7 @@ namespace Sense.Algorithm.Silicon.Tests
         const string Share = @"\\127.0.0.1\E";
 
         /// <summary>Runs act with the console captured; until(log) says when the awaited lines are in (10 s at most).</summary>
-        static string Log(Action act, Func<string, bool> until)
+        internal static string Log(Action act, Func<string, bool> until)
         {
             var log = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(log));
