@@ -222,23 +222,20 @@ namespace Sense.Algorithm.Silicon
 
                         ProductInfo one = null;
 
-                        // The existence check uses the base directory, but the reads use a path
-                        // relative to the working directory. The two agree only when these are the
-                        // same folder.
                         if (File.Exists(baseDirectory + "/" + pID + "/product.xml"))
                         {
                             try
                             {
-                                one = APSerializer.XmlDeserialize<ProductInfo>(pID + "/product.xml");
+                                one = APSerializer.XmlDeserialize<ProductInfo>(file + "product.xml");
                             }
                             catch (Exception ex)
                             {
                                 Console.WriteLine(ex.ToString());
-                                CheckDefectType(pID + "/product.xml");
+                                CheckDefectType(file + "product.xml");
                             }
                             finally
                             {
-                                one = APSerializer.XmlDeserialize<ProductInfo>(pID + "/product.xml");
+                                one = APSerializer.XmlDeserialize<ProductInfo>(file + "product.xml");
                             }
                             one.id = pID;
                             one.xmlName = file + "product.xml";
@@ -497,9 +494,13 @@ namespace Sense.Algorithm.Silicon
                     int id = 1;
                     int iValue;
                     // AiId in the material parameters is the product id used for folders and
-                    // lookups. When it is missing or not an integer, it falls back to 1, so
-                    // several materials can map to the same folder.
-                    id = mParamConfig.TryGetValue("AiId", out stemp) && int.TryParse(stemp, out iValue) ? iValue : 1;
+                    // lookups. A material without an integer AiId is skipped.
+                    if (!(mParamConfig.TryGetValue("AiId", out stemp) && int.TryParse(stemp, out iValue)))
+                    {
+                        AppLog.Error($"未能成功获取AiId，model:{model},materialID:{materialID}");
+                        continue;
+                    }
+                    id = iValue;
 
                     // When readAll is false, only the material whose AiId equals setProductID is
                     // loaded. currrentProductID is first forced to setProductID so that the
@@ -846,15 +847,14 @@ namespace Sense.Algorithm.Silicon
 
                                 }
 
-                                // This assumes the tuple has at least three parts. GetIntArray
-                                // returns as many entries as the string has, so "(2048,4096)"
-                                // parses but fails at index 2.
+                                // GetIntArray returns as many entries as the string has, so
+                                // "(2048,4096)" sets the size and keeps the channel count.
                                 if (flag)
                                 {
                                     pos.ShmWidth = value7[1];
                                     pos.ShmHeight = value7[0];
 
-                                    pos.ImageChannelCount = value7[2];//放这不合理.
+                                    if (value7.Length > 2) pos.ImageChannelCount = value7[2];//放这不合理.
 
                                 }
 
@@ -972,24 +972,21 @@ namespace Sense.Algorithm.Silicon
 
                             }
 
-                            // Pads the region model pose lists up to ChannelCount. The loop bound
-                            // is the count of the single-model list, but with MulShapeModel set
-                            // the multi-model list is the one that grows. In that mode the loop
-                            // runs as many times as the single list is short, whatever the multi
-                            // list already holds.
-                            for (int i = pos.RegionModelRows.Count; i < pos.ChannelCount; i++)
+                            // Pads the region model pose lists up to ChannelCount: the multi-model
+                            // lists with MulShapeModel set, the single-model lists otherwise.
+                            for (int i = pos.MulShapeModel ? pos.MulRegionModelRows.Count : pos.RegionModelRows.Count; i < pos.ChannelCount; i++)
                             {
                                 List<double> pFloats = new List<double>();
                                 pFloats.Add(0);
                                 if (pos.MulShapeModel) pos.MulRegionModelRows.Add(pFloats);else pos.RegionModelRows.Add(0);
                             }
-                            for (int i = pos.RegionModelCols.Count; i < pos.ChannelCount; i++)
+                            for (int i = pos.MulShapeModel ? pos.MulRegionModelCols.Count : pos.RegionModelCols.Count; i < pos.ChannelCount; i++)
                             {
                                 List<double> pFloats = new List<double>();
                                 pFloats.Add(0);
                                 if (pos.MulShapeModel) pos.MulRegionModelCols.Add(pFloats); else pos.RegionModelCols.Add(0);
                             }
-                            for (int i = pos.RegionModelAngles.Count; i < pos.ChannelCount; i++)
+                            for (int i = pos.MulShapeModel ? pos.MulRegionModelAngles.Count : pos.RegionModelAngles.Count; i < pos.ChannelCount; i++)
                             {
                                 List<double> pFloats = new List<double>();
                                 pFloats.Add(0);
@@ -1156,7 +1153,7 @@ namespace Sense.Algorithm.Silicon
         public void InitFileTime() //对当前料型文件记录一些修改时间
         {
             // GetProduct is expected to find setProductID. ReadCfg ensures this by falling back to
-            // currrentProductID, but if no product exists the loop below dereferences null.
+            // currrentProductID; with no such product only product.xml's time is recorded.
             int id = instance.CfgInfo.setProductID;
             fileLastTime.Clear();
 
@@ -1168,6 +1165,7 @@ namespace Sense.Algorithm.Silicon
             string file = targetPath + "product.xml";
             FileInfo fileI1 = new FileInfo(file);
             fileLastTime.Add(file, fileI1.LastWriteTime);
+            if (one == null) return;
 
             foreach (var pos in one.Positions)
             {
@@ -1307,11 +1305,9 @@ namespace Sense.Algorithm.Silicon
                                                 {
                                                     string ext = Path.GetExtension(file.Name); //获取文件类型
                                                     // Path.GetExtension returns the extension with its
-                                                    // dot (".hobj"), so Split('.')[0] is the empty
-                                                    // string. The type and category sent here are
-                                                    // therefore empty, unlike the explicit types used in
-                                                    // UpdateDatas and LoadData.
-                                                    var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.Split('.')[0], materialID, ext.Split('.')[0], FileToByte(file.FullName), sPos); //不要覆盖.hobj
+                                                    // dot (".hobj"); the type and category sent are the
+                                                    // extension without it ("hobj").
+                                                    var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.TrimStart('.'), materialID, ext.TrimStart('.'), FileToByte(file.FullName), sPos); //不要覆盖.hobj
                                                     AppLog.Debug("上传文件:" + file.Name + sPos);
                                                 }
 
@@ -1319,14 +1315,14 @@ namespace Sense.Algorithm.Silicon
                                             else //不存在时
                                             {
                                                 string ext = Path.GetExtension(file.Name); //获取文件类型
-                                                var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.Split('.')[0], materialID, ext.Split('.')[0], FileToByte(file.FullName), sPos); //不要覆盖.hobj
+                                                var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.TrimStart('.'), materialID, ext.TrimStart('.'), FileToByte(file.FullName), sPos); //不要覆盖.hobj
                                                 AppLog.Debug("上传文件:" + file.Name + sPos);
                                             }
                                         }
                                         else
                                         {
                                             string ext = Path.GetExtension(file.Name); //获取文件类型
-                                            var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.Split('.')[0], materialID, ext.Split('.')[0], FileToByte(file.FullName), sPos); //不要覆盖.hobj
+                                            var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.TrimStart('.'), materialID, ext.TrimStart('.'), FileToByte(file.FullName), sPos); //不要覆盖.hobj
                                             AppLog.Debug("上传文件:" + file.Name + sPos);
                                         }
                                     }
@@ -1411,6 +1407,11 @@ namespace Sense.Algorithm.Silicon
                                 continue;
                             }
                             string targetPath = baseDirectory + id + "/";
+                            if (!File.Exists(targetPath + "product.xml"))
+                            {
+                                AppLog.Error("不存在文件:" + targetPath + "product.xml");
+                                continue;
+                            }
                             // The product is read again from disk and given the server's id, model
                             // and material id before it is pushed.
                             ProductInfo one = APSerializer.XmlDeserialize<ProductInfo>(targetPath + "product.xml");
@@ -1472,7 +1473,7 @@ namespace Sense.Algorithm.Silicon
                                 foreach (var file in posFiles)
                                 {
                                     string ext = Path.GetExtension(file.Name); //获取文件类型
-                                    var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.Split('.')[0], materialID, ext.Split('.')[0], FileToByte(file.FullName), sPos);
+                                    var r = PlatformSocketHandler.AddOrUpdateBlobConfig(PlatformSocketClient.Instance, file.Name, ext.TrimStart('.'), materialID, ext.TrimStart('.'), FileToByte(file.FullName), sPos);
                                     AppLog.Debug("上传文件:" + file.Name);
                                 }
 
@@ -1492,6 +1493,7 @@ namespace Sense.Algorithm.Silicon
             }
             catch (Exception eW)
             {
+                success = false;
                 AppLog.Error(eW.ToString());
             }
             return success;

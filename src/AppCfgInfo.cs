@@ -141,17 +141,15 @@ namespace Sense.Algorithm.Silicon
         private ProductInfo currProduct;
 
         /// <summary>
-        /// The getter never returns the cached field. It looks the product up again by
-        /// currproductID, so assigning a product here changes nothing that the getter returns.
+        /// Returns the product last assigned here, or the one looked up when currrentProductID was
+        /// set.
         /// </summary>
         [XmlIgnore]
         public ProductInfo CurrProduct
         {
             get
             {
-                // This is a linear search on every read. It returns null when currproductID
-                // matches no product.
-                return GetProduct(currproductID);
+                return currProduct;
             }
             set
             {

@@ -40,7 +40,7 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public static void Error(Object message, Exception exception)
         {
-            Silicon.LogHelper.WriteLogs("debug ; ", message.ToString());
+            Silicon.LogHelper.WriteLogs("Error ; ", message.ToString());
             Sense.Client.SDK.Logger.LogError(message.ToString());
         }
 

@@ -440,8 +440,8 @@ namespace Sense.Algorithm.Silicon
 
 
         /// <summary>
-        /// Blocks until the Python process exits. The handler is attached only after
-        /// BeginOutputReadLine, so early output lines can be lost.
+        /// Blocks until the Python process exits. Standard error is read and dropped so that the
+        /// child never blocks on a full pipe.
         /// </summary>
         public static bool RunPythonScript(string sArgName, string args = "", params string[] teps)
         {
@@ -453,7 +453,7 @@ namespace Sense.Algorithm.Silicon
             // application base.
             BLL.instance.p.StartInfo.WorkingDirectory = "config/";
 
-            string sArguments = path;
+            string sArguments = "\"" + path + "\"";
             foreach (string tmp in teps)
             {
                 sArguments += " " + tmp;
@@ -467,12 +467,14 @@ namespace Sense.Algorithm.Silicon
             BLL.instance.p.StartInfo.RedirectStandardError = true;
             BLL.instance.p.StartInfo.CreateNoWindow = true;
             bool bRes = BLL.instance.p.Start();
-            BLL.instance.p.BeginOutputReadLine();
             BLL.instance.p.OutputDataReceived += p_OutputDataReceived;
+            BLL.instance.p.BeginOutputReadLine();
+            BLL.instance.p.BeginErrorReadLine();
 
             BLL.instance._isPython = bRes;
 
             BLL.instance.p.WaitForExit();
+            BLL.instance.p.Dispose();
 
             return bRes;
         }

@@ -48,9 +48,8 @@ namespace Sense.Algorithm.Silicon
         }
 
         /// <summary>
-        /// Text after '#' is dropped so a value may carry an inline comment. A missing key yields
-        /// the "(0,0)" default, which fails to parse and returns false. The passed value survives
-        /// only when the stored value is empty.
+        /// Text after '#' is dropped so a value may carry an inline comment. A missing, empty or
+        /// unparsable value gives the passed value.
         /// </summary>
         public bool GetBool(string section, string key, bool value)
         {
@@ -62,13 +61,13 @@ namespace Sense.Algorithm.Silicon
             {
                 string strValue = temp.ToString();
                 string[] strarys = strValue.Split('#');
-                bool.TryParse(strarys[0], out bValue);
+                if (!bool.TryParse(strarys[0], out bValue)) bValue = value;
             }
             return bValue;
         }
 
         /// <summary>
-        /// Same rules as GetBool: "1.5#gain" gives 1.5, a missing key gives 0, and an empty value
+        /// Same rules as GetBool: "1.5#gain" gives 1.5, and a missing, empty or unparsable value
         /// gives the passed default.
         /// </summary>
         public double GetDouble(string section, string key, double value)
@@ -80,7 +79,7 @@ namespace Sense.Algorithm.Silicon
             {
                 string strValue = temp.ToString();
                 string[] strarys = strValue.Split('#');
-                double.TryParse(strarys[0], out feedback);
+                if (!double.TryParse(strarys[0], out feedback)) feedback = value;
             }
             return feedback;
         }
@@ -114,9 +113,9 @@ namespace Sense.Algorithm.Silicon
                         IntArray = new int[szSubArray.Length];
                         for (int i = 0; i < szSubArray.Length; i++)
                         {
-                            IntArray[i] = Int32.Parse(szSubArray[i]);
-                            // A zero element makes the call return false, but the array is still
-                            // filled.
+                            Int32.TryParse(szSubArray[i], out IntArray[i]);
+                            // A zero element, or one that fails to parse (read as 0), makes the call
+                            // return false, but the array is still filled.
                             if (IntArray[i] == 0)
                             {
                                 L = false;
@@ -127,6 +126,10 @@ namespace Sense.Algorithm.Silicon
                     {
                         L = false;
                     }
+                }
+                else
+                {
+                    L = false;
                 }
             }
             return L;

@@ -49,13 +49,13 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public static T ReadSettings<T>(string path)
         {
-            StreamReader sr = new StreamReader(path, Encoding.Default);
+            StreamReader sr = new StreamReader(path, Encoding.UTF8);
             String line;
             string strxml = "";
-            // Lines are joined without separators, so line breaks inside text content are lost.
+            // Lines are joined with "\n", which is how the XML reader sees any line break.
             while ((line = sr.ReadLine()) != null)
             {
-                strxml = strxml + line;
+                strxml = strxml + line + "\n";
             }
             sr.Close();
             return DeseriaLizeObj<T>(strxml);

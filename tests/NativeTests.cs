@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Sense.Algorithm.Silicon;
 using Xunit;
 
@@ -39,6 +40,7 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.True(ini.WriteIniString("Camera", "Origin", "(12,-3,7)"));
             Assert.True(ini.WriteIniString("Camera", "Empty", ""));
             Assert.True(ini.WriteIniString("Camera", "Corner", "(0,4)"));
+            Assert.True(ini.WriteIniString("Camera", "Bare", "5"));
 
             var sb = new StringBuilder(100);
             Assert.True(ini.GetIniString("Camera", "Name", "", sb, 100));
@@ -50,8 +52,10 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.Equal(new[] { 12, -3, 7 }, xyz);
 
             Assert.Equal(7, ini.GetDouble("Camera", "Empty", 7));     // empty value: the passed default
-            Assert.Equal(0, ini.GetDouble("Camera", "Missing", 7));   // missing key: "(0,0)", which fails to parse
+            Assert.Equal(7, ini.GetDouble("Camera", "Missing", 7));   // missing key: the passed default too
+            Assert.True(ini.GetBool("Camera", "Missing", true));
             Assert.False(ini.GetIntArray("Camera", "Missing", out _));
+            Assert.False(ini.GetIntArray("Camera", "Bare", out _));   // no brackets
             Assert.False(ini.GetIntArray("Camera", "Corner", out _)); // a zero element fails
             Assert.False(new IniFileHelper("no/such/dir.ini").WriteIniString("Camera", "x", "1"));
         }
@@ -76,6 +80,9 @@ namespace Sense.Algorithm.Silicon.Tests
             string log = Log(() => ran = BLL.RunPythonScript("echo.py", "b", "a"), _ => true);
             Assert.True(ran);
             Assert.Contains("args: a b in config", log);
+
+            File.WriteAllText("noisy.py", "import sys\nsys.stderr.write('x' * 200000)\n"); // more than a pipe holds
+            Assert.True(Task.Run(() => BLL.RunPythonScript("noisy.py")).Wait(10000), "python did not end");
         }
 
         [Fact]

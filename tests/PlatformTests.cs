@@ -46,6 +46,7 @@ namespace Sense.Algorithm.Silicon.Tests
 
         static void Clean()
         {
+            Sense.Socket.AOIClient.PlatformSocketHandler.Tags.Clear();
             foreach (var d in new[] { Blobs, LoadDataDir, Path.Combine(TestEnv.Dir, "AlgorithmConfig") })
                 if (Directory.Exists(d)) Directory.Delete(d, true);
         }
@@ -58,6 +59,13 @@ namespace Sense.Algorithm.Silicon.Tests
         {
             Directory.CreateDirectory(Path.Combine(Blobs, material, station));
             File.WriteAllBytes(Blob(material, station, name), bytes);
+        }
+
+        /// <summary>Puts a material first in the store's material list.</summary>
+        static void AddMaterial(string xml)
+        {
+            string f = Path.Combine(TestEnv.Dir, "platform_store.xml");
+            File.WriteAllText(f, File.ReadAllText(f).Replace("<Materials>", "<Materials>" + xml));
         }
 
         static void Write(string relPath, string text)
@@ -81,9 +89,11 @@ namespace Sense.Algorithm.Silicon.Tests
         public void OnlineReadTakesProductsAndValuesFromThePlatform()
         {
             Setup(products: true);
+            AddMaterial(@"<Material Id=""M-C"" Name=""Wafer C""/>"); // no AiId: skipped
+            PutBlob("M-C", "", "product.xml", Encoding.UTF8.GetBytes(TestEnv.Product("C", TestEnv.Dark)));
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, offline: false), msg);
             AppCfgInfo cfg = AppCfg.Cfg;
-            Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "1", "product.xml")));
+            Assert.Contains("<name>A</name>", File.ReadAllText(Path.Combine(TestEnv.Dir, "1", "product.xml")));
             Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "2", "product.xml")));
             Assert.Equal((1, 3, "E", 12.5), (cfg.currrentProductID, cfg.procThreadCount, cfg.SaveDisk, cfg.CenterX));
             Assert.Equal(2, cfg.products.Count);
@@ -171,9 +181,12 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.Equal("new", File.ReadAllText(Blob("M-A", "Pos1", "c.trt")));
             Assert.True(File.Exists(Blob("M-A", "Pos1", "b.hobj")));
             Assert.False(File.Exists(Blob("M-A", "Pos1", "a.shm")));
+            var tags = Sense.Socket.AOIClient.PlatformSocketHandler.Tags;
+            Assert.Equal(("trt/trt", "hobj/hobj"), (tags["M-A/Pos1/c.trt"], tags["M-A/Pos1/b.hobj"]));
             Assert.DoesNotContain("xmlName", File.ReadAllText(Blob("M-B", "", "product.xml")));
             Assert.True(AppCfg.Instance.SaveCfg(commit: true, commitAll: true));
             Assert.Equal("kept", File.ReadAllText(Blob("M-A", "Pos1", "a.shm")));
+            Assert.Equal("shm/shm", tags["M-A/Pos1/a.shm"]);
 
             Directory.Delete(Path.Combine(TestEnv.Dir, "1"), true);
             Assert.True(AppCfg.Instance.ReadCfg(out msg, offline: false), msg);
@@ -186,9 +199,11 @@ namespace Sense.Algorithm.Silicon.Tests
             Setup(true, false, TestEnv.Product("A", TestEnv.Dark), TestEnv.Product("B", TestEnv.Dark));
             Write("1/Pos1/x.tif", "region");
             Write("2/y.hobj", "model"); // a product without Pos folders: its files move into Pos1
+            AddMaterial(@"<Material Id=""M-C"" Name=""Wafer C""><Param Name=""AiId"" Value=""3""/></Material>"); // no local folder: skipped
             Assert.True(AppCfg.Instance.ReadCfg(out string msg, offline: true));
             Assert.True(AppCfg.Instance.CommitAll());
             Assert.Equal("region", File.ReadAllText(Blob("M-A", "Pos1", "x.tif")));
+            Assert.Equal("tif/tif", Sense.Socket.AOIClient.PlatformSocketHandler.Tags["M-A/Pos1/x.tif"]);
             Assert.Equal("model", File.ReadAllText(Blob("M-B", "Pos1", "y.hobj")));
             Assert.True(File.Exists(Path.Combine(TestEnv.Dir, "2", "Pos1", "y.hobj")));
 

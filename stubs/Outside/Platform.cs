@@ -135,7 +135,13 @@ namespace Sense.Socket.AOIClient
         public static ResponseData<BlobConfigurationBuf> GetBlobConfigByName(PlatformSocketClient c, string materialId, string fileName, string station) => Ask(c, s => s.GetBlob(materialId, station, fileName));
         public static ResponseData<NgTemplateBuf> GetNgTemplateByMaterialId(PlatformSocketClient c, string materialId, bool flag) => Ask(c, s => s.TemplatesOf(materialId));
         public static ResponseData<NgTemplateItemBuf> GetNgTemplateByTemplateId(PlatformSocketClient c, string templateId, bool flag) => Ask(c, s => s.TemplateItems(templateId));
-        /// <summary>Adds or replaces the file (materialId, station, fileName); type and category are tags the store does not keep.</summary>
-        public static ResponseData<BlobConfigurationBuf> AddOrUpdateBlobConfig(PlatformSocketClient c, string fileName, string fileType, string materialId, string category, byte[] content, string station) => Ask(c, s => s.PutBlob(materialId, station, fileName, content));
+        /// <summary>The type and category each file was last sent with, as "type/category" by "materialId/station/fileName".</summary>
+        public static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> Tags = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
+        /// <summary>Adds or replaces the file (materialId, station, fileName) and notes its type and category in Tags.</summary>
+        public static ResponseData<BlobConfigurationBuf> AddOrUpdateBlobConfig(PlatformSocketClient c, string fileName, string fileType, string materialId, string category, byte[] content, string station)
+        {
+            Tags[materialId + "/" + station + "/" + fileName] = fileType + "/" + category;
+            return Ask(c, s => s.PutBlob(materialId, station, fileName, content));
+        }
     }
 }
