@@ -879,7 +879,7 @@ namespace Sense.Algorithm.Silicon
         /// <summary>
         /// Dynamic check: local-contrast (VarThreshold) or mean-offset thresholding, followed by
         /// the same count, area/feature, share and sum checks as the static path, but with no
-        /// reversed variants. Returns the untouched `rst`.
+        /// reversed variants. Returns true when the check ran without an error.
         /// </summary>
         public bool FindRelBlobDefect(DefectRelInfo defect, HImage image, out DefectData defectData)
         {
@@ -985,7 +985,7 @@ namespace Sense.Algorithm.Silicon
                 }
                 int defectNum = 0;
                 // Count check. It counts blobs with area at least num2area and fires when the
-                // count exceeds num2. The count is not kept for the result loop.
+                // count exceeds num2. Those blobs are then what the result loop reports.
                 if (defect.num2 > 0)
                 {
                     var temRegion = defectRegion.SelectShape("area", "and", defect.num2area, 9999999);
@@ -999,7 +999,7 @@ namespace Sense.Algorithm.Silicon
                     temRegion = null;
                 }
 
-                var connectRegion = new HRegion();
+                var connectRegion = defectData.Found ? defectRegion.SelectShape("area", "and", defect.num2area, 9999999) : new HRegion();
                 var  valueArr = new HTuple();
                 // Area check. Blobs of at least areafun are filtered by shape features, and the
                 // check fires if any remain. Unlike the static path there is no skeleton or angle
@@ -1107,8 +1107,12 @@ namespace Sense.Algorithm.Silicon
                                     valueArr = valueArr.TupleConcat(i);
                                     temp = true;
                                 }
+                                singleReg.Dispose();
                             }
-                            connectRegion = connectRegion.SelectObj(valueArr).Connection();
+                            var anyRegion = connectRegion.SelectObj(valueArr);
+                            connectRegion.Dispose();
+                            connectRegion = anyRegion.Connection();
+                            anyRegion.Dispose();
                         }
                         else if (defect.Features.Condition == ConditionType.满足所有)
                         {
@@ -1243,8 +1247,7 @@ namespace Sense.Algorithm.Silicon
                 if (defectData.Found)
                 {
                     // defectNum and connectRegion come from the last check that ran. When only the
-                    // count check fired, defectNum holds the count of blobs of at least num2area,
-                    // while connectRegion is still the empty starting region.
+                    // count check fired, both are the blobs of at least num2area.
                     for (int i = 1; i <= defectNum; i++)
                     {
                         var result = new DefectResult();
@@ -1285,6 +1288,7 @@ namespace Sense.Algorithm.Silicon
                 defectRegion = null;
                 connectRegion.Dispose();
                 connectRegion = null;
+                rst = true;
             }
             catch (Exception ex)
             {
@@ -1456,7 +1460,10 @@ namespace Sense.Algorithm.Silicon
 
                         });
                 }
-
+                meanImg.Dispose();
+                region.Dispose();
+                reg.Dispose();
+                roiSelect.Dispose();
                 rst = true;
             }
             catch (Exception ex)
@@ -1516,8 +1523,8 @@ namespace Sense.Algorithm.Silicon
         }
         /// <summary>
         /// Scratch check using Steger line detection on imgReduce. defectData.DefectCount is the
-        /// number of lines kept. Returns the untouched `rst`, and does nothing when defect.enabled
-        /// is false.
+        /// number of lines kept. Returns true when the check ran without an error, and does nothing
+        /// when defect.enabled is false.
         /// </summary>
         public bool FindScratchesDefect(ScratchesInfo defect, HRegion regionTrans, HImage imgReduce, out DefectData defectData)
         {
@@ -1589,7 +1596,7 @@ namespace Sense.Algorithm.Silicon
                             HRegion singleReg = new HRegion();
                             for (int i = 1; i <= num; i++)
                             {
-                                
+                                singleReg.Dispose();
                                 singleReg = reg.SelectObj(i);
                                 double row1, col1, len1, len2, phi;
                                 singleReg.SmallestRectangle2(out row1, out col1, out phi, out len1, out len2);
@@ -1687,6 +1694,7 @@ namespace Sense.Algorithm.Silicon
                     reg = null;
                 }
                 defectData.ProcTime = time.GetTime();
+                rst = true;
             }
             catch (Exception ex)
             {
@@ -1737,7 +1745,9 @@ namespace Sense.Algorithm.Silicon
                     if (defect.erovalue > 0)
                     {
                         // Opening with radius erovalue+0.5 removes spots thinner than the disc.
-                        region = region.OpeningCircle(defect.erovalue + 0.5);
+                        var opening = region.OpeningCircle(defect.erovalue + 0.5);
+                        region.Dispose();
+                        region = opening;
                     }
                     HRegion connectRegion = region.Connection();
                     HRegion selecttion = connectRegion.SelectShape("area", "and", defect.area, double.MaxValue);
@@ -1776,6 +1786,8 @@ namespace Sense.Algorithm.Silicon
                     equHis = null;
                     equHis2.Dispose();
                     equHis2 = null;
+                    region.Dispose();
+                    region = null;
                     connectRegion.Dispose();
                     connectRegion = null;
                     selecttion.Dispose();

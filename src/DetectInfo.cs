@@ -302,9 +302,9 @@ namespace Sense.Algorithm.Silicon
                 int comma = text.IndexOf(",");
                 if (colon != -1 && comma != -1)
                 {
-                    // Only enabled, channel, defect ID, name and template number are restored.
-                    // whRatio and minlength, and every field not in the summary, take their
-                    // defaults on the new instance.
+                    // Only enabled, channel, defect ID, name and template number are read back.
+                    // Every other field keeps the value of the entry being edited, when the grid
+                    // supplies it, and its default otherwise.
                     string[] v = new string[5];
                     for (int k = 0; k < v.Length; k++)
                     {
@@ -318,7 +318,7 @@ namespace Sense.Algorithm.Silicon
                         // the first five of the seven fields written by ConvertTo are read back.
                         v[k] = text.Substring(colon + 1, comma - colon - 1);
                     }
-                    ScratchesInfo p = new ScratchesInfo();
+                    ScratchesInfo p = context?.PropertyDescriptor?.GetValue(context.Instance) is ScratchesInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new ScratchesInfo();
                     // bool.Parse and int.Parse throw FormatException on edited text such as
                     // "启用:yes" or "图片通道:1.5". The error reaches the property grid instead of being
                     // caught here.

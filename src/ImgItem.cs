@@ -333,14 +333,16 @@ namespace Sense.Algorithm.Silicon
                         {
                             if ((result.Imgs[i] != null))
                             {
-                                smallInfo.Imgs.Add((result.Imgs[i]).ReduceDomain(RoiRegion).CropDomain());
-
+                                HImage reduced = (result.Imgs[i]).ReduceDomain(RoiRegion);
+                                smallInfo.Imgs.Add(reduced.CropDomain());
+                                reduced.Dispose();
                             }
                             else
                             {
                                 smallInfo.Imgs.Add(null);
                             }
                         }
+                        RoiRegion.Dispose();
                     }
                     _smallList.Add(smallInfo);
 
@@ -447,6 +449,8 @@ namespace Sense.Algorithm.Silicon
                                         // and a candidate takes at most one cell per scan.
                                         if (fnCompareByAngleOK(allPointCenter, p2, 180, angleError))
                                         {
+                                            // 该位置已有小图时保留原小图，本小图留在sortValues中由后面的分组处理
+                                            if (array[p1.X - 1, p1.Y] != null) continue;
                                             removeIndexs.Add(i); //本次循环的(allPoint(0))应从SortValues()中删除
 
                                             array[p1.X - 1, p1.Y] = sortValue; //另外一个小图该放的位置
@@ -464,6 +468,7 @@ namespace Sense.Algorithm.Silicon
                                         else if (fnCompareByAngleOK(allPointCenter, p2, 225, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X - 1, p1.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X - 1, p1.Y + 1] = sortValue;
@@ -479,6 +484,7 @@ namespace Sense.Algorithm.Silicon
                                         else if (fnCompareByAngleOK(allPointCenter, p2, 135, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X - 1, p1.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X - 1, p1.Y - 1] = sortValue;
@@ -500,6 +506,7 @@ namespace Sense.Algorithm.Silicon
                                         if (fnCompareByAngleOK(allPointCenter, p2, 315, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X + 1, p1.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X + 1, p1.Y + 1] = sortValue;
@@ -515,6 +522,7 @@ namespace Sense.Algorithm.Silicon
                                         else if (fnCompareByAngleOK(allPointCenter, p2, 0, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X + 1, p1.Y] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X + 1, p1.Y] = sortValue;
@@ -529,6 +537,7 @@ namespace Sense.Algorithm.Silicon
                                         else if (fnCompareByAngleOK(allPointCenter, p2, 45, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X + 1, p1.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X + 1, p1.Y - 1] = sortValue;
@@ -551,6 +560,7 @@ namespace Sense.Algorithm.Silicon
                                         if (fnCompareByAngleOK(allPointCenter, p2, 90, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X, p1.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X, p1.Y - 1] = sortValue;
@@ -564,6 +574,7 @@ namespace Sense.Algorithm.Silicon
                                         else if (fnCompareByAngleOK(allPointCenter, p2, 270, angleError))
                                         {
                                             //同上
+                                            if (array[p1.X, p1.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
                                             array[p1.X, p1.Y + 1] = sortValue;
@@ -699,9 +710,9 @@ namespace Sense.Algorithm.Silicon
             {
                 DTemp = DTemp + 360;
             }
-            // A plain difference: with base 0 and tolerance 30, only 0–30° passes, and 350° does
-            // not.
-            if (Math.Abs(DTemp - sBaseAngle) < sAngleTorlerance)
+            // The difference wraps at 360: with base 0 and tolerance 30, both 0–30° and 330–360°
+            // pass.
+            if (Math.Abs(DTemp - sBaseAngle) < sAngleTorlerance || 360 - Math.Abs(DTemp - sBaseAngle) < sAngleTorlerance)
             {
                 functionReturnValue = true;
             }

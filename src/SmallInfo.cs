@@ -324,6 +324,9 @@ namespace Sense.Algorithm.Silicon
             MatchRows?.Dispose();
             MatchColumns?.Dispose();
             MatchAngle?.Dispose();
+            // The match contours and the eroded regions are owned here as well.
+            hMatchContours?.ForEach(c => c?.Dispose());
+            RegionTransEro?.ForEach(l => l?.ForEach(r => r?.Dispose()));
         }
         /// <summary>
         /// 根据缺陷等级排序，最小级缺陷的第一个作为最终缺陷类型和等级
@@ -398,10 +401,6 @@ namespace Sense.Algorithm.Silicon
                     // 3], and GetDefectByLevel(1) supplies the ID.
                     nIDs.Sort();
                     curDefectID = CurrProduct.GetDefectByLevel(nIDs[0]).ID;
-                    // From here on, DefectLst holds the distinct NG levels in ascending order, not
-                    // the original defect IDs. The next call to SortNGLevel reads these values as
-                    // IDs.
-                    DefectLst = nIDs;
                 }
                 else
                 {
@@ -473,7 +472,8 @@ namespace Sense.Algorithm.Silicon
         {
             // Orders by LevelID, ascending. A lower level sorts first, so after List.Sort the
             // entry with the smallest LevelID sits at index 0. The other fields play no part in
-            // the order.
+            // the order, and equal levels compare as equal.
+            if (this.LevelID == other.LevelID) return 0;
             if (this.LevelID > other.LevelID)
             {
                 return 1;
@@ -1263,6 +1263,14 @@ namespace Sense.Algorithm.Silicon
                     {
                         item?.Dispose();
                     }
+                }
+            }
+            // The field images of each position are released too.
+            if (FieleImages != null)
+            {
+                foreach (var imgs in FieleImages.Values)
+                {
+                    imgs?.ForEach(img => img?.Dispose());
                 }
             }
 

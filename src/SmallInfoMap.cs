@@ -215,6 +215,15 @@ namespace Sense.Algorithm.Silicon
                 }
                 SpaceImgs.Clear();
             }
+            // The channel images, the gray image and the chip model and contours loaded from the
+            // position folder are owned by the map as well.
+            Imgs?.ForEach(img => img?.Dispose());
+            Imgs?.Clear();
+            ImgEmp?.Dispose();
+            ImgEmp = null;
+            ChipModel?.Dispose();
+            ChipModel = null;
+            ModelContours?.ForEach(c => c?.Dispose());
 
             if (SmallInfos != null && SmallInfos.Count > 0)
             {

@@ -62,6 +62,14 @@ namespace Sense.Algorithm.Silicon.Tests
         }
 
         [Fact]
+        public void DynamicCountCheckReportsEachCountedBlob()
+        {
+            DefectRelInfo rel = new DefectRelInfo { enabled = true, defectID = 2, matrixwidth = 35, matrixheight = 35, threfun = 30, num2 = 1, num2area = 10 };
+            tool.FindRelBlobDefect(rel, Image((10, 10, 25, 20), (60, 60, 25, 20)), out DefectData found);
+            Assert.Equal(("动态个数", 2, 625), (found.funtype, found.defectResults.Count, found.defectResults[1].Area));
+        }
+
+        [Fact]
         public void FeatureFilterKeepsABlobThatPassesAnyFeatureButAllNeedsEvery()
         {
             // a square's circularity is about 0.64, below the 0.9 asked for; every other feature passes

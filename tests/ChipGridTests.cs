@@ -55,6 +55,11 @@ namespace Sense.Algorithm.Silicon.Tests
                 row.SmallInfos[0].Imgs[0].GetImageSize(out int cw, out int ch);
                 Assert.Equal((41, 31), (cw, ch));
             }
+
+            // a right neighbour 3 px lower (358°) joins the row; a second match in the left cell is kept as a row of its own
+            var four = new[] { 200.0, 300, 100, 95 };
+            ImgProcUtil.SortMatchPlus(product, Tuple(new[] { 100.0, 103, 100, 100 }), Tuple(four), Tuple(four.Select(c => 0.0)), Tuple(four.Select(c => 0.0)), ref result, regions);
+            Assert.Equal(new[] { new[] { 100.0, 200, 300 }, new[] { 95.0 } }, result.SmallsByRow.OrderBy(r => r.Key).Select(r => r.Value.SmallInfos.Select(s => s.Column).ToArray()));
         }
 
         [Fact]
@@ -94,6 +99,7 @@ namespace Sense.Algorithm.Silicon.Tests
             s.SortNGLevel();
             Assert.Equal(2, s.defectID);
             Assert.Equal(new[] { 1, 2 }, s.NLevels);
+            Assert.Equal(new[] { 1, 9, 2 }, s.DefectLst);
 
             s = new SmallInfo();
             s.SortDefectLevel();
@@ -102,6 +108,11 @@ namespace Sense.Algorithm.Silicon.Tests
             s.AllDefectLevel.Add(new DefectLevelInfo(2, 2, 3, 1, "3", 0));
             s.SortDefectLevel();
             Assert.Equal((2, 3, 2), (s.defectID, s.DLInfo.LevelID, s.DLInfo.ID));
+            // of two entries at the lowest level the first one decides
+            s.AllDefectLevel.Add(new DefectLevelInfo(3, 1, 3, 0, "3", 0));
+            s.AllDefectLevel.Add(new DefectLevelInfo(4, 1, 7, 0, "7", 0));
+            s.SortDefectLevel();
+            Assert.Equal((2, 2), (s.defectID, s.DLInfo.ID));
         }
     }
 }

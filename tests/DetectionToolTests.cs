@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using HalconDotNet;
 using Sense.Algorithm.Silicon;
@@ -52,6 +53,27 @@ namespace Sense.Algorithm.Silicon.Tests
                 tool.FindScratchesDefect(info, chip, Image(100).ReduceDomain(chip), out d);
                 Assert.False(d.Found, $"clean, contour {contour}: {d.DefectCount}");
             }
+        }
+
+        // the property grid's context while it edits the scratch entry of a check group
+        sealed class Grid(object group) : ITypeDescriptorContext
+        {
+            public object Instance => group;
+            public PropertyDescriptor PropertyDescriptor => TypeDescriptor.GetProperties(group)["ScratchesDefect"];
+            public IContainer Container => null;
+            public void OnComponentChanged() { }
+            public bool OnComponentChanging() => true;
+            public object GetService(Type t) => null;
+        }
+
+        [Fact]
+        public void ScratchesSummaryEditKeepsTheSettingsItDoesNotShow()
+        {
+            var group = Load("<ScratchesDefect><low>2</low><whRatio>8</whRatio></ScratchesDefect>");
+            var converter = TypeDescriptor.GetConverter(group.ScratchesDefect);
+            var text = converter.ConvertToString(group.ScratchesDefect).Replace("缺陷类型:0", "缺陷类型:3");
+            var edited = (ScratchesInfo)converter.ConvertFrom(new Grid(group), null, text);
+            Assert.Equal((3, 2.0, 8.0), (edited.defectID, edited.low, edited.whRatio));
         }
 
         [Fact]
