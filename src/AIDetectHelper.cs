@@ -41,10 +41,9 @@ namespace Sense.Algorithm.Silicon
             try
             {
                 byte[] modelPath = System.Text.Encoding.Default.GetBytes(model_path);
-                // The length passed is the character count of the string, not the byte count of
-                // modelPath, so the two differ when the path contains multi-byte characters. GPU
-                // index is always 0.
-                _model = Init_detect(modelPath, model_path.Length, 0, confThreshold, iouThreshold, ImageWidth, ImageHeight);
+                // The length passed is the byte count of modelPath, which is longer than the
+                // string when the path contains multi-byte characters. GPU index is always 0.
+                _model = Init_detect(modelPath, modelPath.Length, 0, confThreshold, iouThreshold, ImageWidth, ImageHeight);
                 // A zero handle means the native side failed to load the model, so the ready flag
                 // stays false.
                 if (_model == IntPtr.Zero)
@@ -67,9 +66,11 @@ namespace Sense.Algorithm.Silicon
         {
             try
             {
-                // Release is called even when _model is zero or was already released, since
-                // nothing here checks the handle.
-                Release_detect(_model);
+                // Only a live handle is released, and it is cleared at once, so a second Dispose
+                // or one after a failed Init does not reach the native side.
+                if (_model != IntPtr.Zero)
+                    Release_detect(_model);
+                _model = IntPtr.Zero;
                 _isAIInitCompleted = false;
             }catch (Exception ex)
             {

@@ -214,28 +214,31 @@ namespace Sense.Algorithm.Silicon
                                     // Wafers that timed out have their images disposed and their
                                     // entry dropped without processing, so they never reach the
                                     // workers.
-                                    CmdResults[id] = null;
-                                    CmdResults.Remove(id);
+                                    lock (CreateWaferPie.locker1)
+                                    {
+                                        CmdResults[id] = null;
+                                        CmdResults.Remove(id);
+                                    }
                                     continue;
                                 }
                             }
 
-                            int bigIndex = CmdResults[id].result.BigIndex;
-                            int pos = (int)CmdResults[id].result.Pos;
-                            // The dictionary indexer throws KeyNotFoundException if Init loaded no
-                            // entry for this position; the catch at the end of the thread then
-                            // ends the whole loop.
-                            if (paramFile.ParticleRegions[pos] != null)
+                            try
                             {
+                                int bigIndex = CmdResults[id].result.BigIndex;
+                                int pos = (int)CmdResults[id].result.Pos;
+                                // The dictionary indexer throws KeyNotFoundException if Init loaded no
+                                // entry for this position; the catch below then logs it and goes on
+                                // with the next id.
+                                if (paramFile.ParticleRegions[pos] != null)
+                                {
 
-                                // Each image gets its own clone so that workers can dispose it
-                                // without touching the shared template region.
-                                CmdResults[id].result.ParticleRegion = paramFile.ParticleRegions[pos].Clone();
-                            }
+                                    // Each image gets its own clone so that workers can dispose it
+                                    // without touching the shared template region.
+                                    CmdResults[id].result.ParticleRegion = paramFile.ParticleRegions[pos].Clone();
+                                }
 
-                            if (CmdResults[id].result.ProcDone == false)
-                            {
-                                try
+                                if (CmdResults[id].result.ProcDone == false)
                                 {
                                     CmdResults[id].result.ProcCount = 0;
                                     CmdResults[id].result.tk.Reset();
@@ -385,11 +388,11 @@ namespace Sense.Algorithm.Silicon
                                         this.ProcTheads[index].AddResult(CmdResults[id].result.SegResults[j]);
                                     }
                                 }
-                                catch (Exception e2)
-                                {
-                                    AppLog.Error("CmdIndex:" + id + "," + e2.ToString());
+                            }
+                            catch (Exception e2)
+                            {
+                                AppLog.Error("CmdIndex:" + id + "," + e2.ToString());
 
-                                }
                             }
 
                         }
@@ -409,7 +412,7 @@ namespace Sense.Algorithm.Silicon
 
         /// <summary>
         /// Writer thread. It drains txtItems one item every 100 ms or so, and retries each item
-        /// until TryWrite succeeds.
+        /// every 100 ms until TryWrite succeeds or the thread is stopped.
         /// </summary>
         private void WriteRun()
         {
@@ -434,8 +437,8 @@ namespace Sense.Algorithm.Silicon
                     string fileName = item.bigIndex + ".txt";
                     int writeCount = 0;
                     // There is no upper bound on retries: an item that always fails blocks every
-                    // later item and also keeps the thread from ever seeing stopFlag.
-                    while (true)
+                    // later item until stopFlag is set, and is then dropped.
+                    while (!stopFlag)
                     {
                         if (TryWrite(item.Path, fileName, item.Data))
                         {
@@ -444,6 +447,7 @@ namespace Sense.Algorithm.Silicon
                         else
                         {
                             writeCount++;
+                            Thread.Sleep(100);
                         }
                     }
                     if (writeCount > 1)
@@ -465,17 +469,16 @@ namespace Sense.Algorithm.Silicon
             bool flag = false;
             try
             {
-                // For the local disk the path is just the letter concatenated with path, so path
-                // must begin with ':' or '/' etc.; callers pass "/npy_path/...", which gives
-                // "D/npy_path/...", a relative path.
+                // For the local disk the path is the drive letter, ':' and path; callers pass
+                // "/npy_path/...", which gives "D:/npy_path/...".
                 if (AppCfg.Cfg.SaveDisk == "D" || AppCfg.Cfg.SaveDisk == "d")
                 {
-                    if (!System.IO.Directory.Exists(AppCfg.Cfg.SaveDisk + path))
+                    if (!System.IO.Directory.Exists(AppCfg.Cfg.SaveDisk + ":" + path))
                     {
-                        System.IO.Directory.CreateDirectory(AppCfg.Cfg.SaveDisk + path);
+                        System.IO.Directory.CreateDirectory(AppCfg.Cfg.SaveDisk + ":" + path);
                     }
-                    System.IO.File.WriteAllText(AppCfg.Cfg.SaveDisk + path + name, data);
-                    AppLog.Info("写txt成功:" + AppCfg.Cfg.SaveDisk + path + name);
+                    System.IO.File.WriteAllText(AppCfg.Cfg.SaveDisk + ":" + path + name, data);
+                    AppLog.Info("写txt成功:" + AppCfg.Cfg.SaveDisk + ":" + path + name);
                 }
                 else
                 {
@@ -1132,11 +1135,10 @@ namespace Sense.Algorithm.Silicon
         {
             HalconDotNet.HImage src = new HalconDotNet.HImage();
             src.GenEmptyObj();
+            GCHandle hSrc = default(GCHandle);
             try
             {
-                // If an exception is thrown before Free, the handle stays pinned; src is also
-                // never disposed.
-                GCHandle hSrc = GCHandle.Alloc(image_src, GCHandleType.Pinned);
+                hSrc = GCHandle.Alloc(image_src, GCHandleType.Pinned);
                 IntPtr unmanagedSrc = hSrc.AddrOfPinnedObject();
                 if (image_channel == 1)
                 {
@@ -1176,8 +1178,12 @@ namespace Sense.Algorithm.Silicon
             }
             catch (Exception e)
             {
+                // An exception before Free leaves the buffer pinned, so it is freed here.
+                if (hSrc.IsAllocated)
+                    hSrc.Free();
                 AppLog.Error("平场矫正出错：" + e.ToString());
             }
+            src.Dispose();
 
             return true;
         }
@@ -1232,9 +1238,10 @@ namespace Sense.Algorithm.Silicon
             {
                 HalconDotNet.HRegion reg = image_src.Threshold(AppCfg.Cfg.CurrProduct.GetPos(posIndex).CheckMaterialThreDown, AppCfg.Cfg.CurrProduct.GetPos(posIndex).CheckMaterialThreUp);
                 // width*height is integer arithmetic, and the area is divided by a value that is
-                // never checked for zero. On the true path reg is returned without being disposed.
+                // never checked for zero.
                 if ((reg.Area[0].D / (width * height)) > AppCfg.Cfg.CurrProduct.GetPos(posIndex).CheckMaterialRate)
                 {
+                    reg.Dispose();
                     return true;
                 }
 
@@ -1399,6 +1406,17 @@ namespace Sense.Algorithm.Silicon
                     // This copies width*height bytes, assuming the result image is still unpadded
                     // and the same size as the input; a larger size in the field would be cut off.
                     Marshal.Copy(pointer, image_field, 0, width * height * image_channel);
+                }
+                else
+                {
+                    // The colour result goes back packed as B, G, R, the layout the input came in.
+                    himage.GetImagePointer3(out IntPtr red, out IntPtr green, out IntPtr blue, out string type, out int wid, out int hei);
+                    OpenCvSharp.Mat imgBgr = new OpenCvSharp.Mat();
+                    OpenCvSharp.Cv2.Merge(new[] { OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, blue),
+                        OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, green),
+                        OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, red) }, imgBgr);
+                    Marshal.Copy(imgBgr.Data, image_field, 0, width * height * image_channel);
+                    imgBgr.Dispose();
                 }
 
                 himage.Dispose();
@@ -1596,7 +1614,10 @@ namespace Sense.Algorithm.Silicon
 
                         CmdResults[cmdIndex].InspectDoneEvent(bigIndex, CmdResults[cmdIndex].result);
                         AppLog.Info("大图：" + CmdResults[cmdIndex].result.CmdIndex + "，界面显示结果传输完成,未释放");
-                        CmdResults.Remove(cmdIndex);
+                        lock (CreateWaferPie.locker1)
+                        {
+                            CmdResults.Remove(cmdIndex);
+                        }
                     }
 
                     else
@@ -1629,8 +1650,8 @@ namespace Sense.Algorithm.Silicon
                             }
                             AppLog.Info("大图：" + CmdResults[cmdIndex].result.CmdIndex + "，结果传输完成,已释放");
                             //发送成功后 释放result 和cmd
-                            result.Dispose();
-                            result = null;
+                            CmdResults[cmdIndex].result.Dispose();
+                            CmdResults[cmdIndex].result = null;
                             CmdResults[cmdIndex] = null;
                             CmdResults.Remove(cmdIndex);
                             AppLog.Info("CmdResults 剩余数量：" + CmdResults.Count);
@@ -1975,11 +1996,10 @@ namespace Sense.Algorithm.Silicon
                                     for (int i = 0; i < CmdResults[cmdIndex].result.Imgs.Count; i++)
                                     {
                                         HalconDotNet.HRegion orgRegion = CmdResults[cmdIndex].result.Imgs[i].GetDomain();
-                                        // resultReigion is replaced on every pass, so from the
-                                        // second channel on it holds the previous difference
-                                        // rather than the merged region.
-                                        resultReigion = orgRegion.Difference(resultReigion);
-                                        HalconDotNet.HImage saveImg = CmdResults[cmdIndex].result.Imgs[i].ReduceDomain(resultReigion);
+                                        // Each channel takes its own difference, so resultReigion
+                                        // keeps the merged region for every pass.
+                                        HalconDotNet.HRegion saveRegion = orgRegion.Difference(resultReigion);
+                                        HalconDotNet.HImage saveImg = CmdResults[cmdIndex].result.Imgs[i].ReduceDomain(saveRegion);
                                         string savepath = $@"D:/SoftDatas/ReduceImages/" + CmdResults[cmdIndex].result.WaferTitle + "/";
                                         orgRegion.Dispose();
                                     }

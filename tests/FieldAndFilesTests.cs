@@ -54,6 +54,17 @@ namespace Sense.Algorithm.Silicon.Tests
                 Assert.True(RowMeanSpread(flat) < 3);
                 Assert.True(BLL.CWP.ApplyField(TestEnv.Image(slope), out HImage applied, 1, 0));
                 Assert.Equal(flat, Bytes(applied));
+
+                // a colour field corrects a packed BGR frame and gives it back packed the same way
+                var field = new HImage();
+                field.ReadImage("1/Pos1/field_1.tiff");
+                GCHandle pin = GCHandle.Alloc(Bytes(field), GCHandleType.Pinned);
+                field.GenImage3("byte", 640, 480, pin.AddrOfPinnedObject(), pin.AddrOfPinnedObject(), pin.AddrOfPinnedObject());
+                pin.Free();
+                field.WriteImage("tiff", 0, "1/Pos1/field_1.tiff");
+                Assert.True(BLL.CWP.Init(AppCfg.Cfg.CurrProduct));
+                Assert.True(BLL.CWP.ApplyField(bgr, 1, 0, 3, 640, 480, out byte[] flatBgr));
+                Assert.Equal(flat.SelectMany(v => new[] { v, v, v }), flatBgr);
             }
         }
 
@@ -96,6 +107,14 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.False(done.TryTake(out _, 1000));
             Assert.Empty(engine.Events);
             got.result.Dispose();
+
+            // without its own event the result comes through ImageProcDoneEvent, and the command's images are released
+            HImage image = TestEnv.Image(TestEnv.Frame(640, 480, 150));
+            ICmd cmd = Cmd(image, TestEnv.Image(TestEnv.Frame(640, 480, 150)));
+            cmd.InspectDoneEvent = null;
+            BLL.CWP.AddShmImg(cmd);
+            Assert.Equal(7, engine.Next().big);
+            TestEnv.WaitFor(() => !image.IsInitialized());
         }
 
         [Fact]
@@ -110,8 +129,8 @@ namespace Sense.Algorithm.Silicon.Tests
                 AppCfg.Cfg.SaveNoChip = true;
                 BLL.CWP.AddProcImages(3, 1, "F01_a", new List<byte[]> { frame });
                 ParticleResult p = Assert.Single(engine.Next().result.ParticleLst);
-                // J9: "D" + "/npy_path/..." is relative; the file is rewritten per strip until it holds every particle
-                string txt = "D/npy_path/pos_set/F01/1-3.txt";
+                // J9: "D" + ":" + "/npy_path/..."; the file is rewritten per strip until it holds every particle
+                string txt = "D:/npy_path/pos_set/F01/1-3.txt";
                 TestEnv.WaitFor(() => File.Exists(txt) && File.ReadAllLines(txt).Length == 2);
                 Assert.StartsWith($"{p.X},{p.Y},{p.Width},{p.Height},{p.Area},", File.ReadAllLines(txt)[1]);
                 // J10: the received frame as BMP
@@ -123,7 +142,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 BLL.CWP.AddProcImages(4, 1, "..", new List<byte[]> { frame });
                 engine.Next();
                 Thread.Sleep(1500);
-                Assert.False(File.Exists("D/npy_path/pos_set/../1-4.txt"));
+                Assert.False(File.Exists("D:/npy_path/pos_set/../1-4.txt"));
                 Assert.False(File.Exists("D:/SoftData/AOIReceiveImages/../4-1-4.bmp"));
 
                 // J14: the writer started by InitBLL saves queued images, jpg and bmp
@@ -137,6 +156,16 @@ namespace Sense.Algorithm.Silicon.Tests
                 Assert.True(Bytes(jpg).Zip(gradient, (a, b) => Math.Abs(a - b)).Average() < 2);
                 Assert.True(BaseSvr.IFW.GetHardDiskSpace("D") > 0);
                 Assert.Equal(0, BaseSvr.IFW.GetHardDiskSpace("Q"));
+
+                // a txt that cannot be written (a folder holds its name) is retried until the engine stops, then dropped
+                Directory.CreateDirectory("D:/npy_path/pos_set/F02/1-5.txt");
+                BLL.CWP.AddProcImages(5, 1, "F02", new List<byte[]> { frame });
+                engine.Next();
+                Thread.Sleep(500);
+                engine.Dispose();
+                Directory.Delete("D:/npy_path/pos_set/F02/1-5.txt");
+                Thread.Sleep(500);
+                Assert.False(File.Exists("D:/npy_path/pos_set/F02/1-5.txt"));
             }
             finally
             {

@@ -35,6 +35,12 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.Equal(2, second.big);
             Assert.Empty(second.result.DefectLst);
             Assert.Empty(engine.Events);
+
+            // a frame of a position added after Init is skipped, and the frames after it are still inspected
+            AppCfg.Cfg.CurrProduct.Positions.Add(new PositionInfo { id = 2, ChannelCount = 1, ShmWidth = 640, ShmHeight = 480, LightModelEnables = new List<bool> { true } });
+            BLL.CWP.AddProcImages(3, 2, "W01_a", new List<byte[]> { Blobs });
+            BLL.CWP.AddProcImages(4, 1, "W01_a", new List<byte[]> { Blobs });
+            Assert.Equal(4, engine.Next().big);
         }
 
         [Fact]

@@ -126,6 +126,12 @@ namespace Sense.Algorithm.Silicon.Tests
                 Assert.Equal(5000, engine.Next().result.AIDefectLst.candidates.candidates.Length);
             }
 
+            // a model path with multi-byte characters loads too
+            File.WriteAllText("1/模型.onnx", "model");
+            var ai = new AIDetectHelper();
+            Assert.True(ai.Init("1/模型.onnx", 0.3f, 0.5f, 640, 480));
+            ai.Dispose();
+
             TestEnv.Setup(product);
             using (var engine = new Engine())
             {
