@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Threading.Tasks;
 using Sense.Algorithm.Silicon;
 using Xunit;
 
@@ -82,7 +81,9 @@ namespace Sense.Algorithm.Silicon.Tests
             Assert.Contains("args: a b in config", log);
 
             File.WriteAllText("noisy.py", "import sys\nsys.stderr.write('x' * 200000)\n"); // more than a pipe holds
-            Assert.True(Task.Run(() => BLL.RunPythonScript("noisy.py")).Wait(10000), "python did not end");
+            var noisy = new System.Threading.Thread(() => BLL.RunPythonScript("noisy.py")) { IsBackground = true };
+            noisy.Start();
+            Assert.True(noisy.Join(10000), "python did not end");
         }
 
         [Fact]
