@@ -1129,10 +1129,11 @@ namespace Sense.Algorithm.Silicon
         /// Builds a flat-field image from a raw frame and writes it as field_1.tiff, the file Init
         /// loads for channel 1, under "&lt;id&gt;/PosN/" only if that folder already exists. The
         /// median_size and target_gray arguments are ignored in favour of the position's
-        /// configuration, and the method always returns true.
+        /// configuration. It returns false when an error was logged.
         /// </summary>
         public bool CalField(byte[] image_src, int posIndex, int image_channel, int width, int height, int target_width, int target_height, int median_size = 109, int target_gray = 0)
         {
+            bool ret = true;
             HalconDotNet.HImage src = new HalconDotNet.HImage();
             src.GenEmptyObj();
             GCHandle hSrc = default(GCHandle);
@@ -1182,10 +1183,11 @@ namespace Sense.Algorithm.Silicon
                 if (hSrc.IsAllocated)
                     hSrc.Free();
                 AppLog.Error("平场矫正出错：" + e.ToString());
+                ret = false;
             }
             src.Dispose();
 
-            return true;
+            return ret;
         }
         public bool CheckMaterial(byte[] image_src, int posIndex, int image_channel, int width, int height)
         {

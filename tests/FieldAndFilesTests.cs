@@ -41,6 +41,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 var fromColour = new HImage();
                 fromColour.ReadImage("1/Pos1/field_1.tiff");
                 Assert.True(BLL.CWP.CalField(slope, 1, 1, 640, 480, 640, 480));
+                Assert.False(BLL.CWP.CalField(slope, 2, 1, 640, 480, 640, 480)); // the product has no position 2
                 var field = new HImage();
                 field.ReadImage("1/Pos1/field_1.tiff");
                 Assert.Equal(Bytes(field), Bytes(fromColour));
