@@ -46,7 +46,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 var machine = new SocketClient();
                 try
                 {
-                    string log = NativeTests.Log(() =>
+                    string log = TestEnv.Log(() =>
                     {
                         Assert.True(machine.Connect("127.1", ((IPEndPoint)listener.LocalEndpoint).Port));
                         using var server = listener.AcceptTcpClient();

@@ -12,20 +12,6 @@ namespace Sense.Algorithm.Silicon.Tests
     {
         const string Share = @"\\127.0.0.1\E";
 
-        /// <summary>Runs act with the console captured; until(log) says when the awaited lines are in (10 s at most).</summary>
-        internal static string Log(Action act, Func<string, bool> until)
-        {
-            var log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                act();
-                TestEnv.WaitFor(() => until(log.ToString()));
-                return log.ToString();
-            }
-            finally { Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true }); }
-        }
-
         [Fact]
         public void IniFileHelperReadsBackWhatItWritesAndFallsBackByItsRules()
         {
@@ -76,7 +62,7 @@ namespace Sense.Algorithm.Silicon.Tests
             Directory.CreateDirectory("config");
             File.WriteAllText("echo.py", "import os, sys\nprint('args:', *sys.argv[1:], 'in', os.path.basename(os.getcwd()))\n");
             bool ran = false;
-            string log = Log(() => ran = BLL.RunPythonScript("echo.py", "b", "a"), _ => true);
+            string log = TestEnv.Log(() => ran = BLL.RunPythonScript("echo.py", "b", "a"), _ => true);
             Assert.True(ran);
             Assert.Contains("args: a b in config", log);
 
@@ -112,7 +98,7 @@ namespace Sense.Algorithm.Silicon.Tests
                 Assert.True(File.Exists(Share + "/img/a.bmp"));
 
                 Directory.Delete(Share, true);
-                string log = Log(() =>
+                string log = TestEnv.Log(() =>
                 {
                     BLL.CWP.AddProcImages(2, 1, "W03", new List<byte[]> { TestEnv.Frame(640, 480, 150) });
                     engine.Next();
@@ -143,7 +129,7 @@ namespace Sense.Algorithm.Silicon.Tests
             TestEnv.Setup(product);
             using (var engine = new Engine())
             {
-                string log = Log(() =>
+                string log = TestEnv.Log(() =>
                 {
                     BLL.CWP.AddProcImages(1, 1, "W04", new List<byte[]> { TestEnv.Frame(640, 480, 150) });
                     Assert.Null(engine.Next().result.AIDefectLst.candidates.candidates);

@@ -94,6 +94,20 @@ $@"<?xml version=""1.0"" encoding=""utf-8""?>
             for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
             Assert.True(done(), "not done within 10 s");
         }
+
+        /// <summary>Runs act with the console captured; until(log) says when the awaited lines are in (10 s at most).</summary>
+        public static string Log(Action act, Func<string, bool> until)
+        {
+            var log = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(log));
+            try
+            {
+                act();
+                WaitFor(() => until(log.ToString()));
+                return log.ToString();
+            }
+            finally { Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true }); }
+        }
     }
 
     /// <summary>The engine started as the host starts it, with the reported results collected; Dispose releases it.</summary>
