@@ -1414,11 +1414,13 @@ namespace Sense.Algorithm.Silicon
                     // The colour result goes back packed as B, G, R, the layout the input came in.
                     himage.GetImagePointer3(out IntPtr red, out IntPtr green, out IntPtr blue, out string type, out int wid, out int hei);
                     OpenCvSharp.Mat imgBgr = new OpenCvSharp.Mat();
-                    OpenCvSharp.Cv2.Merge(new[] { OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, blue),
+                    OpenCvSharp.Mat[] planes = { OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, blue),
                         OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, green),
-                        OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, red) }, imgBgr);
+                        OpenCvSharp.Mat.FromPixelData(hei, wid, OpenCvSharp.MatType.CV_8UC1, red) };
+                    OpenCvSharp.Cv2.Merge(planes, imgBgr);
                     Marshal.Copy(imgBgr.Data, image_field, 0, width * height * image_channel);
                     imgBgr.Dispose();
+                    foreach (OpenCvSharp.Mat plane in planes) plane.Dispose();
                 }
 
                 himage.Dispose();
