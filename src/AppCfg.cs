@@ -200,9 +200,9 @@ namespace Sense.Algorithm.Silicon
                 instance.CfgInfo = APSerializer.XmlDeserialize<AppCfgInfo>(AppConfigFile);//先从本地读取appconfig.xml
                 string[] dirs = Directory.GetDirectories(baseDirectory);
                 List<int> productIDs = new List<int>();
-                foreach (string file in dirs)
+                foreach (string dir in dirs)
                 {
-                    string pid = Path.GetFileName(file);
+                    string pid = Path.GetFileName(dir);
                     int id;
                     // Only folder names that parse as integers count as product ids. Names such as
                     // "AlgorithmConfig" are ignored.
@@ -218,7 +218,7 @@ namespace Sense.Algorithm.Silicon
                     instance.CfgInfo.products.Clear();
                     foreach (int pID in productIDs)
                     {
-                        string file = baseDirectory + pID + "/";
+                        string productDir = baseDirectory + pID + "/";
 
                         ProductInfo one = null;
 
@@ -226,19 +226,19 @@ namespace Sense.Algorithm.Silicon
                         {
                             try
                             {
-                                one = APSerializer.XmlDeserialize<ProductInfo>(file + "product.xml");
+                                one = APSerializer.XmlDeserialize<ProductInfo>(productDir + "product.xml");
                             }
                             catch (Exception ex)
                             {
                                 Console.WriteLine(ex.ToString());
-                                CheckDefectType(file + "product.xml");
+                                CheckDefectType(productDir + "product.xml");
                             }
                             finally
                             {
-                                one = APSerializer.XmlDeserialize<ProductInfo>(file + "product.xml");
+                                one = APSerializer.XmlDeserialize<ProductInfo>(productDir + "product.xml");
                             }
                             one.id = pID;
-                            one.xmlName = file + "product.xml";
+                            one.xmlName = productDir + "product.xml";
                         }
                         if (one != null)
                         {
@@ -321,13 +321,13 @@ namespace Sense.Algorithm.Silicon
             }
             string stemp;
             int iTemp;
-            bool flag;
+            bool found;
             iTemp = 1;
             // The default of 1 is only seen when led_type is missing. A value that is present but
-            // not numeric leaves iTemp at 0 before the flag check, so the current id is then not
+            // not numeric leaves iTemp at 0 before the found check, so the current id is then not
             // changed.
-            flag = currConfigs.TryGetValue("led_type", out stemp) && int.TryParse(stemp, out iTemp); //读取批次ID
-            if (flag)
+            found = currConfigs.TryGetValue("led_type", out stemp) && int.TryParse(stemp, out iTemp); //读取批次ID
+            if (found)
             {
                 Cfg.currrentProductID = iTemp;
             }
@@ -339,8 +339,8 @@ namespace Sense.Algorithm.Silicon
 
             bool bTemp;
             bTemp = false;
-            flag = currConfigs.TryGetValue("save_no_chip", out stemp) && bool.TryParse(stemp, out bTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("save_no_chip", out stemp) && bool.TryParse(stemp, out bTemp);
+            if (found)
             {
                 Cfg.SaveNoChip = bTemp;
             }
@@ -353,8 +353,8 @@ namespace Sense.Algorithm.Silicon
             stemp = "F";
             // TryGetValue overwrites stemp, so the "F" set above is never used as a fallback.
             // SaveDisk keeps its previous value when save_disk is missing.
-            flag = currConfigs.TryGetValue("save_disk", out stemp);
-            if (flag)
+            found = currConfigs.TryGetValue("save_disk", out stemp);
+            if (found)
             {
                 Cfg.SaveDisk = stemp;
             }
@@ -369,8 +369,8 @@ namespace Sense.Algorithm.Silicon
             stemp = "D:/SoftDatas/SingleImages/";
             // The path assigned just above is overwritten by TryGetValue in the same way, so
             // save_path keeps its earlier value when missing.
-            flag = currConfigs.TryGetValue("save_path", out stemp);
-            if (flag)
+            found = currConfigs.TryGetValue("save_path", out stemp);
+            if (found)
             {
                 Cfg.save_path = stemp;
             }
@@ -382,8 +382,8 @@ namespace Sense.Algorithm.Silicon
 
 
             bTemp = false;
-            flag = currConfigs.TryGetValue("ng_need_save", out stemp) && bool.TryParse(stemp, out bTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("ng_need_save", out stemp) && bool.TryParse(stemp, out bTemp);
+            if (found)
             {
                 Cfg.save_ng = bTemp;
             }
@@ -394,8 +394,8 @@ namespace Sense.Algorithm.Silicon
             AppLog.Info("保存NG小图," + "save_ng" + ":" + Cfg.save_ng);
 
             bTemp = false;
-            flag = currConfigs.TryGetValue("ok_need_save", out stemp) && bool.TryParse(stemp, out bTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("ok_need_save", out stemp) && bool.TryParse(stemp, out bTemp);
+            if (found)
             {
                 Cfg.save_ok = bTemp;
             }
@@ -406,8 +406,8 @@ namespace Sense.Algorithm.Silicon
             AppLog.Info("保存OK小图," + "save_ok" + ":" + Cfg.save_ok);
 
             iTemp = 1;
-            flag = currConfigs.TryGetValue("ok_save_count", out stemp) && int.TryParse(stemp, out iTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("ok_save_count", out stemp) && int.TryParse(stemp, out iTemp);
+            if (found)
             {
                 Cfg.save_ok_count = iTemp;
             }
@@ -419,8 +419,8 @@ namespace Sense.Algorithm.Silicon
 
             double dTemp;
             dTemp = 0;
-            flag = currConfigs.TryGetValue("center_x", out stemp) && double.TryParse(stemp, out dTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("center_x", out stemp) && double.TryParse(stemp, out dTemp);
+            if (found)
             {
                 Cfg.CenterX = dTemp;
             }
@@ -432,8 +432,8 @@ namespace Sense.Algorithm.Silicon
 
 
             dTemp = 0;
-            flag = currConfigs.TryGetValue("center_y", out stemp) && double.TryParse(stemp, out dTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("center_y", out stemp) && double.TryParse(stemp, out dTemp);
+            if (found)
             {
                 Cfg.CenterY = dTemp;
             }
@@ -447,8 +447,8 @@ namespace Sense.Algorithm.Silicon
             // The value 12 is used only when proc_thread_count is absent. In that case the
             // previous procThreadCount is kept anyway, so 12 is not applied.
             iTemp = 12;
-            flag = currConfigs.TryGetValue("proc_thread_count", out stemp) && int.TryParse(stemp, out iTemp);
-            if (flag)
+            found = currConfigs.TryGetValue("proc_thread_count", out stemp) && int.TryParse(stemp, out iTemp);
+            if (found)
             {
                 Cfg.procThreadCount = iTemp;
             }
@@ -492,15 +492,15 @@ namespace Sense.Algorithm.Silicon
                     }
 
                     int id = 1;
-                    int iValue;
+                    int aiId;
                     // AiId in the material parameters is the product id used for folders and
                     // lookups. A material without an integer AiId is skipped.
-                    if (!(mParamConfig.TryGetValue("AiId", out stemp) && int.TryParse(stemp, out iValue)))
+                    if (!(mParamConfig.TryGetValue("AiId", out stemp) && int.TryParse(stemp, out aiId)))
                     {
                         AppLog.Error($"未能成功获取AiId，model:{model},materialID:{materialID}");
                         continue;
                     }
-                    id = iValue;
+                    id = aiId;
 
                     // When readAll is false, only the material whose AiId equals setProductID is
                     // loaded. currrentProductID is first forced to setProductID so that the
@@ -519,7 +519,7 @@ namespace Sense.Algorithm.Silicon
 
 
                     bool files_exist = false;
-                    ResponseData<BlobConfigurationBuf> r2 = null;
+                    ResponseData<BlobConfigurationBuf> productXmlResult = null;
                     // Outside host mode, each product lives in a folder named after its AiId under
                     // the base directory.
                     string targetPath = baseDirectory + id + "/";
@@ -536,18 +536,18 @@ namespace Sense.Algorithm.Silicon
                     }
 
                     //then get product.xml from blob .
-                    r2 = PlatformSocketHandler.GetBlobConfigByName(PlatformSocketClient.Instance, materialID, "product.xml", "");
+                    productXmlResult = PlatformSocketHandler.GetBlobConfigByName(PlatformSocketClient.Instance, materialID, "product.xml", "");
                     // Success alone is not enough to call the product present. The server can
                     // return an entry whose content is zero bytes, so the length is checked as
                     // well.
-                    files_exist = r2.IsSuccess && r2.Datas.Count > 0 && r2.Datas[0].Content.ToByteArray().ToArray().Length != 0;
+                    files_exist = productXmlResult.IsSuccess && productXmlResult.Datas.Count > 0 && productXmlResult.Datas[0].Content.ToByteArray().ToArray().Length != 0;
                     // In host mode nothing is written to disk. The product.xml read below must
                     // then already exist under AlgorithmConfig/<materialID>.
                     if (files_exist)
                         if (!isHost)
                         {
                             AppLog.Info("product.xml,序列化byte数组到本地文件!");
-                            ByteToFile(targetPath + "product.xml", r2.Datas[0].Content.ToByteArray().ToArray());
+                            ByteToFile(targetPath + "product.xml", productXmlResult.Datas[0].Content.ToByteArray().ToArray());
                         }
 
                     // Everything below needs the downloaded or already-present product.xml at
@@ -610,15 +610,15 @@ namespace Sense.Algorithm.Silicon
                                         // ItemNo. A match keeps its local thresholds and only has
                                         // its name, color and report number refreshed. Items with
                                         // no match are appended as new classes.
-                                        DefectClass dd = one.GetDefectByID(d.ID);
+                                        DefectClass existing = one.GetDefectByID(d.ID);
 
-                                        if (dd == null)
+                                        if (existing == null)
                                             one.NGClasses.Add(d);
                                         else
                                         {
-                                            dd.DefectName = d.DefectName;
-                                            dd.Color = d.Color;
-                                            dd.ReportID = d.ReportID;
+                                            existing.DefectName = d.DefectName;
+                                            existing.Color = d.Color;
+                                            existing.ReportID = d.ReportID;
                                         }
 
                                     }
@@ -678,11 +678,11 @@ namespace Sense.Algorithm.Silicon
 
 
                         // Material-level parameters are the fallback for every per-station value
-                        // below. result2's success flag is not checked before its Datas is read.
-                        var result2 = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "", true);
+                        // below. materialConfigResult's success flag is not checked before its Datas is read.
+                        var materialConfigResult = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "", true);
 
                         var databaseConfigs = new Dictionary<string, string>();//
-                        foreach (var item in result2.Datas)
+                        foreach (var item in materialConfigResult.Datas)
                         {
                             if (!databaseConfigs.ContainsKey(item.ParamName))
                             {
@@ -692,14 +692,14 @@ namespace Sense.Algorithm.Silicon
                         //加载position层级参数
                         foreach (var pos in one.Positions)
                         {
-                            var result1 = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + pos.id, true);
+                            var posConfigResult = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + pos.id, true);
                             // If the Pos query fails, none of the imaging parameters for this
                             // position are updated. Padding and defect-class mapping below still
                             // run.
-                            if (result1.IsSuccess)
+                            if (posConfigResult.IsSuccess)
                             {
                                 var posConfigs = new Dictionary<string, string>();//操作前的最后参数
-                                foreach (var item in result1.Datas)
+                                foreach (var item in posConfigResult.Datas)
                                 {
                                     if (!posConfigs.ContainsKey(item.ParamName))
                                     {
@@ -711,150 +711,150 @@ namespace Sense.Algorithm.Silicon
                                 // Each per-station value is looked up first under "Pos<id>" and
                                 // then in the material-level configuration. If both lookups fail,
                                 // the default set on the line above is kept (3 channels here).
-                                int Value = 3;
+                                int imageChannels = 3;
                                 // A failed int.TryParse sets its out value to 0. An entry that is
                                 // present but not numeric therefore yields 0, not the default of
                                 // 3.
-                                flag = posConfigs.TryGetValue("image_channels", out stemp) && int.TryParse(stemp, out Value);
+                                found = posConfigs.TryGetValue("image_channels", out stemp) && int.TryParse(stemp, out imageChannels);
 
-                                if (!flag)
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("image_channels", out stemp) && int.TryParse(stemp, out Value);
+                                    found = databaseConfigs.TryGetValue("image_channels", out stemp) && int.TryParse(stemp, out imageChannels);
 
                                 }
 
                                 // The value is assigned whether or not either lookup succeeded.
                                 // The default, or the 0 from a failed parse, replaces anything
                                 // loaded from product.xml.
-                                pos.ChannelCount = Value;
+                                pos.ChannelCount = imageChannels;
 
                                 AppLog.Debug("Pos" + pos.id + "," + "ChannelCount" + ":" + pos.ChannelCount);
 
-                                bool value = false;
-                                flag = posConfigs.TryGetValue("use_ai", out stemp) && bool.TryParse(stemp, out value);
-                                if (!flag)
+                                bool useAi = false;
+                                found = posConfigs.TryGetValue("use_ai", out stemp) && bool.TryParse(stemp, out useAi);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("use_ai", out stemp) && bool.TryParse(stemp, out value);
+                                    found = databaseConfigs.TryGetValue("use_ai", out stemp) && bool.TryParse(stemp, out useAi);
                                 }
-                                pos.UseAI = value;
+                                pos.UseAI = useAi;
                                 AppLog.Debug("Pos" + pos.id + "," + "UseAI" + ":" + pos.UseAI);
 
 
-                                string stringValue1 = "byte";
-                                // TryGetValue on a missing key sets stringValue1 to null, so
+                                string imageFormat = "byte";
+                                // TryGetValue on a missing key sets imageFormat to null, so
                                 // ImageType becomes null when neither level has image_format.
-                                flag = posConfigs.TryGetValue("image_format", out stringValue1);
-                                if (!flag)
+                                found = posConfigs.TryGetValue("image_format", out imageFormat);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("image_format", out stringValue1);
+                                    found = databaseConfigs.TryGetValue("image_format", out imageFormat);
                                 }
-                                pos.ImageType = stringValue1;
+                                pos.ImageType = imageFormat;
                                 AppLog.Debug("Pos" + pos.id + "," + "ImageType" + ":" + pos.ImageType);
 
-                                bool value1 = false;
-                                flag = posConfigs.TryGetValue("gray_enable", out stemp) && bool.TryParse(stemp, out value1);
-                                if (!flag)
+                                bool grayEnable = false;
+                                found = posConfigs.TryGetValue("gray_enable", out stemp) && bool.TryParse(stemp, out grayEnable);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("gray_enable", out stemp) && bool.TryParse(stemp, out value1);
+                                    found = databaseConfigs.TryGetValue("gray_enable", out stemp) && bool.TryParse(stemp, out grayEnable);
                                 }
-                                pos.GrayEnable = value1;
+                                pos.GrayEnable = grayEnable;
                                 AppLog.Debug("Pos" + pos.id + "," + "GrayEnable" + ":" + pos.GrayEnable);
 
                                 //加载位置节点参数
 
-                                bool value2 = false;
-                                flag = posConfigs.TryGetValue("station_save_last_channel", out stemp) && bool.TryParse(stemp, out value2);
-                                if (!flag)
+                                bool saveLastChannel = false;
+                                found = posConfigs.TryGetValue("station_save_last_channel", out stemp) && bool.TryParse(stemp, out saveLastChannel);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "：" + "station_save_last_channel" + "节点！");
-                                    flag = databaseConfigs.TryGetValue("station_save_last_channel", out stemp) && bool.TryParse(stemp, out value2);
+                                    found = databaseConfigs.TryGetValue("station_save_last_channel", out stemp) && bool.TryParse(stemp, out saveLastChannel);
 
                                 }
-                                pos.saveLastChannel = value2;
+                                pos.saveLastChannel = saveLastChannel;
                                 AppLog.Debug("Pos" + pos.id + "," + "saveLastChannel" + ":" + pos.saveLastChannel);
 
-                                int value3 = 30000000;
-                                flag = posConfigs.TryGetValue("shm_size", out stemp) && int.TryParse(stemp, out value3);
-                                if (!flag)
+                                int shmSize = 30000000;
+                                found = posConfigs.TryGetValue("shm_size", out stemp) && int.TryParse(stemp, out shmSize);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("shm_size", out stemp) && int.TryParse(stemp, out value3);
+                                    found = databaseConfigs.TryGetValue("shm_size", out stemp) && int.TryParse(stemp, out shmSize);
 
                                 }
 
-                                pos.ShmSize = value3;
+                                pos.ShmSize = shmSize;
                                 AppLog.Debug("Pos" + pos.id + "," + "ShmSize" + ":" + pos.ShmSize);
 
 
-                                int value4 = 1;
-                                flag = posConfigs.TryGetValue("space_width_threshold_sb_down", out stemp) && int.TryParse(stemp, out value4);
-                                if (!flag)
+                                int sbWidthDown = 1;
+                                found = posConfigs.TryGetValue("space_width_threshold_sb_down", out stemp) && int.TryParse(stemp, out sbWidthDown);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("space_width_threshold_sb_down", out stemp) && int.TryParse(stemp, out value4);
+                                    found = databaseConfigs.TryGetValue("space_width_threshold_sb_down", out stemp) && int.TryParse(stemp, out sbWidthDown);
 
                                 }
 
-                                pos.WaferSBWidthDown = value4;
+                                pos.WaferSBWidthDown = sbWidthDown;
                                 AppLog.Debug("Pos" + pos.id + "," + " WaferSBWidthDown" + ":" + pos.WaferSBWidthDown);
 
-                                int value5 = 1;
-                                flag = posConfigs.TryGetValue("space_height_threshold_sb_down", out stemp) && int.TryParse(stemp, out value5);
-                                if (!flag)
+                                int sbHeightDown = 1;
+                                found = posConfigs.TryGetValue("space_height_threshold_sb_down", out stemp) && int.TryParse(stemp, out sbHeightDown);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("space_height_threshold_sb_down", out stemp) && int.TryParse(stemp, out value5);
+                                    found = databaseConfigs.TryGetValue("space_height_threshold_sb_down", out stemp) && int.TryParse(stemp, out sbHeightDown);
 
                                 }
 
-                                pos.WaferSBHeightDown = value5;
+                                pos.WaferSBHeightDown = sbHeightDown;
                                 AppLog.Debug("Pos" + pos.id + "," + " WaferSBHeightDown" + ":" + pos.WaferSBHeightDown);
 
                                 // Crop size is expected as a tuple string such as "(512,512)",
                                 // giving width then height. The position's values are only changed
                                 // when a lookup parses.
-                                int[] value6 = new int[2] { 0, 0 };
-                                flag = posConfigs.TryGetValue("img_crop_size", out stemp) && GetIntArray(stemp, out value6);
-                                if (!flag)
+                                int[] cropSize = new int[2] { 0, 0 };
+                                found = posConfigs.TryGetValue("img_crop_size", out stemp) && GetIntArray(stemp, out cropSize);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("img_crop_size", out stemp) && GetIntArray(stemp, out value6);
+                                    found = databaseConfigs.TryGetValue("img_crop_size", out stemp) && GetIntArray(stemp, out cropSize);
 
                                 }
 
-                                if (flag)
+                                if (found)
                                 {
-                                    pos.CropWidth = value6[0];
-                                    pos.CropHeight = value6[1];
+                                    pos.CropWidth = cropSize[0];
+                                    pos.CropHeight = cropSize[1];
                                 }
 
                                 AppLog.Debug("Pos" + pos.id + "," + "CropWidth" + ":" + pos.CropWidth);
                                 AppLog.Debug("Pos" + pos.id + "," + "CropHeight" + ":" + pos.CropHeight);
 
-                                int[] value7 = new int[3] { 0, 0, 0 };
+                                int[] shmImageSize = new int[3] { 0, 0, 0 };
                                 // shm_image_size is read as "(height,width,channels)". Index 0
                                 // goes to ShmHeight and index 1 to ShmWidth; for example
                                 // "(2048,4096,3)" gives a width of 4096 and a height of 2048.
-                                flag = posConfigs.TryGetValue("shm_image_size", out stemp) && GetIntArray(stemp, out value7);
-                                if (!flag)
+                                found = posConfigs.TryGetValue("shm_image_size", out stemp) && GetIntArray(stemp, out shmImageSize);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("shm_image_size", out stemp) && GetIntArray(stemp, out value7);
+                                    found = databaseConfigs.TryGetValue("shm_image_size", out stemp) && GetIntArray(stemp, out shmImageSize);
 
                                 }
 
                                 // GetIntArray returns as many entries as the string has, so
                                 // "(2048,4096)" sets the size and keeps the channel count.
-                                if (flag)
+                                if (found)
                                 {
-                                    pos.ShmWidth = value7[1];
-                                    pos.ShmHeight = value7[0];
+                                    pos.ShmWidth = shmImageSize[1];
+                                    pos.ShmHeight = shmImageSize[0];
 
-                                    if (value7.Length > 2) pos.ImageChannelCount = value7[2];//放这不合理.
+                                    if (shmImageSize.Length > 2) pos.ImageChannelCount = shmImageSize[2];//放这不合理.
 
                                 }
 
@@ -863,75 +863,75 @@ namespace Sense.Algorithm.Silicon
                                 AppLog.Debug("Pos" + pos.id + "," + "ImageChannelCount" + ":" + pos.ImageChannelCount);
 
 
-                                int[] value8 = new int[2] { 0, 0 };
+                                int[] waferSize = new int[2] { 0, 0 };
                                 // img_size is read as "(width,height)", the reverse of
                                 // shm_image_size. SaveCfg writes it back in that same order.
-                                flag = posConfigs.TryGetValue("img_size", out stemp) && GetIntArray(stemp, out value8);
-                                if (!flag)
+                                found = posConfigs.TryGetValue("img_size", out stemp) && GetIntArray(stemp, out waferSize);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("img_size", out stemp) && GetIntArray(stemp, out value8);
+                                    found = databaseConfigs.TryGetValue("img_size", out stemp) && GetIntArray(stemp, out waferSize);
 
                                 }
 
-                                if (flag)
+                                if (found)
                                 {
-                                    pos.WaferWidth = value8[0];
-                                    pos.WaferHeight = value8[1];
+                                    pos.WaferWidth = waferSize[0];
+                                    pos.WaferHeight = waferSize[1];
 
                                 }
 
                                 AppLog.Debug("Pos" + pos.id + "," + "WaferWidth" + ":" + pos.WaferWidth);
                                 AppLog.Debug("Pos" + pos.id + "," + "WaferHeight" + ":" + pos.WaferHeight);
 
-                                int iValue2 = 1;
-                                // flag2 is not used after this, so DistanceX is set to the default
+                                int distanceX = 1;
+                                // foundDistanceX is not used after this, so DistanceX is set to the default
                                 // or the parsed value in every case.
-                                bool flag2 = posConfigs.TryGetValue("dist_two_leds_w", out stemp) && int.TryParse(stemp, out iValue2);
-                                if (!flag2)
+                                bool foundDistanceX = posConfigs.TryGetValue("dist_two_leds_w", out stemp) && int.TryParse(stemp, out distanceX);
+                                if (!foundDistanceX)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag2 = databaseConfigs.TryGetValue("dist_two_leds_w", out stemp) && int.TryParse(stemp, out iValue2);
+                                    foundDistanceX = databaseConfigs.TryGetValue("dist_two_leds_w", out stemp) && int.TryParse(stemp, out distanceX);
 
                                 }
 
 
-                                pos.DistanceX = iValue2;
+                                pos.DistanceX = distanceX;
 
-                                int iValue3 = 1;
-                                flag = posConfigs.TryGetValue("dist_two_leds_h", out stemp) && int.TryParse(stemp, out iValue3);
-                                if (!flag)
+                                int distanceY = 1;
+                                found = posConfigs.TryGetValue("dist_two_leds_h", out stemp) && int.TryParse(stemp, out distanceY);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("dist_two_leds_h", out stemp) && int.TryParse(stemp, out iValue3);
+                                    found = databaseConfigs.TryGetValue("dist_two_leds_h", out stemp) && int.TryParse(stemp, out distanceY);
 
                                 }
 
-                                pos.DistanceY = iValue3;
+                                pos.DistanceY = distanceY;
 
                                 AppLog.Debug("Pos" + pos.id + "," + "DistanceX" + ":" + pos.DistanceX);
                                 AppLog.Debug("Pos" + pos.id + "," + "DistanceY" + ":" + pos.DistanceY);
 
 
-                                int iValue4 = 1;
-                                flag = posConfigs.TryGetValue("overlap_w", out stemp) && int.TryParse(stemp, out iValue4);
-                                if (!flag)
+                                int overlapWidth = 1;
+                                found = posConfigs.TryGetValue("overlap_w", out stemp) && int.TryParse(stemp, out overlapWidth);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("overlap_w", out stemp) && int.TryParse(stemp, out iValue4);
+                                    found = databaseConfigs.TryGetValue("overlap_w", out stemp) && int.TryParse(stemp, out overlapWidth);
 
                                 }
-                                pos.OverlapWidth = iValue4;
+                                pos.OverlapWidth = overlapWidth;
 
-                                int iValue5 = 1;
-                                flag = posConfigs.TryGetValue("overlap_h", out stemp) && int.TryParse(stemp, out iValue5);
-                                if (!flag)
+                                int overlapHeight = 1;
+                                found = posConfigs.TryGetValue("overlap_h", out stemp) && int.TryParse(stemp, out overlapHeight);
+                                if (!found)
                                 {
                                     AppLog.Error("无Pos" + pos.id + "节点！");
-                                    flag = databaseConfigs.TryGetValue("overlap_h", out stemp) && int.TryParse(stemp, out iValue5);
+                                    found = databaseConfigs.TryGetValue("overlap_h", out stemp) && int.TryParse(stemp, out overlapHeight);
 
                                 }
-                                pos.OverlapHeight = iValue5;
+                                pos.OverlapHeight = overlapHeight;
 
                                 AppLog.Debug("Pos" + pos.id + "," + "OverlapWidth" + ":" + pos.OverlapWidth);
                                 AppLog.Debug("Pos" + pos.id + "," + "OverlapHeight" + ":" + pos.OverlapHeight);
@@ -1163,8 +1163,8 @@ namespace Sense.Algorithm.Silicon
             // there.
             string targetPath = baseDirectory + "/" + id + "/";
             string file = targetPath + "product.xml";
-            FileInfo fileI1 = new FileInfo(file);
-            fileLastTime.Add(file, fileI1.LastWriteTime);
+            FileInfo productXmlInfo = new FileInfo(file);
+            fileLastTime.Add(file, productXmlInfo.LastWriteTime);
             if (one == null) return;
 
             foreach (var pos in one.Positions)
@@ -1235,10 +1235,10 @@ namespace Sense.Algorithm.Silicon
                         {
                             // Changes made to the returned ConfigurationBuf values affect only the
                             // local objects. This method sends no update request for them.
-                            var result1 = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + p.id, true);
-                            if (result1.IsSuccess&&result1.Datas.Count>0)
+                            var posConfigResult = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + p.id, true);
+                            if (posConfigResult.IsSuccess&&posConfigResult.Datas.Count>0)
                             {
-                                List<ConfigurationBuf> datas = result1.Datas;
+                                List<ConfigurationBuf> datas = posConfigResult.Datas;
                                 var imgChInfo = datas.FirstOrDefault(t => t.ParamName == "image_channels");
                                 if (imgChInfo != null)
                                     imgChInfo.ParamValue = p.ChannelCount.ToString();
@@ -1393,11 +1393,11 @@ namespace Sense.Algorithm.Silicon
                         // The default of 79 is only a placeholder. A material without a parseable
                         // AiId is skipped and marks the result false.
                         int id = 79;
-                        int iValue = 79;
-                        bool flag = mParamConfig.TryGetValue("AiId", out string stemp) && int.TryParse(stemp, out iValue);
-                        if (flag)
+                        int aiId = 79;
+                        bool found = mParamConfig.TryGetValue("AiId", out string stemp) && int.TryParse(stemp, out aiId);
+                        if (found)
                         {
-                            id = iValue;
+                            id = aiId;
                             // Several materials can share one AiId, and therefore one local
                             // folder. Only the first is uploaded and the rest are skipped with a
                             // log.
@@ -1688,26 +1688,26 @@ namespace Sense.Algorithm.Silicon
         {
             IntArray = null;
             bool success = true;
-            int indexOf = value.IndexOf('(');
-            int num = value.IndexOf(')');
+            int openIndex = value.IndexOf('(');
+            int closeIndex = value.IndexOf(')');
             // Without both brackets the result is false and the out array is null. Callers then
             // keep their defaults.
-            if (indexOf != -1 && num != -1)
+            if (openIndex != -1 && closeIndex != -1)
             {
-                string value2 = value.Substring(indexOf + 1, num - indexOf - 1);
+                string inner = value.Substring(openIndex + 1, closeIndex - openIndex - 1);
                 // Split never returns an empty array, so "()" gives one empty part. That part
                 // fails to parse, and the result is false.
-                string[] array = value2.Split(',');
-                if (array.Length != 0)
+                string[] parts = inner.Split(',');
+                if (parts.Length != 0)
                 {
-                    IntArray = new int[array.Length];
-                    for (int i = 0; i < array.Length; i++)
+                    IntArray = new int[parts.Length];
+                    for (int i = 0; i < parts.Length; i++)
                     {
                         int result;
                         // success is combined with every later part, so after the first bad part
                         // all remaining entries are set to 0. For example "(1,x,3)" gives [1,0,0]
                         // and false.
-                        success &= int.TryParse(array[i], out result);
+                        success &= int.TryParse(parts[i], out result);
                         IntArray[i] = success ? result : 0;
                     }
                 }
@@ -1734,9 +1734,9 @@ namespace Sense.Algorithm.Silicon
             MemoryStream ms = new MemoryStream(data);
             ms.Seek(0, SeekOrigin.Begin);
             XmlSerializer xml = new XmlSerializer(typeof(T));
-            T instance = (T)xml.Deserialize(ms);
+            T result = (T)xml.Deserialize(ms);
             ms.Close();
-            return instance;
+            return result;
         }
         /// <summary>
         ///序列化Protobuf 节点数据

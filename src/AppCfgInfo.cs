@@ -67,16 +67,16 @@ namespace Sense.Algorithm.Silicon
         {
             // Returns the first AI defect whose ID matches, or null when none does or the list is
             // empty. Callers must check for null.
-            AIDefectClass chnInfo= null;
+            AIDefectClass defect= null;
             for (int i = 0; i < AIDefects.Count; i++)
             {
                 if (AIDefects[i].ID == id)
                 {
-                    chnInfo = AIDefects[i];
+                    defect = AIDefects[i];
                     break;
                 }
             }
-            return chnInfo;
+            return defect;
         }
 
 
@@ -165,15 +165,15 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public DalvarixType GetDalvarixType(int id)
         {
-            DalvarixType chnInfo = null;
+            DalvarixType dalvarixType = null;
             for (int i = 0; i < allTypeList.Count; i++)
             {
                 if (allTypeList[i].AiId == id)
                 {
-                    chnInfo = allTypeList[i];
+                    dalvarixType = allTypeList[i];
                 }
             }
-            return chnInfo;
+            return dalvarixType;
         }
 
         /// <summary>
