@@ -101,7 +101,7 @@ namespace Sense.Algorithm.Silicon
             HalconDotNet.HSystem.SetSystem("init_new_image", "true");
             HalconDotNet.HSystem.SetSystem("temporary_mem_cache", "true"); //默认情况下，Halcon程序在释放图像的时候，内存只是被标记为可用
             sMsg = "";
-            bool flag = false;
+            bool success = false;
             modelIDs = new List<int>();
             priority = new List<int>();
 
@@ -163,8 +163,8 @@ namespace Sense.Algorithm.Silicon
                     instance._isRunning = false;
 
                     //对缺陷的优先级排序
-                    List<DefectClass> NGLevels = new List<DefectClass>();
-                    List<DefectClass> newNGLevels = new List<DefectClass>();
+                    List<DefectClass> rankedClasses = new List<DefectClass>();
+                    List<DefectClass> unrankedClasses = new List<DefectClass>();
                     // Skips null entries and the OK and coordinate-marker classes. Classes with a
                     // nonzero NGLevel are ranked in ascending order, and those with level 0 go
                     // last in their original order. For example, levels 3, 0 and 1 give the order
@@ -175,31 +175,31 @@ namespace Sense.Algorithm.Silicon
                         {
                             if (dc.NGLevel != 0)
                             {
-                                NGLevels.Add(dc);
+                                rankedClasses.Add(dc);
                             }
                             else
                             {
-                                newNGLevels.Add(dc);
+                                unrankedClasses.Add(dc);
                             }
                         }
                     }
                     // OrderBy is a stable sort, so equal levels keep the order they had in the
                     // config.
-                    NGLevels = NGLevels.OrderBy(o => o.NGLevel).ToList<DefectClass>();
-                    NGLevels.AddRange(newNGLevels);
-                    for (int i = 0; i < NGLevels.Count; i++)
+                    rankedClasses = rankedClasses.OrderBy(o => o.NGLevel).ToList<DefectClass>();
+                    rankedClasses.AddRange(unrankedClasses);
+                    for (int i = 0; i < rankedClasses.Count; i++)
                     {
-                        priority.Add(NGLevels[i].ID);
+                        priority.Add(rankedClasses[i].ID);
                     }
 
-                    flag = true;
+                    success = true;
                 }
                 catch (Exception ex)
                 {
                     sMsg = ex.ToString();
                     AppLog.Error("Start BLL Error:" + ex.ToString());
                 }
-                return flag;
+                return success;
             }
 
         }
@@ -212,7 +212,7 @@ namespace Sense.Algorithm.Silicon
         /// <returns></returns>
         public static bool ChangeProduct(int ledType, out string sMsg, bool offline = false, bool isHost = false)
         {
-            bool flag = false;
+            bool success = false;
             sMsg = "";
             try
             {
@@ -240,14 +240,14 @@ namespace Sense.Algorithm.Silicon
                 }
 
 
-                flag = true;
+                success = true;
             }
             catch (Exception ex)
             {
                 sMsg = ex.ToString();
                 AppLog.Error("ChangeProduct Error:" + ex.ToString());
             }
-            return flag;
+            return success;
         }
 
         /// <summary>
@@ -331,18 +331,18 @@ namespace Sense.Algorithm.Silicon
                     return;
                 // The keys are copied first because removing from the dictionary while enumerating
                 // it would throw.
-                List<string> lstrtmp = new List<string>();
+                List<string> titles = new List<string>();
                 foreach (string key in BaseSvr.CWPMaps.Keys)
                 {
-                    lstrtmp.Add(key);
+                    titles.Add(key);
                 }
-                for (int i = 0; i < lstrtmp.Count; i++)
+                for (int i = 0; i < titles.Count; i++)
                 {
-                    if (BaseSvr.CWPMaps[lstrtmp[i]].SW.ElapsedMilliseconds > 200000)
+                    if (BaseSvr.CWPMaps[titles[i]].SW.ElapsedMilliseconds > 200000)
                     {
-                        BaseSvr.CWPMaps[lstrtmp[i]].Stop();
-                        BaseSvr.CWPMaps.Remove(lstrtmp[i]);
-                        AppLog.Info("删除title：" + lstrtmp[i] + "CWP对象");
+                        BaseSvr.CWPMaps[titles[i]].Stop();
+                        BaseSvr.CWPMaps.Remove(titles[i]);
+                        AppLog.Info("删除title：" + titles[i] + "CWP对象");
                     }
                 }
                 Thread.Sleep(1000);
@@ -351,9 +351,7 @@ namespace Sense.Algorithm.Silicon
 
         static bool CreateShareList()
         {
-            bool flag = true;
-
-            return flag;
+            return true;
         }
 
         public static void Release()

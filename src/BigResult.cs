@@ -12,8 +12,8 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public List<DefectResult> DefectLst { get; set; } = new List<DefectResult>();
 
-        private AIResult m = default;
-        public AIResult AIDefectLst { get => m; set => m = value; }
+        private AIResult aiDefectLst = default;
+        public AIResult AIDefectLst { get => aiDefectLst; set => aiDefectLst = value; }
         public List<ParticleResult> ParticleLst { get; set; } = new List<ParticleResult>();
     }
 }

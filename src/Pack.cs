@@ -232,11 +232,11 @@ namespace Sense.Algorithm.Silicon
                                 MiniBufferLength +=_actualLength;
                                 if (MiniBufferLength >= nBytesLen)
                                 {
-                                    byte[] data2 = new byte[nBytesLen];
-                                    Minibuffer.CopyTo(data2, 0);
+                                    byte[] block = new byte[nBytesLen];
+                                    Minibuffer.CopyTo(block, 0);
                                     NewImgItem par = new NewImgItem();
                                     par.receive_length = nBytesLen;
-                                    par.receive_data = data2;
+                                    par.receive_data = block;
                                     par.rec_index = rec_index;
                                     rec_index++;
                                     MiniBufferLength = 0;
@@ -350,17 +350,17 @@ namespace Sense.Algorithm.Silicon
         {
             List<byte> ret = new List<byte>();
             string szHex = obj.ToString();
-            string[] value = szHex.Split(new char[] { ' ', '-', ',', '\'', '\r', '\n' });
-            if (value == null || value.Length == 0) return null;
+            string[] tokens = szHex.Split(new char[] { ' ', '-', ',', '\'', '\r', '\n' });
+            if (tokens == null || tokens.Length == 0) return null;
 
-            for (int i = 0; i < value.Length; i++)
+            for (int i = 0; i < tokens.Length; i++)
             {
-                string szTmp = value[i].Trim();
+                string szTmp = tokens[i].Trim();
                 if (szTmp.Length > 0)
                 {
                     // The token is parsed without trimming; trimming is used only to skip empty
                     // tokens, which come from repeated separators.
-                    ret.Add(Convert.ToByte(value[i], 16));
+                    ret.Add(Convert.ToByte(tokens[i], 16));
                 }
             }
             return ret.ToArray();

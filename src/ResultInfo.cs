@@ -163,8 +163,8 @@ namespace Sense.Algorithm.Silicon
                     HRegion region = new HRegion();
                     HRegion segRegion = new HRegion();
                     HRegion outRegion = new HRegion();
-                    HRegion openRegion = new HRegion();
-                    HRegion connetionRegion = new HRegion();
+                    HRegion connectedRegions = new HRegion();
+                    HRegion largestRegion = new HRegion();
                     HRegion selectedRegion = new HRegion();
                     HRegion differenceRegion = new HRegion();
                     HImage imgReduce = new HImage();
@@ -190,16 +190,16 @@ namespace Sense.Algorithm.Silicon
                             outRegion.Dispose();
                             outRegion = segRegion.OpeningCircle(6.5);
 
-                            openRegion.Dispose();
-                            openRegion = outRegion.Connection();
-                            connetionRegion.Dispose();
+                            connectedRegions.Dispose();
+                            connectedRegions = outRegion.Connection();
+                            largestRegion.Dispose();
                             // Only the largest connected component is kept; 70 is passed as the
                             // percentage parameter of the max_area selection.
-                            connetionRegion = openRegion.SelectShapeStd("max_area", 70);
+                            largestRegion = connectedRegions.SelectShapeStd("max_area", 70);
                             selectedRegion.Dispose();
                             // Eroding by 13.5 pulls the inspection area in from the chip border,
                             // so edge pixels are not searched for defects.
-                            selectedRegion = connetionRegion.ErosionCircle(13.5);
+                            selectedRegion = largestRegion.ErosionCircle(13.5);
 
                             // An initialized ParticleRegion is cut out of the inspection area, so
                             // particle pixels are not also reported by the blob checks below.
@@ -409,22 +409,22 @@ namespace Sense.Algorithm.Silicon
                             }
 
                             //颗粒
-                            ParticleInfo ParicleDefect = channel.ParicleDefect;
+                            ParticleInfo particleDefect = channel.ParicleDefect;
                             // The particle check runs per channel.
-                            if (ParicleDefect.enabled)
+                            if (particleDefect.enabled)
                             {
-                                if (ParicleDefect.imgSpace == ImageSpace.原始)
+                                if (particleDefect.imgSpace == ImageSpace.原始)
                                 {
                                     findImage = imgReduce;
                                 }
                                 else
                                 {
-                                    findImage = SpaceImgs[ParicleDefect.imgchannel - 1][(int)ParicleDefect.imgSpace - 1];
+                                    findImage = SpaceImgs[particleDefect.imgchannel - 1][(int)particleDefect.imgSpace - 1];
                                 }
 
                                 bool funRes;
                                 List<ParticleResult> ParticleResultTemp;
-                                funRes = _TDefect.FindParticleDefect(ParicleDefect, findImage, out ParticleResultTemp);
+                                funRes = _TDefect.FindParticleDefect(particleDefect, findImage, out ParticleResultTemp);
 
                                 // A successful result replaces the whole list instead of appending
                                 // to it. With several channels enabled, only the last successful
@@ -444,8 +444,8 @@ namespace Sense.Algorithm.Silicon
                     region.Dispose();
                     segRegion.Dispose();
                     outRegion.Dispose();
-                    openRegion.Dispose();
-                    connetionRegion.Dispose();
+                    connectedRegions.Dispose();
+                    largestRegion.Dispose();
                     selectedRegion.Dispose();
                     imgReduce.Dispose();
                 }
@@ -483,8 +483,8 @@ namespace Sense.Algorithm.Silicon
             for(int i=0;i< AIDetects.Count;i++)
             {
                 
-                AIDetectInfo airesult = (AIDetectInfo)DeepCopyHelper.DeepCopyWithXmlSerializer<AIDetectInfo>(AIDetects[i]);
-                airesults.Add(airesult);
+                AIDetectInfo detectCopy = DeepCopyHelper.DeepCopyWithXmlSerializer<AIDetectInfo>(AIDetects[i]);
+                airesults.Add(detectCopy);
             }
             return airesults;
             
@@ -537,9 +537,9 @@ namespace Sense.Algorithm.Silicon
                         if (property.PropertyType == typeof(int) || property.PropertyType == typeof(double))
                         {
 
-                            var pvlaue = property.GetValue(ParticleResults[i]);
+                            var propertyValue = property.GetValue(ParticleResults[i]);
                             // A null value writes an empty field, keeping the columns aligned.
-                            content += (pvlaue?.ToString()) + ",";
+                            content += (propertyValue?.ToString()) + ",";
 
                             if (property == lastproperty)
                             {
@@ -590,12 +590,12 @@ namespace Sense.Algorithm.Silicon
                         string defect_id = SmallsByRow[row].SmallInfos[col].defectID.ToString();
                         if(AIDetects.Count>0)
                         {
-                            HRegion hRegion = new HRegion();
-                            hRegion.GenEmptyRegion();
+                            HRegion chipRegion = new HRegion();
+                            chipRegion.GenEmptyRegion();
                             // The chip is modelled as an axis-parallel rectangle centred on its
                             // Row/Column. Half the wafer width and height are passed as the
                             // half-lengths, so the box has full chip size.
-                            hRegion.GenRectangle2(SmallsByRow[row].SmallInfos[col].Row,
+                            chipRegion.GenRectangle2(SmallsByRow[row].SmallInfos[col].Row,
                                 SmallsByRow[row].SmallInfos[col].Column, 0,
                                 CurrProduct.GetPos((int)Pos).WaferWidth / 2,
                                 CurrProduct.GetPos((int)Pos).WaferHeight / 2);
@@ -604,10 +604,10 @@ namespace Sense.Algorithm.Silicon
                             foreach (var aidetect in AIDetects.Where(o=>o.is_merge==false))
                             {
                                 int objid = (int)aidetect.obj_id;
-                                AIDefectClass aiobj = AppCfg.Cfg.GetAIDefect(objid);
+                                AIDefectClass aiClass = AppCfg.Cfg.GetAIDefect(objid);
                                 // Detection classes that are unknown or marked SingleLine are
                                 // never merged into a chip.
-                                if (aiobj!=null && !aiobj.SingleLine)
+                                if (aiClass!=null && !aiClass.SingleLine)
                                 {
                                     HRegion airegion = new HRegion();
                                     airegion.GenEmptyRegion();
@@ -616,16 +616,16 @@ namespace Sense.Algorithm.Silicon
                                     airegion.GenRectangle1(aidetect.y, aidetect.x, 
                                         aidetect.y+aidetect.h, aidetect.x+aidetect.w);
 
-                                    if (hRegion.Area > 0 && airegion.Area > 0)
+                                    if (chipRegion.Area > 0 && airegion.Area > 0)
                                     {
-                                        HRegion inter = hRegion.Intersection(airegion);
+                                        HRegion inter = chipRegion.Intersection(airegion);
                                         // Overlap is measured against the AI box area. A 10x10 box
                                         // (area 100) covering 40 pixels of the chip gives 0.4 >
                                         // 0.3, so the chip takes the AI class's DefectID. Several
                                         // matches overwrite it, and the last one wins.
-                                        if ((double)(double)inter.Area / (double)(double)airegion.Area > 0.3)
+                                        if ((double)inter.Area / (double)airegion.Area > 0.3)
                                         {
-                                            defect_id = aiobj.DefectID.ToString();
+                                            defect_id = aiClass.DefectID.ToString();
                                             aidetect.is_merge = true;
                                         }
                                         inter.Dispose();
@@ -636,8 +636,8 @@ namespace Sense.Algorithm.Silicon
                                 }
                             }
 
-                            hRegion.Dispose();
-                            hRegion = null;
+                            chipRegion.Dispose();
+                            chipRegion = null;
                         }
 
                         // With saveReport on, the deep-learning DefectID is sent, and any
@@ -704,8 +704,8 @@ namespace Sense.Algorithm.Silicon
                             allChannelStr = " [";
                             for (int i = 0; i < SmallsByRow[row].SmallInfos[col].AllDefectLevel.Count; i++)
                             {
-                                var arr = SmallsByRow[row].SmallInfos[col].AllDefectLevel[i];
-                                allChannelStr += "[" + arr.ChannelID.ToString() + "-" + arr.ReportID + "-" + arr.FlawID.ToString() + "-" + arr.DefectID.ToString() + "]";
+                                var defectLevel = SmallsByRow[row].SmallInfos[col].AllDefectLevel[i];
+                                allChannelStr += "[" + defectLevel.ChannelID.ToString() + "-" + defectLevel.ReportID + "-" + defectLevel.FlawID.ToString() + "-" + defectLevel.DefectID.ToString() + "]";
                             }
                             allChannelStr += "]";
                         }
