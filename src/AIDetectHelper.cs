@@ -91,8 +91,8 @@ namespace Sense.Algorithm.Silicon
             detectionResult = new DetectInferenceResultEx();
             try
             {
-                int nChannels = (int)image.CountChannels();
-                IntPtr[] pIntPtr = new IntPtr[0];
+                int nChannels = image.CountChannels();
+                IntPtr[] planes = new IntPtr[0];
                 int iWidth = 0;
                 int iHeight = 0;
 
@@ -100,24 +100,23 @@ namespace Sense.Algorithm.Silicon
                 // three planes.
                 if (nChannels == 1)
                 {
-                    pIntPtr = new IntPtr[1] { image.GetImagePointer1(out string type, out iWidth, out iHeight) };
+                    planes = new IntPtr[1] { image.GetImagePointer1(out string type, out iWidth, out iHeight) };
                 }
                 else
                 {
-                    pIntPtr = new IntPtr[3];
+                    planes = new IntPtr[3];
                     image.GetImagePointer3(out IntPtr R, out IntPtr G, out IntPtr B, out string type, out iWidth, out iHeight);
                     // Planes are passed in B, G, R order, which is the reverse of HALCON's R, G, B
                     // output.
-                    pIntPtr[0] = B;
-                    pIntPtr[1] = G;
-                    pIntPtr[2] = R;
+                    planes[0] = B;
+                    planes[1] = G;
+                    planes[2] = R;
                 }
 
                 // Window overlap is fixed at 100 pixels in both directions; offsetX and offsetY
                 // are passed through as the offsets.
-                int status = Detect_Sliding_Ex(_model, pIntPtr, nChannels, iHeight, iWidth, 100, 100, offsetX, offsetY, ref detectionResult);
+                return Detect_Sliding_Ex(_model, planes, nChannels, iHeight, iWidth, 100, 100, offsetX, offsetY, ref detectionResult);
                 
-                return status;
             }
             catch (Exception ex)
             {

@@ -165,13 +165,12 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public override string ToString()
         {
-            string sText = "通道:" + imgchannel.ToString() +
+            return "通道:" + imgchannel.ToString() +
                             "区域:" + regionID.ToString() + ",缺陷:" + defectID.ToString() +
                             ",方法:" + funtype +
                             ",特征值:" + area.ToString() +
                             ",宽:" + width.ToString() +
                             ",高:" + height.ToString();
-            return sText;
         }
 
     }

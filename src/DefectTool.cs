@@ -32,14 +32,13 @@ namespace Sense.Algorithm.Silicon
             time.Reset();
             try
             {
-                // HALCON returns width first and height second, so `h` receives the width and `w`
-                // the height. The rectangle below therefore spans rows 0..height and columns
-                // 0..width.
-                image.GetImageSize(out int h, out int w);
+                // HALCON returns width first and height second. The rectangle below therefore spans
+                // rows 0..height and columns 0..width.
+                image.GetImageSize(out int width, out int height);
                 // Roi covers the whole image. It serves as the denominator for every area share
                 // and as the base for the edge erosion.
                 HRegion Roi = new HRegion();
-                Roi.GenRectangle1(0, 0, w, h);
+                Roi.GenRectangle1(0, 0, height, width);
                 HRegion Region = new HRegion();
                 // Starts empty so that a disabled first band still leaves a valid region for the
                 // later unions.
@@ -388,7 +387,7 @@ namespace Sense.Algorithm.Silicon
                     HRegion borderRegion = borderXld.GenRegionContourXld("margin");
                     HRegion borderUnion = borderRegion.Union1();
                     HRegion connectRegion = Region.Connection();
-                    int num = connectRegion.CountObj();
+                    int componentCount = connectRegion.CountObj();
                     HRegion resRegion = new HRegion();
                     resRegion.GenEmptyRegion();
                     HRegion singleRegion = new HRegion();
@@ -397,10 +396,10 @@ namespace Sense.Algorithm.Silicon
                     HTuple R2 = new HTuple();
                     HTuple C2 = new HTuple();
                     HRegion tempRegion = new HRegion();
-                    if (num > 0)
+                    if (componentCount > 0)
                     {
                         // HALCON object indices start at 1.
-                        for (int i = 1; i <= num; i++)
+                        for (int i = 1; i <= componentCount; i++)
                         {
                             singleRegion.Dispose();
                             singleRegion = connectRegion.SelectObj(i);
@@ -487,7 +486,7 @@ namespace Sense.Algorithm.Silicon
                 }
 
                 
-                int num1 = 0;
+                int blobCount = 0;
                 HRegion connectionRegion = new HRegion();
                 // Feature order matters: the code reads values[1..13] by position, with index 0
                 // being area. Reordering this list shifts every feature read below.
@@ -519,13 +518,13 @@ namespace Sense.Algorithm.Silicon
                     {
                         connectionRegion.Dispose();
                         connectionRegion = Region.SelectShape("area", "and", defect.num1area, double.MaxValue);
-                        num1 = connectionRegion.CountObj();
-                        if (num1 > defect.num1 && defect.num1Reverse == false)
+                        blobCount = connectionRegion.CountObj();
+                        if (blobCount > defect.num1 && defect.num1Reverse == false)
                         {
                             defectData.Found = true;
                             defectData.funtype = "静态个数";
                         }
-                        else if (num1 <= defect.num1 && defect.num1Reverse == true)
+                        else if (blobCount <= defect.num1 && defect.num1Reverse == true)
                         {
                             defectData.Found = true;
                             defectData.funtype = "静态个数";
@@ -542,15 +541,15 @@ namespace Sense.Algorithm.Silicon
                 {
                     connectionRegion.Dispose();
                     connectionRegion = Region.SelectShape("area", "and", defect.area, defect.areaUp);
-                    num1 = connectionRegion.CountObj();
-                    if (num1 > 0)
+                    blobCount = connectionRegion.CountObj();
+                    if (blobCount > 0)
                     {
                         // Any mode: a blob is kept as soon as one enabled feature falls inside its
                         // bounds. `temp` stops later tests from adding the same index twice.
                         // Disabled features never select, so with none enabled no blob is kept.
                         if (defect.Features.Condition == ConditionType.满足任意一个)
                         {
-                            for (int i = 1; i <= num1; i++)
+                            for (int i = 1; i <= blobCount; i++)
                             {
                                 singleReg.Dispose();
                                 singleReg = connectionRegion.SelectObj(i);
@@ -666,7 +665,7 @@ namespace Sense.Algorithm.Silicon
                             // All mode: a blob is kept only if every enabled feature lies in its
                             // bounds. A disabled feature always passes, so with none enabled every
                             // blob in the area range is kept.
-                            for (int i = 1; i <= num1; i++)
+                            for (int i = 1; i <= blobCount; i++)
                             {
                                 singleReg.Dispose();
                                 singleReg = connectionRegion.SelectObj(i);
@@ -749,13 +748,13 @@ namespace Sense.Algorithm.Silicon
                     }
                     // Normal mode fires if any blob survives. Reversed mode fires only when none
                     // survives, and then no result boxes are produced.
-                    num1 = connectionRegion.CountObj();
-                    if (num1 > 0 && defect.areaReverse == false)
+                    blobCount = connectionRegion.CountObj();
+                    if (blobCount > 0 && defect.areaReverse == false)
                     {
                         defectData.Found = true;
                         defectData.funtype = "静态面积";
                     }
-                    else if (num1 == 0 && defect.areaReverse == true)
+                    else if (blobCount == 0 && defect.areaReverse == true)
                     {
                         defectData.Found = true;
                         defectData.funtype = "静态面积取反";
@@ -773,15 +772,15 @@ namespace Sense.Algorithm.Silicon
                     var res = temRegion.Union1();
                     connectionRegion.Dispose();
                     connectionRegion = res.SelectShape("area", "and", realValue, double.MaxValue);
-                    num1 = connectionRegion.CountObj();
-                    if (num1 > 0 && defect.areaScaleReverse == false)
+                    blobCount = connectionRegion.CountObj();
+                    if (blobCount > 0 && defect.areaScaleReverse == false)
                     {
-                        defectData.DefectCount = num1;
+                        defectData.DefectCount = blobCount;
                         defectData.ProcTime = time.GetTime();
                         defectData.Found = true;
                         defectData.funtype = "静态面积比例";
                     }
-                    else if (num1 == 0 && defect.areaScaleReverse == true)
+                    else if (blobCount == 0 && defect.areaScaleReverse == true)
                     {
                         defectData.ProcTime = time.GetTime();
                         defectData.Found = true;
@@ -800,15 +799,15 @@ namespace Sense.Algorithm.Silicon
                     HRegion res = temRegion.Union1();
                     connectionRegion.Dispose();
                     connectionRegion = res.SelectShape("area", "and", defect.areaAdd, defect.areaAddMax);
-                    num1 = connectionRegion.CountObj();
-                    if (num1 > 0 && defect.areaAddReverse == false)
+                    blobCount = connectionRegion.CountObj();
+                    if (blobCount > 0 && defect.areaAddReverse == false)
                     {
-                        defectData.DefectCount = num1;
+                        defectData.DefectCount = blobCount;
                         defectData.ProcTime = time.GetTime();
                         defectData.Found = true;
                         defectData.funtype = "静态面积累加";
                     }
-                    else if (num1 == 0 && defect.areaAddReverse == true)
+                    else if (blobCount == 0 && defect.areaAddReverse == true)
                     {
                         defectData.ProcTime = time.GetTime();
                         defectData.Found = true;
@@ -819,12 +818,12 @@ namespace Sense.Algorithm.Silicon
                     res.Dispose();
                 }
                 var singlereg = new HRegion();
-                // num1 and connectionRegion come from whichever check ran last. A reported box
+                // blobCount and connectionRegion come from whichever check ran last. A reported box
                 // therefore belongs to that check's regions, and for the merged-area checks that
                 // is a single box around all contributing blobs.
                 if (defectData.Found)
                 {
-                    for (int i = 1; i <= num1; i++)
+                    for (int i = 1; i <= blobCount; i++)
                     {
                         var result = new DefectResult();
                         singlereg.Dispose();
@@ -845,7 +844,7 @@ namespace Sense.Algorithm.Silicon
                             var flawInfo = new FlawInfo();
                             flawInfo.desc = defectData.funtype;
                             flawInfo.CalFeatures(singlereg);
-                            flawInfo.num = num1;
+                            flawInfo.num = blobCount;
                             // Same truncated integer percent as above.
                             flawInfo.area_rate = (int)(singlereg.Area / (double)Roi.Area * 100);
                             flawInfo.imgChannel = defect.imgchannel;
@@ -887,26 +886,26 @@ namespace Sense.Algorithm.Silicon
             defectData = new DefectData();
             try
             {
-                image.GetImageSize(out int h, out int w);
+                image.GetImageSize(out int width, out int height);
                 HRegion roi = new HRegion();
-                roi.GenRectangle1(0, 0, w, h);
+                roi.GenRectangle1(0, 0, height, width);
                 HImage temImage = new HImage();
                 
                 HImage meanImage=new HImage();
                 HImage diffImage = new HImage();
                 HRegion defectRegion = new HRegion();
                 // DefectContrast picks the polarity: dark, light or both.
-                string textStr = "dark";
+                string polarity = "dark";
                 switch (defect.contrast)
                 {
                     case DefectContrast.暗瑕疵:
-                        textStr = "dark";
+                        polarity = "dark";
                         break;
                     case DefectContrast.亮瑕疵:
-                        textStr = "light";
+                        polarity = "light";
                         break;
                     case DefectContrast.所有瑕疵:
-                        textStr = "not_equal";
+                        polarity = "not_equal";
                         break;
                 }
                 switch (defect.funtype)
@@ -916,12 +915,12 @@ namespace Sense.Algorithm.Silicon
                         // Local mean/deviation threshold with a fixed deviation factor of 0.8.
                         // threfun is the absolute contrast floor, and the window is matrixwidth x
                         // matrixheight.
-                        defectRegion = image.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, textStr);
+                        defectRegion = image.VarThreshold(defect.matrixwidth, defect.matrixheight, 0.8, defect.threfun, polarity);
                         break;
                     case FunType.Average:
-                        double ave, resMean;
+                        double ave, deviation;
                         // Mean gray of the whole image. The deviation output is not used.
-                        ave = roi.Intensity(image, out resMean);
+                        ave = roi.Intensity(image, out deviation);
                         double thre_down = 0;
                         double thre_up = 255;
                         // Dark: 0..mean−threfun, with the upper bound clamped to at least 1. For
@@ -990,7 +989,7 @@ namespace Sense.Algorithm.Silicon
                 {
                     var temRegion = defectRegion.SelectShape("area", "and", defect.num2area, 9999999);
                     defectNum = temRegion.CountObj();
-                    if (defectNum > (int)defect.num2)
+                    if (defectNum > defect.num2)
                     {
                         defectData.Found = true;
                         defectData.funtype = "动态个数";
@@ -1000,7 +999,7 @@ namespace Sense.Algorithm.Silicon
                 }
 
                 var connectRegion = defectData.Found ? defectRegion.SelectShape("area", "and", defect.num2area, 9999999) : new HRegion();
-                var  valueArr = new HTuple();
+                var  selectedIndices = new HTuple();
                 // Area check. Blobs of at least areafun are filtered by shape features, and the
                 // check fires if any remain. Unlike the static path there is no skeleton or angle
                 // feature, so the feature list stops at index 12.
@@ -1053,63 +1052,63 @@ namespace Sense.Algorithm.Silicon
                                 bool temp = false;
                                 if (!temp && ccycircularity >= defect.Features.CircularityDown && ccycircularity <= defect.Features.CircularityUp && defect.Features.CircularityEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
 
                                 }
                                 if (!temp && ccyroundness >= defect.Features.RoundnessDown && ccyroundness <= defect.Features.RoundnessUp && defect.Features.RoundnessEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccycompactness >= defect.Features.CompactnessDown && ccycompactness <= defect.Features.CompactnessUp && defect.Features.CompactnessEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyconvexity >= defect.Features.ConvextyDown && ccyconvexity <= defect.Features.ConvextyUp && defect.Features.ConvextyEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyrectangularity >= defect.Features.RectangularityDown && ccyrectangularity <= defect.Features.RectangularityUp && defect.Features.RectangularityEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyrect2len1 >= defect.Features.Rect2_len1Down && ccyrect2len1 <= defect.Features.Rect2_len1Up && defect.Features.Rect2_len1Enable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyrect2len2 >= defect.Features.Rect2_len2Down && ccyrect2len2 <= defect.Features.Rect2_len2Up && defect.Features.Rect2_len2Enable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyRect2rate >= defect.Features.Rect2_rateDown && ccyRect2rate <= defect.Features.Rect2_rateUp && defect.Features.Rect2_rateEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyholes_num >= defect.Features.HolenumDown && ccyholes_num <= defect.Features.HolenumUp && defect.Features.HolenumEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccyarea_holes >= defect.Features.HoleAreaDown && ccyarea_holes <= defect.Features.HoleAreaUp && defect.Features.HoleAreaEnable == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 if (!temp && ccydist_dev >= defect.Features.Dis_devDown && ccydist_dev <= defect.Features.Dis_devUp && defect.Features.Dis_devEnabled == true)
                                 {
-                                    valueArr = valueArr.TupleConcat(i);
+                                    selectedIndices = selectedIndices.TupleConcat(i);
                                     temp = true;
                                 }
                                 singleReg.Dispose();
                             }
-                            var anyRegion = connectRegion.SelectObj(valueArr);
+                            var anyRegion = connectRegion.SelectObj(selectedIndices);
                             connectRegion.Dispose();
                             connectRegion = anyRegion.Connection();
                             anyRegion.Dispose();
@@ -1177,7 +1176,7 @@ namespace Sense.Algorithm.Silicon
                                                                     {
                                                                         if (ccydist_dev >= defect.Features.Dis_devDown && ccydist_dev <= defect.Features.Dis_devUp || defect.Features.Dis_devEnabled == false)
                                                                         {
-                                                                            valueArr = valueArr.TupleConcat(i);
+                                                                            selectedIndices = selectedIndices.TupleConcat(i);
 
                                                                         }
                                                                     }
@@ -1193,7 +1192,7 @@ namespace Sense.Algorithm.Silicon
                                 }
 
                             }
-                            var selRegion = connectRegion.SelectObj(valueArr);
+                            var selRegion = connectRegion.SelectObj(selectedIndices);
                             connectRegion.Dispose();
                             connectRegion = selRegion.Connection();
                             selRegion.Dispose();
@@ -1310,17 +1309,17 @@ namespace Sense.Algorithm.Silicon
             {
                 HImage meanImg = new HImage();
                 HRegion region;
-                string textStr = "not_equal";
+                string polarity = "not_equal";
                 switch (defect.logicType)
                 {
                     case LogicType.暗:
-                        textStr = "dark";
+                        polarity = "dark";
                         break;
                     case LogicType.亮:
-                        textStr = "light";
+                        polarity = "light";
                         break;
                     case LogicType.不相等:
-                        textStr = "not_equal";
+                        polarity = "not_equal";
                         break;
                 }
                 // When meanValue > 0 the image is smoothed with a meanValue x meanValue mean
@@ -1330,13 +1329,13 @@ namespace Sense.Algorithm.Silicon
                 {
                     meanImg.Dispose();
                     meanImg = image.MeanImage(defect.meanValue, defect.meanValue);
-                    region = meanImg.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresholdDown, textStr);
+                    region = meanImg.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresholdDown, polarity);
                     // A second, stricter threshold at absThresoldUp is subtracted. What remains is
                     // contrast between absThresholdDown and absThresoldUp, so very strong spots
                     // are dropped.
                     if (defect.absThresoldUp > 0)
                     {
-                        var tmpRegion = meanImg.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, (double)defect.absThresoldUp, textStr);
+                        var tmpRegion = meanImg.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresoldUp, polarity);
                         var res = region.Difference(tmpRegion);
                         region.Dispose();
                         region = res;
@@ -1345,10 +1344,10 @@ namespace Sense.Algorithm.Silicon
                 }
                 else
                 {
-                    region = image.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresholdDown, textStr);
+                    region = image.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresholdDown, polarity);
                     if (defect.absThresoldUp > 0)
                     {
-                        var tmpRegion = image.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, (double)defect.absThresoldUp, textStr);
+                        var tmpRegion = image.VarThreshold(defect.matrixWidth, defect.matrixHeight, defect.stdScale, defect.absThresoldUp, polarity);
                         var res = region.Difference(tmpRegion);
                         region.Dispose();
                         region = res;
@@ -1427,8 +1426,8 @@ namespace Sense.Algorithm.Silicon
                                 var tmpgray = new HTuple();
                                 tempRegion.GetRegionPoints(out tmpR, out tmpC);
                                 tmpgray = image.GetGrayval(tmpR, tmpC);
-                                HTuple Width = (HTuple)tempRegion.RegionFeatures("width");
-                                HTuple Height = (HTuple)tempRegion.RegionFeatures("height");
+                                HTuple Width = tempRegion.RegionFeatures("width");
+                                HTuple Height = tempRegion.RegionFeatures("height");
                                 var pr = new ParticleResult();
                                 pr.X = (int)ColumnDouble[i];
                                 pr.Y = (int)RowDouble[i];
@@ -1487,28 +1486,28 @@ namespace Sense.Algorithm.Silicon
             bool rst = true;
             try
             {
-                double gray1, gray2;
-                gray1 = roi.Intensity(imgSpace, out gray2);
-                double gray3, gray4;
-                gray3 = roiTrans.Intensity(imgSpace, out gray4);
+                double roiMean, roiDeviation;
+                roiMean = roi.Intensity(imgSpace, out roiDeviation);
+                double transMean, transDeviation;
+                transMean = roiTrans.Intensity(imgSpace, out transDeviation);
                 switch (spaceLogic.logicType)
                 {
                     // Dark: roi must be at least logicvalue below roiTrans. For example, roiTrans
                     // 100 and logicvalue 10 requires roi ≤ 90.
                     case LogicType.暗:
-                        if (gray1 > gray3 - spaceLogic.logicvalue)
+                        if (roiMean > transMean - spaceLogic.logicvalue)
                         {
                             rst = false;
                         }
                         break;
                     case LogicType.亮:
                         // Light: roi must be at least logicvalue above roiTrans.
-                        if (gray1 < gray3 + spaceLogic.logicvalue) rst = false;
+                        if (roiMean < transMean + spaceLogic.logicvalue) rst = false;
                         break;
                     case LogicType.相等:
                         // Equal: roi must lie within ±logicvalue of roiTrans. The limits
                         // themselves count as equal.
-                        if (gray1 < gray3 - spaceLogic.logicvalue || gray1 > gray3 + spaceLogic.logicvalue) rst = false;
+                        if (roiMean < transMean - spaceLogic.logicvalue || roiMean > transMean + spaceLogic.logicvalue) rst = false;
                         break;
                 }
                
@@ -1537,7 +1536,7 @@ namespace Sense.Algorithm.Silicon
                 if (AppCfg.Cfg.showMode)
                     defectData.TransRegion = regionTrans.Clone();
                 // contrast 0 looks for dark lines. Any other value looks for light lines.
-                string darkStr = defect.contrast == 0 ? "dark" : "light";
+                string darkStr = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 if (defect.enabled)
                 {
                     if (defect.useDerivate)
@@ -1555,7 +1554,7 @@ namespace Sense.Algorithm.Silicon
                     // Joins line pieces that are roughly collinear, using fixed gap and angle
                     // limits, so that a broken scratch counts as one.
                     var Collinear = cc.UnionCollinearContoursXld(10, 5, 2, 0.1, "attr_keep");
-                    int num = 0;
+                    int scratchCount = 0;
                     var reg = new HRegion();
                     reg.GenEmptyRegion();
                     // Region mode: the contours are filled into regions and filtered by edge
@@ -1564,37 +1563,37 @@ namespace Sense.Algorithm.Silicon
                     {
                         reg.Dispose();
                         reg = Collinear.GenRegionContourXld("filled");
-                        num = reg.CountObj();
-                        if (defect.erovalue > 0 && num > 0)
+                        scratchCount = reg.CountObj();
+                        if (defect.erovalue > 0 && scratchCount > 0)
                         {
                             // Removes scratch pixels within about erovalue of the regionTrans
                             // border. Components are rebuilt and empty ones are dropped.
                             var ero = regionTrans.ErosionCircle(defect.erovalue + 0.5);
-                            var region2 = reg.Intersection(ero);
-                            var region3 = region2.Connection();
-                            var region4 = region3.SelectShape("area", "and", 1, double.MaxValue);
+                            var insideRegion = reg.Intersection(ero);
+                            var insideParts = insideRegion.Connection();
+                            var nonEmptyParts = insideParts.SelectShape("area", "and", 1, double.MaxValue);
                             reg.Dispose();
-                            reg = region4;
-                            num = reg.CountObj();
+                            reg = nonEmptyParts;
+                            scratchCount = reg.CountObj();
                             ero.Dispose();
-                            region2.Dispose();
-                            region3.Dispose();
+                            insideRegion.Dispose();
+                            insideParts.Dispose();
 
                         }
-                        if (defect.minlength > 0 && num > 0)
+                        if (defect.minlength > 0 && scratchCount > 0)
                         {
                             // rect2_len1 is the half-length of the major axis, so minlength and
                             // maxlength are half-lengths here.
                             var res = reg.SelectShape("rect2_len1", "and", defect.minlength, defect.maxlength);
                             reg.Dispose();
                             reg = res;
-                            num = reg.CountObj();
+                            scratchCount = reg.CountObj();
                         }
-                        var vaule = new HTuple();
-                        if (defect.whRatio > 0 && num > 0)
+                        var keptIndices = new HTuple();
+                        if (defect.whRatio > 0 && scratchCount > 0)
                         {
                             HRegion singleReg = new HRegion();
-                            for (int i = 1; i <= num; i++)
+                            for (int i = 1; i <= scratchCount; i++)
                             {
                                 singleReg.Dispose();
                                 singleReg = reg.SelectObj(i);
@@ -1604,7 +1603,7 @@ namespace Sense.Algorithm.Silicon
                                 // is always kept.
                                 if (len2 == 0)
                                 {
-                                    vaule = vaule.TupleConcat(i);
+                                    keptIndices = keptIndices.TupleConcat(i);
                                     continue;
                                 }
                                 double wh = len1 / len2;
@@ -1612,21 +1611,21 @@ namespace Sense.Algorithm.Silicon
                                 // gives 10, which passes whRatio 8.
                                 if (defect.whRatio < wh && len2 > 0 && len1 > 0)
                                 {
-                                    vaule = vaule.TupleConcat(i);
+                                    keptIndices = keptIndices.TupleConcat(i);
                                     continue;
                                 }
                             }
                             singleReg.Dispose();
                             singleReg = null;
-                            var selectRes = reg.SelectObj(vaule);
+                            var selectRes = reg.SelectObj(keptIndices);
                             reg.Dispose();
                             reg = selectRes.Connection();
-                            num = reg.CountObj();
+                            scratchCount = reg.CountObj();
                             selectRes.Dispose();
 
                         }
-                        vaule.Dispose();
-                        vaule = null;
+                        keptIndices.Dispose();
+                        keptIndices = null;
                     }
                     else
                     {
@@ -1634,20 +1633,20 @@ namespace Sense.Algorithm.Silicon
                         // full contour length here rather than a half-length. Each contour is
                         // turned into a region of its own points. The count is the number of
                         // contours, even if some yield empty regions.
-                        var sel1 = Collinear.SelectContoursXld("contour_length", defect.minlength, double.MaxValue, -0.5, 0.5);
-                        num = sel1.CountObj();
-                        if (num > 0)
+                        var longContours = Collinear.SelectContoursXld("contour_length", defect.minlength, double.MaxValue, -0.5, 0.5);
+                        scratchCount = longContours.CountObj();
+                        if (scratchCount > 0)
                         {
                             HTuple region_row = new HTuple();
                             HTuple region_col = new HTuple();
                             region_row.Dispose();
                             region_col.Dispose();
-                            for (int j = 1; j <= num; j++)
+                            for (int j = 1; j <= scratchCount; j++)
                             {
                                 HTuple row = new HTuple();
                                 HTuple col = new HTuple();
-                                var sel = sel1.SelectObj(j);
-                                sel.GetContourXld(out row, out col);
+                                var contour = longContours.SelectObj(j);
+                                contour.GetContourXld(out row, out col);
                                 HTuple temrow = region_row.TupleConcat(row);
                                 HTuple temcol = region_col.TupleConcat(col);
                                 region_row.Dispose();
@@ -1667,16 +1666,16 @@ namespace Sense.Algorithm.Silicon
                             }
                         }
                     }
-                    if (num > 0)
+                    if (scratchCount > 0)
                     {
-                        defectData.DefectCount = num;
+                        defectData.DefectCount = scratchCount;
                         defectData.Found = true;
                         defectData.funtype = "划伤";
                     }
                     // Test display only: features are recorded per kept region.
                     if (AppCfg.Cfg.showMode)
                     {
-                        for (int i = 1; i <= num; i++)
+                        for (int i = 1; i <= scratchCount; i++)
                         {
                             var flawInfo = new FlawInfo();
                             flawInfo.desc = "划伤";
@@ -1725,19 +1724,18 @@ namespace Sense.Algorithm.Silicon
                     var reg3 = reg2.SelectObj(i);
                     int row1, col1, row2, col2;
                     reg3.SmallestRectangle1(out row1, out col1, out row2, out col2);
-                    HImage image1 = image.CropRectangle1(row1, col1, row2, col2);
+                    HImage crop = image.CropRectangle1(row1, col1, row2, col2);
                     int w1, h1;
                     // HALCON returns width then height, matching w1 and h1 here.
-                    image1.GetImageSize(out w1, out h1);
-                    HImage image2 = image1.MeanImage(2, 2);
-                    HRegion regionDom = image2.GetDomain();
-                    double mean1, mean2;
-                    // mean1 is the mean and mean2 the deviation of the smoothed crop.
-                    mean1 = image2.Intensity(regionDom, out mean2);
+                    crop.GetImageSize(out w1, out h1);
+                    HImage smoothCrop = crop.MeanImage(2, 2);
+                    HRegion regionDom = smoothCrop.GetDomain();
+                    double mean, deviation;
+                    mean = smoothCrop.Intensity(regionDom, out deviation);
                     // Pixels brighter than mean+deviation are painted with the mean. This flattens
                     // highlights so they do not raise the local statistics used below.
-                    HRegion region2 = image2.Threshold(mean1 + mean2, 255);
-                    HImage equHis = image2.PaintRegion(region2, mean1, "fill");
+                    HRegion brightRegion = smoothCrop.Threshold(mean + deviation, 255);
+                    HImage equHis = smoothCrop.PaintRegion(brightRegion, mean, "fill");
                     HImage equHis2 = equHis.MeanImage(3, 3);
                     // The window is half the crop size. Deviation factor 0.1, and threshold is the
                     // absolute dark contrast.
@@ -1774,14 +1772,14 @@ namespace Sense.Algorithm.Silicon
                         }
                         defectData.Found = true;
                     }
-                    image1.Dispose();
-                    image1 = null;
-                    image2.Dispose();
-                    image2 = null;
+                    crop.Dispose();
+                    crop = null;
+                    smoothCrop.Dispose();
+                    smoothCrop = null;
                     regionDom.Dispose();
                     regionDom = null;
-                    region2.Dispose();
-                    region2 = null;
+                    brightRegion.Dispose();
+                    brightRegion = null;
                     equHis.Dispose();
                     equHis = null;
                     equHis2.Dispose();
