@@ -305,8 +305,8 @@ namespace Sense.Algorithm.Silicon
                     // Only enabled, channel, defect ID, name and template number are read back.
                     // Every other field keeps the value of the entry being edited, when the grid
                     // supplies it, and its default otherwise.
-                    string[] v = new string[5];
-                    for (int k = 0; k < v.Length; k++)
+                    string[] values = new string[5];
+                    for (int k = 0; k < values.Length; k++)
                     {
                         if (k > 0)
                         {
@@ -316,17 +316,17 @@ namespace Sense.Algorithm.Silicon
                         // Each value is the text between a colon and the next comma. The last of
                         // the five values must therefore be followed by a comma, which is why only
                         // the first five of the seven fields written by ConvertTo are read back.
-                        v[k] = text.Substring(colon + 1, comma - colon - 1);
+                        values[k] = text.Substring(colon + 1, comma - colon - 1);
                     }
                     ScratchesInfo p = context?.PropertyDescriptor?.GetValue(context.Instance) is ScratchesInfo old ? DeepCopyHelper.DeepCopyWithXmlSerializer(old) : new ScratchesInfo();
                     // bool.Parse and int.Parse throw FormatException on edited text such as
                     // "启用:yes" or "图片通道:1.5". The error reaches the property grid instead of being
                     // caught here.
-                    p.enabled = bool.Parse(v[0]);
-                    p.imgchannel = int.Parse(v[1]);
-                    p.defectID = int.Parse(v[2]);
-                    p.defectClass = v[3];
-                    p.modelChannel = int.Parse(v[4]);
+                    p.enabled = bool.Parse(values[0]);
+                    p.imgchannel = int.Parse(values[1]);
+                    p.defectID = int.Parse(values[2]);
+                    p.defectClass = values[3];
+                    p.modelChannel = int.Parse(values[4]);
                     return p;
                 }
             }

@@ -61,16 +61,16 @@ namespace Sense.Algorithm.Silicon
         public PositionInfo GetPos(int id)
         {
             // Returns the first position with a matching id, or null.
-            PositionInfo chnInfo = null;
+            PositionInfo posInfo = null;
             for (int i = 0; i < Positions.Count; i++)
             {
                 if (Positions[i].id == id)
                 {
-                    chnInfo = Positions[i];
+                    posInfo = Positions[i];
                     break;
                 }
             }
-            return chnInfo;
+            return posInfo;
         }
 
         /// <summary>
@@ -133,17 +133,17 @@ namespace Sense.Algorithm.Silicon
             // Matches by substring, so any name containing Mark点 counts, and the first such class
             // wins. A return of 0 means not found, which cannot be told apart from a class whose
             // ID really is 0.
-            int markcalssID = 0;
+            int markClassID = 0;
             for (int i = 0; i < NGClasses.Count; i++)
             {
                 // A null DefectName throws a NullReferenceException here.
                 if (NGClasses[i].DefectName.Contains("Mark点"))
                 {
-                    markcalssID = NGClasses[i].ID;
+                    markClassID = NGClasses[i].ID;
                     break;
                 }
             }
-            return markcalssID;
+            return markClassID;
         }
 
         /// <summary>
@@ -154,16 +154,16 @@ namespace Sense.Algorithm.Silicon
         {
             // This accepts only the four exact names listed. As with MarkClassID, 0 doubles as
             // "none found".
-            int okcalssID = 0;
+            int okClassID = 0;
             for (int i = 0; i < NGClasses.Count; i++)
             {
                 if (NGClasses[i].DefectName == "OK" || NGClasses[i].DefectName == "良品" || NGClasses[i].DefectName == "合格" ||NGClasses[i].DefectName== "正常")
                 {
-                    okcalssID = NGClasses[i].ID;
+                    okClassID = NGClasses[i].ID;
                     break;
                 }
             }
-            return okcalssID;
+            return okClassID;
         }
 
         /// <summary>
@@ -174,15 +174,15 @@ namespace Sense.Algorithm.Silicon
         {
             // There is no break, so the last class whose name contains 双胞 wins. The empty-string
             // check does not guard against a null name.
-            int okcalssID = 0;
+            int shuangBaoClassID = 0;
             for (int i = 0; i < NGClasses.Count; i++)
             {
                 if (NGClasses[i].DefectName != "" && NGClasses[i].DefectName.Contains("双胞"))
                 {
-                    okcalssID = NGClasses[i].ID;
+                    shuangBaoClassID = NGClasses[i].ID;
                 }
             }
-            return okcalssID;
+            return shuangBaoClassID;
         }
 
         /// <summary>
@@ -271,17 +271,17 @@ namespace Sense.Algorithm.Silicon
         public string GetNGClassColor(int id)
         {
             // Unknown ids get the default green #00CC00.
-            string cname = "#00CC00";
+            string color = "#00CC00";
 
             for (int i = 0; i < NGClasses.Count; i++)
             {
                 if (NGClasses[i].ID == id)
                 {
-                    cname = NGClasses[i].Color;
+                    color = NGClasses[i].Color;
                     break;
                 }
             }
-            return cname;
+            return color;
         }
 
     }
