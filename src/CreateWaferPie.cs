@@ -296,22 +296,22 @@ namespace Sense.Algorithm.Silicon
                                             int channels = (int)CmdResults[id].result.Imgs[k].CountChannels();
                                             if (channels == 3)
                                             {
-                                                HalconDotNet.HImage img1, img2, img3;
-                                                img1 = CmdResults[id].result.Imgs[k].Decompose3(out img2, out img3);
-                                                HalconDotNet.HImage gray1, img4, img5, img6;
+                                                HalconDotNet.HImage red, green, blue;
+                                                red = CmdResults[id].result.Imgs[k].Decompose3(out green, out blue);
+                                                HalconDotNet.HImage gray, hue, saturation, hsvValue;
                                                 //转换空间并添加
-                                                gray1 = img1.Rgb3ToGray(img2, img3);
-                                                img4 = img1.TransFromRgb(img2, img3, out img5, out img6, "hsv");
+                                                gray = red.Rgb3ToGray(green, blue);
+                                                hue = red.TransFromRgb(green, blue, out saturation, out hsvValue, "hsv");
                                                 List<HalconDotNet.HImage> imgs = new List<HalconDotNet.HImage>();
                                                 // The order is fixed: gray, R, G, B, then H, S, V.
                                                 // Consumers index by this position.
-                                                imgs.Add(gray1);
-                                                imgs.Add(img1);
-                                                imgs.Add(img2);
-                                                imgs.Add(img3);
-                                                imgs.Add(img4);
-                                                imgs.Add(img5);
-                                                imgs.Add(img6);
+                                                imgs.Add(gray);
+                                                imgs.Add(red);
+                                                imgs.Add(green);
+                                                imgs.Add(blue);
+                                                imgs.Add(hue);
+                                                imgs.Add(saturation);
+                                                imgs.Add(hsvValue);
                                                 CmdResults[id].result.SpaceImgs.Add(imgs);
 
                                             }
@@ -338,9 +338,9 @@ namespace Sense.Algorithm.Silicon
 
                                         for (int c = 0; c < CmdResults[id].result.Imgs.Count; c++)
                                         {
-                                            HalconDotNet.HImage img1 = CmdResults[id].result.Imgs[c].CropRectangle1
+                                            HalconDotNet.HImage strip = CmdResults[id].result.Imgs[c].CropRectangle1
                                                                     (0, j * imageWidth / numSeg, imageHeight, (j + 1) * imageWidth / numSeg);
-                                            imgs_seg.Add(img1);
+                                            imgs_seg.Add(strip);
                                         }
 
                                         ResultInfo result = new ResultInfo();
@@ -466,7 +466,7 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         private bool TryWrite(string path, string name, string data)
         {
-            bool flag = false;
+            bool written = false;
             try
             {
                 // For the local disk the path is the drive letter, ':' and path; callers pass
@@ -504,14 +504,14 @@ namespace Sense.Algorithm.Silicon
                         st.Dispose();
                     }
                 }
-                flag = true;
+                written = true;
 
             }
             catch (Exception e)
             {
                 AppLog.Error("尝试写入txt失败，" + e.ToString());
             }
-            return flag;
+            return written;
         }
         /// <summary>
         /// Returns false for null, for names made only of dots such as "." or "..", and for names
@@ -545,7 +545,7 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public bool Init(ProductInfo product, bool offline = true, bool isHost = false)
         {
-            bool flag = false;
+            bool success = false;
             this.isHost = isHost;
             if (product != null)
             {
@@ -655,10 +655,10 @@ namespace Sense.Algorithm.Silicon
                                 else
                                 {
                                     AppLog.Error("平场图片:" + filename + "远程数据加载失败！");
-                                    // flag is set to false here, but the unconditional flag = true
+                                    // success is set to false here, but the unconditional success = true
                                     // after the loop overrides it, so Init still returns true when
                                     // files are missing.
-                                    flag = false;
+                                    success = false;
 
                                 }
 
@@ -674,7 +674,7 @@ namespace Sense.Algorithm.Silicon
                                 else
                                 {
                                     AppLog.Error("平场图片:" + path + filename + "本地数据加载失败！");
-                                    flag = false;
+                                    success = false;
                                 }
                             }
                             // A null is added for a missing channel to keep list indices equal to
@@ -702,7 +702,7 @@ namespace Sense.Algorithm.Silicon
                             else
                             {
                                 AppLog.Error("Particle 区域:" + partName + "远程数据加载失败！");
-                                flag = false;
+                                success = false;
                             }
                         }
                         else
@@ -716,7 +716,7 @@ namespace Sense.Algorithm.Silicon
                             else
                             {
                                 AppLog.Error("Particle 区域:" + path + partName + "本地数据加载失败！");
-                                flag = false;
+                                success = false;
                             }
                         }
                         paramFile.ParticleRegions.Add(i, particle);
@@ -792,16 +792,16 @@ namespace Sense.Algorithm.Silicon
                         this.Start();
 
                     }
-                    flag = true;
+                    success = true;
                 }
                 catch (Exception e)
                 {
                     AppLog.Error(e.ToString());
-                    flag = false;
+                    success = false;
                 }
             }
-            else return flag;
-            return flag;
+            else return success;
+            return success;
         }
 
         bool _isRunning;
@@ -1051,15 +1051,15 @@ namespace Sense.Algorithm.Silicon
                                     try
                                     {
                                         string path, fileName;
-                                        // Hard-coded to D:, so path1 is always "D" and the share
+                                        // Hard-coded to D:, so disk is always "D" and the share
                                         // branch below is never reached from this path.
                                         path = @"D:/SoftData/AOIReceiveImages/" + title + "/";
-                                        string path1 = path.Split(':')[0];
-                                        string path2 = path.Split(':')[1];
+                                        string disk = path.Split(':')[0];
+                                        string diskPath = path.Split(':')[1];
                                         // The file name repeats bigIndex, for example
                                         // "12-1-12.bmp" for channel 1 of image 12.
                                         fileName = bigIndex + "-" + (i + 1) + "-" + bigIndex + ".bmp";
-                                        if (path1 == "D" || path1 == "d")
+                                        if (disk == "D" || disk == "d")
                                         {
                                             if (!System.IO.Directory.Exists(path))
                                             {
@@ -1071,15 +1071,15 @@ namespace Sense.Algorithm.Silicon
                                         {
                                             using (SharedTool st = new SharedTool(CreateWaferPie.AccountName, CreateWaferPie.PassWord, CreateWaferPie.Address))
                                             {
-                                                string spath = @"\\" + CreateWaferPie.Address + @"\" + path1;
+                                                string spath = @"\\" + CreateWaferPie.Address + @"\" + disk;
                                                 System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(spath);
                                                 if (dir.Exists)
                                                 {
-                                                    if (!System.IO.Directory.Exists(spath + path2))
+                                                    if (!System.IO.Directory.Exists(spath + diskPath))
                                                     {
-                                                        System.IO.Directory.CreateDirectory(spath + path2);
+                                                        System.IO.Directory.CreateDirectory(spath + diskPath);
                                                     }
-                                                    image.WriteImage("bmp", 0, spath + path2 + fileName);
+                                                    image.WriteImage("bmp", 0, spath + diskPath + fileName);
                                                 }
                                                 st.Dispose();
                                             }
@@ -1544,7 +1544,7 @@ namespace Sense.Algorithm.Silicon
                     ResultInfo prs = CmdResults[cmdIndex].result;
 
                     //添加到缺陷列表
-                    int num = prs.SegProcDoneCount++;
+                    prs.SegProcDoneCount++;
                     CmdResults[cmdIndex].result.SegProcDone[segIndex] = true;
                     //判断某个料号的所有小图是否已经处理完成
                     isOk = CmdResults[cmdIndex].result.SegProcDoneCount >= numSeg;
@@ -1630,12 +1630,12 @@ namespace Sense.Algorithm.Silicon
                         lock (CreateWaferPie.locker1)
                         {
                             #region 发送结果(修改前的相对坐标)
-                            BigResult result2 = new BigResult();
-                            result2 = CmdResults[cmdIndex].result.GetBigResult();
-                            result2.BigIndex = CmdResults[cmdIndex].result.BigIndex;
-                            result2.PosIndex = (int)CmdResults[cmdIndex].result.Pos;
-                            result2.Title = CmdResults[cmdIndex].result.KeyTitle;
-                            foreach (var item in result2.DefectLst)
+                            BigResult bigResult = new BigResult();
+                            bigResult = CmdResults[cmdIndex].result.GetBigResult();
+                            bigResult.BigIndex = CmdResults[cmdIndex].result.BigIndex;
+                            bigResult.PosIndex = (int)CmdResults[cmdIndex].result.Pos;
+                            bigResult.Title = CmdResults[cmdIndex].result.KeyTitle;
+                            foreach (var item in bigResult.DefectLst)
                             {
                                 if (item == null)
                                     continue;
@@ -1650,7 +1650,7 @@ namespace Sense.Algorithm.Silicon
                             if (ImageProcDoneEvent != null)
                             {
                                 ImageProcDoneEvent(CmdResults[cmdIndex].result.BigIndex, (int)CmdResults[cmdIndex].result.Pos,
-                                    CmdResults[cmdIndex].result.KeyTitle, result2);
+                                    CmdResults[cmdIndex].result.KeyTitle, bigResult);
                             }
                             AppLog.Info("大图：" + CmdResults[cmdIndex].result.CmdIndex + "，结果传输完成,已释放");
                             //发送成功后 释放result 和cmd
@@ -1707,9 +1707,9 @@ namespace Sense.Algorithm.Silicon
                                 this.AddTxt(item);
                                 AppLog.Info(bigIndex + ".txt------>");
 
-                                string path2 = @"/npy_path/index/" + CmdResults[cmdIndex].result.WaferTitle + @"/";
-                                TxtItem item2 = new TxtItem("", (int)CmdResults[cmdIndex].result.Pos + "-" + CmdResults[cmdIndex].result.BigIndex, path2);
-                                this.AddTxt(item2);
+                                string indexPath = @"/npy_path/index/" + CmdResults[cmdIndex].result.WaferTitle + @"/";
+                                TxtItem indexItem = new TxtItem("", (int)CmdResults[cmdIndex].result.Pos + "-" + CmdResults[cmdIndex].result.BigIndex, indexPath);
+                                this.AddTxt(indexItem);
                             }
                             else
                             {
@@ -1721,10 +1721,10 @@ namespace Sense.Algorithm.Silicon
                                 {
                                     AppLog.Info("小图保存开始");
                                     int chipIndex = 0;
-                                    int saveTotal = 0;
-                                    int saveFailCount = 0;
-                                    bool AnySaveCMD = false;
-                                    bool nokdefect = false;
+                                    int okChipCount = 0;
+                                    int savedCount = 0;
+                                    bool anySaved = false;
+                                    bool anyChipImage = false;
                                     // SmallsByRow is keyed from 1 up to Count; rows with no
                                     // SmallInfos are skipped but still count towards chipIndex
                                     // only through their chips.
@@ -1737,13 +1737,12 @@ namespace Sense.Algorithm.Silicon
                                         {
                                             chipIndex++;
 
-                                            // OK chips beyond save_ok_count are skipped; saveTotal
-                                            // counts only OK chips even though its name suggests
-                                            // total saves.
+                                            // OK chips beyond save_ok_count are skipped; okChipCount
+                                            // counts only OK chips.
                                             if (smalls.SmallInfos[c].defectID == currProduct.OKClassID())
                                             {
-                                                saveTotal++;
-                                                if (saveTotal > AppCfg.Cfg.save_ok_count || !AppCfg.Cfg.save_ok)
+                                                okChipCount++;
+                                                if (okChipCount > AppCfg.Cfg.save_ok_count || !AppCfg.Cfg.save_ok)
                                                     continue;
                                             }
                                             for (int i = 0; i < smalls.SmallInfos[c].Imgs.Count; i++)
@@ -1751,7 +1750,7 @@ namespace Sense.Algorithm.Silicon
                                                 if (smalls.SmallInfos[c].Imgs[i] != null)
                                                 {
                                                     //此时表示 并且图片不为空，接下来进行小图保存
-                                                    nokdefect = true;
+                                                    anyChipImage = true;
                                                     HalconDotNet.HImage img = smalls.SmallInfos[c].Imgs[i];
                                                     string pos = "Pos" + (int)CmdResults[cmdIndex].result.Pos;
                                                     string tile = CmdResults[cmdIndex].result.WaferTitle;
@@ -1815,10 +1814,10 @@ namespace Sense.Algorithm.Silicon
                                                     {
                                                         //明场1白2蓝
                                                         save = save + @"\" + tile;
-                                                        string ila = i == 0 ? "白光" : "蓝光";
-                                                        save = save + @"\" + ila + @"\";
+                                                        string lightName = i == 0 ? "白光" : "蓝光";
+                                                        save = save + @"\" + lightName + @"\";
                                                     }
-                                                    if (i == 2 && CurrProduct.GetPos((int)posIndex).saveLastChannel)
+                                                    if (i == 2 && CurrProduct.GetPos(posIndex).saveLastChannel)
                                                     {
                                                         // This replaces the whole folder rather than
                                                         // appending to it, so channel 3 goes to a
@@ -1838,9 +1837,9 @@ namespace Sense.Algorithm.Silicon
                                                         // Channel index 0,1,2 maps to the letters a,b,c in
                                                         // the file name.
                                                         byte[] byteArray = new byte[] { (byte)(97 + i) };
-                                                        string aiai = asciiEncoding.GetString(byteArray);
+                                                        string channelLetter = asciiEncoding.GetString(byteArray);
                                                         fileName = pos + "-" + "" + bigIndex + "" + "-" + "" + r + "" + "x" + "" + (c + 1) + ""
-                                                                + "_" + aiai + "." + format;
+                                                                + "_" + channelLetter + "." + format;
                                                     }
                                                     else if (CurrProduct.SaveMode == SaveNGMode.titleBigindex123)
                                                     {
@@ -1851,9 +1850,9 @@ namespace Sense.Algorithm.Silicon
                                                     {
                                                         System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
                                                         byte[] byteArray = new byte[] { (byte)(97 + i) };
-                                                        string aiai = asciiEncoding.GetString(byteArray);
+                                                        string channelLetter = asciiEncoding.GetString(byteArray);
                                                         fileName = tile + "-" + "" + pos + "" + "-" + "" + bigIndex + "" + "-" + "" + chipIndex + ""
-                                                                + "_" + aiai + "." + format;
+                                                                + "_" + channelLetter + "." + format;
                                                     }
                                                     else if (CurrProduct.SaveMode == SaveNGMode.titleBigindexPosReverse)
                                                     {
@@ -1863,13 +1862,13 @@ namespace Sense.Algorithm.Silicon
                                                         if (posIndex == 2)
                                                         {
                                                             int sizeInDisk = 6;
-                                                            int bigIndex3 = CmdResults[cmdIndex].result.BigIndex;
-                                                            int totalDisk = (bigIndex3 - 1) / sizeInDisk + 1;
+                                                            int resultBigIndex = CmdResults[cmdIndex].result.BigIndex;
+                                                            int groupNo = (resultBigIndex - 1) / sizeInDisk + 1;
                                                             // Numbers position 2 in reverse within each group of
                                                             // 6. For example, bigIndex 1 gives group 1 and
                                                             // 6*1+1-1 = 6; bigIndex 7 gives group 2 and 6*3+1-7
                                                             // = 12.
-                                                            index = (sizeInDisk * (totalDisk * 2 - 1) + 1 - bigIndex3).ToString().PadLeft(2, '0');
+                                                            index = (sizeInDisk * (groupNo * 2 - 1) + 1 - resultBigIndex).ToString().PadLeft(2, '0');
                                                         }
 
                                                         string light = CmdResults[cmdIndex].result.Pos == InspectPos.Pos1 ? "2" : "1";
@@ -1881,16 +1880,13 @@ namespace Sense.Algorithm.Silicon
 
                                                     if (disk == "D" || disk == "d")
                                                     {
-                                                        AnySaveCMD = true;
+                                                        anySaved = true;
                                                         if (!System.IO.Directory.Exists(save))
                                                         {
                                                             System.IO.Directory.CreateDirectory(save);
                                                         }
                                                         img.WriteImage(format, 0, save + fileName);
-                                                        // Despite its name, saveFailCount counts successful
-                                                        // writes, and the summary log reports it as the
-                                                        // number saved.
-                                                        saveFailCount++;
+                                                        savedCount++;
                                                         smalls.SmallInfos[c].FileNames.Add(save + fileName);
 
                                                     }
@@ -1913,13 +1909,13 @@ namespace Sense.Algorithm.Silicon
                                                                 System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(spath);
                                                                 if (dir.Exists)
                                                                 {
-                                                                    AnySaveCMD = true;
+                                                                    anySaved = true;
                                                                     if (!System.IO.Directory.Exists(spath + save))
                                                                     {
                                                                         System.IO.Directory.CreateDirectory(spath + save);
                                                                     }
                                                                     img.WriteImage(format, 0, spath + save + fileName);
-                                                                    saveFailCount++;
+                                                                    savedCount++;
                                                                     break;
                                                                 }
                                                             }
@@ -1934,14 +1930,14 @@ namespace Sense.Algorithm.Silicon
                                             }
                                         }
                                     }
-                                    if (!AppCfg.Cfg.save_ok && !nokdefect)
+                                    if (!AppCfg.Cfg.save_ok && !anyChipImage)
                                     {
                                         AppLog.Info("无NG小图需要保存");
                                     }
                                     else
                                     {
-                                        if (AnySaveCMD)
-                                            AppLog.Info("ng小图保存完成，大图序号：" + bigIndex + "，共保存" + saveFailCount + "张小图");
+                                        if (anySaved)
+                                            AppLog.Info("ng小图保存完成，大图序号：" + bigIndex + "，共保存" + savedCount + "张小图");
                                         else
                                             AppLog.Info("ng小图保存失败，从机连接失败，请检查账号、密码、IP地址");
                                     }

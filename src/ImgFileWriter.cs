@@ -185,22 +185,22 @@ namespace Sense.Algorithm.Silicon
         /// </summary>
         public long GetHardDiskSpace(string str_HardDiskName)
         {
-            long totalSize = 0;
+            long freeSpaceMiB = 0;
             str_HardDiskName += ":";
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives)
             {
-                string[] arys = drive.Name.Split('\\');
-                if (arys[0] == str_HardDiskName)
+                string[] nameParts = drive.Name.Split('\\');
+                if (nameParts[0] == str_HardDiskName)
                 {
-                    totalSize = drive.TotalFreeSpace / (1024 * 1024);
+                    freeSpaceMiB = drive.TotalFreeSpace / (1024 * 1024);
                 }
             }
             // Off Windows no drive is named "D:"; there the drive is the relative folder "D:" that
             // the D:/... paths write into.
-            if (totalSize == 0 && Directory.Exists(str_HardDiskName))
-                totalSize = new DriveInfo(Path.GetFullPath(str_HardDiskName)).TotalFreeSpace / (1024 * 1024);
-            return totalSize;
+            if (freeSpaceMiB == 0 && Directory.Exists(str_HardDiskName))
+                freeSpaceMiB = new DriveInfo(Path.GetFullPath(str_HardDiskName)).TotalFreeSpace / (1024 * 1024);
+            return freeSpaceMiB;
         }
 
         public bool IsRunning { get { return _IsRunning; } }
