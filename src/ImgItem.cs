@@ -107,8 +107,8 @@ namespace Sense.Algorithm.Silicon
                 // The id is everything after the first five characters and must parse as an int,
                 // e.g. a 7-character name gives a 2-character id. Names of five or fewer
                 // characters throw, and the catch logs them.
-                string name2 = shm_name.Substring(5, shm_name.Length - 5);
-                int share_id =  int.Parse( name2);
+                string idText = shm_name.Substring(5, shm_name.Length - 5);
+                int share_id =  int.Parse( idText);
                 if (BaseSvr.ShareList.ContainsKey(share_id))
                 {
                     image = new HImage();
@@ -293,12 +293,12 @@ namespace Sense.Algorithm.Silicon
             {
                 List<SmallInfo> _smallList = new List<SmallInfo>();
                 List<SortValue> sortValues = new List<SortValue>();
-                List<System.Drawing.Point> allPoint = new List<System.Drawing.Point>();
+                List<System.Drawing.Point> cellQueue = new List<System.Drawing.Point>();
                 int count = Row.TupleLength();
                 // The seed cell is (499, 499). A group must stay within 498 cells of it in every
                 // direction, or a neighbour check indexes outside the array and the catch abandons
                 // the sort.
-                SortValue[,] array = new SortValue[1000, 1000];
+                SortValue[,] grid = new SortValue[1000, 1000];
                 List<int> removeIndexs = new List<int>();
                 List<SortValue[,]> sortValueList = new List<SortValue[,]>();
 
@@ -366,60 +366,60 @@ namespace Sense.Algorithm.Silicon
                     float angleError = 30f;//角度误差
                     int DisTorlerance = (int)(DistanceX * 0.2);
                     int resultWidth = 80;
-                    Point p1 = default;
-                    Point allPointCenter = default;
-                    Point p2 = default;
+                    Point cell = default;
+                    Point cellCenter = default;
+                    Point candidatePos = default;
 
 
                     // Each pass builds one connected group. Matches it never reaches stay in
                     // sortValues and seed later passes, in input order.
                     while ((sortValues.Count) > 0)
                     {
-                        int minX = (Information.UBound(array, 1) / 2);
-                        int maxX = (Information.UBound(array, 1) / 2);
-                        int minY = (Information.UBound(array, 2) / 2);
-                        int maxY = (Information.UBound(array, 2) / 2);
+                        int minX = (Information.UBound(grid, 1) / 2);
+                        int maxX = (Information.UBound(grid, 1) / 2);
+                        int minY = (Information.UBound(grid, 2) / 2);
+                        int maxY = (Information.UBound(grid, 2) / 2);
 
-                        p1.X = minX;
-                        p1.Y = minY;
-                        allPoint.Add(p1);
+                        cell.X = minX;
+                        cell.Y = minY;
+                        cellQueue.Add(cell);
                         // UBound of a 1000-long dimension is 999, and integer halving gives 499.
                         // The bounds start here and only widen as cells fill.
-                        array[p1.X, p1.Y] = sortValues[0];
+                        grid[cell.X, cell.Y] = sortValues[0];
                         sortValues.RemoveAt(0);
 
-                        // Breadth-first: allPoint is a queue of filled cells whose neighbours are
+                        // Breadth-first: cellQueue is a queue of filled cells whose neighbours are
                         // still to be searched.
                         do
                         {
-                            p1 = allPoint[0];
-                            if (array[p1.X, p1.Y] == null)
+                            cell = cellQueue[0];
+                            if (grid[cell.X, cell.Y] == null)
                                 continue;
-                            SmallInfo itemAcess1 = _smallList[array[p1.X, p1.Y].CSI];
-                            allPointCenter.X = (int)itemAcess1.Column;
-                            allPointCenter.Y = (int)itemAcess1.Row;
+                            SmallInfo cellSmall = _smallList[grid[cell.X, cell.Y].CSI];
+                            cellCenter.X = (int)cellSmall.Column;
+                            cellCenter.Y = (int)cellSmall.Row;
 
-                            allPoint.RemoveAt(0);
+                            cellQueue.RemoveAt(0);
 
                             // Counts filled neighbours. A cell whose eight neighbours are all
                             // filled has nothing left to claim.
                             int find8 = 0;
 
-                            if (array[p1.X, p1.Y - 1] != null)
+                            if (grid[cell.X, cell.Y - 1] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X + 1, p1.Y - 1] != null)
+                            if (grid[cell.X + 1, cell.Y - 1] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X + 1, p1.Y] != null)
+                            if (grid[cell.X + 1, cell.Y] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X + 1, p1.Y + 1] != null)
+                            if (grid[cell.X + 1, cell.Y + 1] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X, p1.Y + 1] != null)
+                            if (grid[cell.X, cell.Y + 1] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X - 1, p1.Y + 1] != null)
+                            if (grid[cell.X - 1, cell.Y + 1] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X - 1, p1.Y] != null)
+                            if (grid[cell.X - 1, cell.Y] != null)
                                 find8 = find8 + 1;
-                            if (array[p1.X - 1, p1.Y - 1] != null)
+                            if (grid[cell.X - 1, cell.Y - 1] != null)
                                 find8 = find8 + 1;
 
                             if ((find8 == 8))
@@ -427,37 +427,37 @@ namespace Sense.Algorithm.Silicon
 
                             // Matches are only collected during this scan and removed afterwards,
                             // so index i stays valid while iterating.
-                            int arrayCount = sortValues.Count;
-                            for (int i = 0; i < arrayCount; i++)
+                            int candidateCount = sortValues.Count;
+                            for (int i = 0; i < candidateCount; i++)
                             {
                                 SortValue sortValue = sortValues[i];
-                                SmallInfo itemAcess2 = _smallList[sortValue.CSI];
-                                p2.X = (int)itemAcess2.Column;
-                                p2.Y = (int)itemAcess2.Row;
-                                double disX = Math.Abs(allPointCenter.X - p2.X);
-                                double disY = Math.Abs(allPointCenter.Y - p2.Y);
+                                SmallInfo candidateSmall = _smallList[sortValue.CSI];
+                                candidatePos.X = (int)candidateSmall.Column;
+                                candidatePos.Y = (int)candidateSmall.Row;
+                                double disX = Math.Abs(cellCenter.X - candidatePos.X);
+                                double disY = Math.Abs(cellCenter.Y - candidatePos.Y);
 
                                 // Only candidates within 1.3 pitches on both axes are considered.
                                 if (disX < roundX && disY < roundY)
                                 {
                                     // The candidate lies one pitch to the left. The angle then
                                     // picks left (180), lower-left (225) or upper-left (135).
-                                    if (Math.Abs((allPointCenter.X - p2.X) - DistanceX) < DisTorlerance)
+                                    if (Math.Abs((cellCenter.X - candidatePos.X) - DistanceX) < DisTorlerance)
                                     {
                                         // The windows overlap: 180±30 and 225±30 share 195–210°.
                                         // The order of these checks therefore decides the cell,
                                         // and a candidate takes at most one cell per scan.
-                                        if (fnCompareByAngleOK(allPointCenter, p2, 180, angleError))
+                                        if (fnCompareByAngleOK(cellCenter, candidatePos, 180, angleError))
                                         {
                                             // 该位置已有小图时保留原小图，本小图留在sortValues中由后面的分组处理
-                                            if (array[p1.X - 1, p1.Y] != null) continue;
-                                            removeIndexs.Add(i); //本次循环的(allPoint(0))应从SortValues()中删除
+                                            if (grid[cell.X - 1, cell.Y] != null) continue;
+                                            removeIndexs.Add(i); //本次循环的(cellQueue(0))应从SortValues()中删除
 
-                                            array[p1.X - 1, p1.Y] = sortValue; //另外一个小图该放的位置
-                                            if (minX > (p1.X - 1)) minX = p1.X - 1;
+                                            grid[cell.X - 1, cell.Y] = sortValue; //另外一个小图该放的位置
+                                            if (minX > (cell.X - 1)) minX = cell.X - 1;
 
-                                            Point p = new Point(p1.X - 1, p1.Y);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X - 1, cell.Y);
+                                            cellQueue.Add(p);
 
 
                                             find8 = find8 + 1; //另一个小图放好后find8+1
@@ -465,123 +465,123 @@ namespace Sense.Algorithm.Silicon
                                             if (find8 == 8)
                                                 break;
                                         }
-                                        else if (fnCompareByAngleOK(allPointCenter, p2, 225, angleError))
+                                        else if (fnCompareByAngleOK(cellCenter, candidatePos, 225, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X - 1, p1.Y + 1] != null) continue;
+                                            if (grid[cell.X - 1, cell.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X - 1, p1.Y + 1] = sortValue;
-                                            if (minX > (p1.X - 1)) minX = p1.X - 1;
-                                            if (maxY < (p1.Y + 1)) maxY = p1.Y + 1;
+                                            grid[cell.X - 1, cell.Y + 1] = sortValue;
+                                            if (minX > (cell.X - 1)) minX = cell.X - 1;
+                                            if (maxY < (cell.Y + 1)) maxY = cell.Y + 1;
 
-                                            Point p = new Point(p1.X - 1, p1.Y + 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X - 1, cell.Y + 1);
+                                            cellQueue.Add(p);
 
                                             find8 = find8 + 1;
                                             if (find8 == 8) break; //结束循环
                                         }
-                                        else if (fnCompareByAngleOK(allPointCenter, p2, 135, angleError))
+                                        else if (fnCompareByAngleOK(cellCenter, candidatePos, 135, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X - 1, p1.Y - 1] != null) continue;
+                                            if (grid[cell.X - 1, cell.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X - 1, p1.Y - 1] = sortValue;
-                                            if (minX > (p1.X - 1)) minX = p1.X - 1;
-                                            if (minY > (p1.Y - 1)) minY = p1.Y - 1;
+                                            grid[cell.X - 1, cell.Y - 1] = sortValue;
+                                            if (minX > (cell.X - 1)) minX = cell.X - 1;
+                                            if (minY > (cell.Y - 1)) minY = cell.Y - 1;
 
-                                            Point p = new Point(p1.X - 1, p1.Y - 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X - 1, cell.Y - 1);
+                                            cellQueue.Add(p);
 
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
 
                                     }
-                                    else if (Math.Abs(allPointCenter.X - p2.X + DistanceX) < DisTorlerance)
+                                    else if (Math.Abs(cellCenter.X - candidatePos.X + DistanceX) < DisTorlerance)
                                     {
                                         // The candidate lies one pitch to the right. The angle
                                         // picks lower-right (315), right (0) or upper-right (45).
-                                        if (fnCompareByAngleOK(allPointCenter, p2, 315, angleError))
+                                        if (fnCompareByAngleOK(cellCenter, candidatePos, 315, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X + 1, p1.Y + 1] != null) continue;
+                                            if (grid[cell.X + 1, cell.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X + 1, p1.Y + 1] = sortValue;
-                                            if (maxX < (p1.X + 1)) maxX = p1.X + 1;
-                                            if (maxY < (p1.Y + 1)) maxY = p1.Y + 1;
+                                            grid[cell.X + 1, cell.Y + 1] = sortValue;
+                                            if (maxX < (cell.X + 1)) maxX = cell.X + 1;
+                                            if (maxY < (cell.Y + 1)) maxY = cell.Y + 1;
 
-                                            Point p = new Point(p1.X + 1, p1.Y + 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X + 1, cell.Y + 1);
+                                            cellQueue.Add(p);
 
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
-                                        else if (fnCompareByAngleOK(allPointCenter, p2, 0, angleError))
+                                        else if (fnCompareByAngleOK(cellCenter, candidatePos, 0, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X + 1, p1.Y] != null) continue;
+                                            if (grid[cell.X + 1, cell.Y] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X + 1, p1.Y] = sortValue;
-                                            if (maxX < (p1.X + 1)) maxX = p1.X + 1;
+                                            grid[cell.X + 1, cell.Y] = sortValue;
+                                            if (maxX < (cell.X + 1)) maxX = cell.X + 1;
 
-                                            Point p = new Point(p1.X + 1, p1.Y);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X + 1, cell.Y);
+                                            cellQueue.Add(p);
 
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
-                                        else if (fnCompareByAngleOK(allPointCenter, p2, 45, angleError))
+                                        else if (fnCompareByAngleOK(cellCenter, candidatePos, 45, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X + 1, p1.Y - 1] != null) continue;
+                                            if (grid[cell.X + 1, cell.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X + 1, p1.Y - 1] = sortValue;
-                                            if (maxX < (p1.X + 1)) maxX = p1.X + 1;
-                                            if (minY > (p1.Y - 1)) minY = p1.Y - 1;
+                                            grid[cell.X + 1, cell.Y - 1] = sortValue;
+                                            if (maxX < (cell.X + 1)) maxX = cell.X + 1;
+                                            if (minY > (cell.Y - 1)) minY = cell.Y - 1;
 
-                                            Point p = new Point(p1.X + 1, p1.Y - 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X + 1, cell.Y - 1);
+                                            cellQueue.Add(p);
 
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
 
                                     }
-                                    else if (Math.Abs(allPointCenter.X - p2.X) < DisTorlerance)
+                                    else if (Math.Abs(cellCenter.X - candidatePos.X) < DisTorlerance)
                                     {
                                         // Same column within DisTorlerance. Grid Y grows with
                                         // image row, so 90° maps to the cell above (Y-1) and 270°
                                         // to the cell below.
-                                        if (fnCompareByAngleOK(allPointCenter, p2, 90, angleError))
+                                        if (fnCompareByAngleOK(cellCenter, candidatePos, 90, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X, p1.Y - 1] != null) continue;
+                                            if (grid[cell.X, cell.Y - 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X, p1.Y - 1] = sortValue;
-                                            if (minY > (p1.Y - 1)) minY = p1.Y - 1;
+                                            grid[cell.X, cell.Y - 1] = sortValue;
+                                            if (minY > (cell.Y - 1)) minY = cell.Y - 1;
 
-                                            Point p = new Point(p1.X, p1.Y - 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X, cell.Y - 1);
+                                            cellQueue.Add(p);
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
-                                        else if (fnCompareByAngleOK(allPointCenter, p2, 270, angleError))
+                                        else if (fnCompareByAngleOK(cellCenter, candidatePos, 270, angleError))
                                         {
                                             //同上
-                                            if (array[p1.X, p1.Y + 1] != null) continue;
+                                            if (grid[cell.X, cell.Y + 1] != null) continue;
                                             removeIndexs.Add(i);
 
-                                            array[p1.X, p1.Y + 1] = sortValue;
-                                            if (maxY < (p1.Y + 1)) maxY = p1.Y + 1;
+                                            grid[cell.X, cell.Y + 1] = sortValue;
+                                            if (maxY < (cell.Y + 1)) maxY = cell.Y + 1;
 
-                                            Point p = new Point(p1.X, p1.Y + 1);
-                                            allPoint.Add(p);
+                                            Point p = new Point(cell.X, cell.Y + 1);
+                                            cellQueue.Add(p);
                                             find8 = find8 + 1;
                                             if (find8 == 8) break;
                                         }
@@ -601,7 +601,7 @@ namespace Sense.Algorithm.Silicon
                             }
                             removeIndexs.Clear();
                         }
-                        while (!(allPoint.Count <= 0));
+                        while (!(cellQueue.Count <= 0));
 
 
                         //只剪切含有元素的矩阵
@@ -616,7 +616,7 @@ namespace Sense.Algorithm.Silicon
                         {
                             for (int j = 0; j <= colsLength; j++) //列
                             {
-                                rectangleArray[j, i] = array[minX + j, minY + i];
+                                rectangleArray[j, i] = grid[minX + j, minY + i];
                             }
                         }
 
@@ -627,15 +627,15 @@ namespace Sense.Algorithm.Silicon
                         // rectangleArray keeps its own references to the SortValue entries.
                         if ((sortValues.Count) > 0)
                         {
-                            Array.Clear(array, 0, array.Length);
+                            Array.Clear(grid, 0, grid.Length);
                         }
                     }
                 }
                 else
                 {
                     // With no matches, one 1×1 empty grid still gives row 1 with an empty list.
-                    SortValue[,] arrayTemp = new SortValue[1, 1];
-                    sortValueList.Add(arrayTemp);
+                    SortValue[,] emptyGrid = new SortValue[1, 1];
+                    sortValueList.Add(emptyGrid);
                 }
 
                 if (sortValueList.Count > 0)
@@ -648,10 +648,10 @@ namespace Sense.Algorithm.Silicon
                     for (int i = 0; i < sortValueList.Count; i++)
                     {
  
-                        SortValue[,]  entity_array  = sortValueList[i];
-                        int length0 = entity_array.GetLength(0);//获取第一维的长度
+                        SortValue[,]  groupGrid  = sortValueList[i];
+                        int length0 = groupGrid.GetLength(0);//获取第一维的长度
 
-                        int length1 = entity_array.GetLength(1);//获取第二维的长度
+                        int length1 = groupGrid.GetLength(1);//获取第二维的长度
                         // Rows run top to bottom and list chips left to right. Empty cells are
                         // skipped, so a chip's list position need not equal its grid column.
                         for (int j = 0; j < length1; j++) //行
@@ -662,9 +662,9 @@ namespace Sense.Algorithm.Silicon
                             
                             for (int k = 0; k < length0; k++) //列
                             {
-                                if (entity_array[k, j] != null)
+                                if (groupGrid[k, j] != null)
                                 {
-                                    smallInfoMap.SmallInfos.Add(_smallList[entity_array[k, j].CSI]);
+                                    smallInfoMap.SmallInfos.Add(_smallList[groupGrid[k, j].CSI]);
                                 }
                             }
 
@@ -687,23 +687,23 @@ namespace Sense.Algorithm.Silicon
             }
         }
 
-        static bool fnCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        static bool fnCompareByAngleOK(PointF origin, PointF target, float sBaseAngle, float sAngleTorlerance)
         {
-            return fnCompareByAngleOKHMisc(Temp1, Temp2, sBaseAngle, sAngleTorlerance);
+            return fnCompareByAngleOKHMisc(origin, target, sBaseAngle, sAngleTorlerance);
         }
 
 
         /// <summary>
         /// 用Hmisc函数来计算两点之间的角度
         /// </summary>
-        static bool fnCompareByAngleOKHMisc(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        static bool fnCompareByAngleOKHMisc(PointF origin, PointF target, float sBaseAngle, float sAngleTorlerance)
         {
             bool functionReturnValue = false;
             double DTemp;
             HTuple hDTemp;
-            // Angle from a 10 px ray along +X to the line Temp1→Temp2, in degrees and shifted into
+            // Angle from a 10 px ray along +X to the line origin→target, in degrees and shifted into
             // 0–360.
-            DTemp = HMisc.AngleLl(Temp1.Y, Temp1.X, Temp1.Y, Temp1.X + 10, Temp1.Y, Temp1.X, Temp2.Y, Temp2.X);
+            DTemp = HMisc.AngleLl(origin.Y, origin.X, origin.Y, origin.X + 10, origin.Y, origin.X, target.Y, target.X);
             hDTemp = new HTuple(DTemp);
             DTemp = hDTemp.TupleDeg();
             if (DTemp < 0)
@@ -726,12 +726,12 @@ namespace Sense.Algorithm.Silicon
         /// <summary>
         /// Same test with Atan2, where Y grows downward, so a point straight below gives 90°.
         /// </summary>
-        private static bool fnCheckCompareByAngleOK(PointF Temp1, PointF Temp2, float sBaseAngle, float sAngleTorlerance)
+        private static bool fnCheckCompareByAngleOK(PointF origin, PointF target, float sBaseAngle, float sAngleTorlerance)
         {
             double dAngle;
             float fCheckAngle;
             //--算出x方向到线的角度(0~360度)
-            dAngle = (double)(Math.Atan2((double)((Temp2.Y - Temp1.Y)), (double)((Temp2.X - Temp1.X))) * 180 / 3.141592653589793);
+            dAngle = Math.Atan2(target.Y - origin.Y, target.X - origin.X) * 180 / 3.141592653589793;
             if (dAngle < 0)
             {
                 dAngle = dAngle + 360;

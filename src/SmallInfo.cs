@@ -360,7 +360,7 @@ namespace Sense.Algorithm.Silicon
             // Starts from the OK class. It stays the OK class when DefectLst is empty or when none
             // of its IDs resolve to a known defect.
             int curDefectID = CurrProduct.OKClassID();
-            List<int> nIDs = new List<int>();
+            List<int> ngLevels = new List<int>();
             // With an empty DefectLst this block is skipped entirely. Both NLevels and DefectLst
             // then end up as empty lists.
             if (DefectLst.Count > 0)
@@ -381,12 +381,12 @@ namespace Sense.Algorithm.Silicon
                             {
                                 // Contains keeps each NG level only once. Two defects that share a
                                 // level count as one entry.
-                                if (!nIDs.Contains(des.NGLevel)) nIDs.Add(des.NGLevel);
+                                if (!ngLevels.Contains(des.NGLevel)) ngLevels.Add(des.NGLevel);
                             }
                         }
                         else
                         {
-                            if (!nIDs.Contains(des.NGLevel)) nIDs.Add(des.NGLevel);
+                            if (!ngLevels.Contains(des.NGLevel)) ngLevels.Add(des.NGLevel);
                         }
                     }
                     else
@@ -394,13 +394,13 @@ namespace Sense.Algorithm.Silicon
                         AppLog.Error("未找到缺陷类型:" + id);
                     }
                 }
-                if (nIDs.Count > 0)
+                if (ngLevels.Count > 0)
                 {
                     // An ascending sort puts the smallest NG level at index 0, and that level
                     // picks the final defect class. For example, levels {3, 1, 2} sort to [1, 2,
                     // 3], and GetDefectByLevel(1) supplies the ID.
-                    nIDs.Sort();
-                    curDefectID = CurrProduct.GetDefectByLevel(nIDs[0]).ID;
+                    ngLevels.Sort();
+                    curDefectID = CurrProduct.GetDefectByLevel(ngLevels[0]).ID;
                 }
                 else
                 {
@@ -408,7 +408,7 @@ namespace Sense.Algorithm.Silicon
                 }
             }
             // NLevels is always replaced, even with an empty list when nothing was found.
-            NLevels = nIDs;
+            NLevels = ngLevels;
             defectID = curDefectID;
         }
     }
