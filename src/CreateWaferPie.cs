@@ -1753,18 +1753,18 @@ namespace Sense.Algorithm.Silicon
                                                     anyChipImage = true;
                                                     HalconDotNet.HImage img = smalls.SmallInfos[c].Imgs[i];
                                                     string pos = "Pos" + (int)CmdResults[cmdIndex].result.Pos;
-                                                    string tile = CmdResults[cmdIndex].result.WaferTitle;
+                                                    string waferTitle = CmdResults[cmdIndex].result.WaferTitle;
                                                     try
                                                     {
-                                                        tile = CmdResults[cmdIndex].result.WaferTitle.Split('_')[0];
+                                                        waferTitle = CmdResults[cmdIndex].result.WaferTitle.Split('_')[0];
                                                     }
                                                     catch (Exception)
                                                     {
                                                         AppLog.Error("title 传入格式有误！" + CmdResults[cmdIndex].result.WaferTitle);
                                                     }
-                                                    if (!IsFolderName(tile))
+                                                    if (!IsFolderName(waferTitle))
                                                     {
-                                                        AppLog.Error("title 格式有误，跳过保存：" + tile);
+                                                        AppLog.Error("title 格式有误，跳过保存：" + waferTitle);
                                                         continue;
                                                     }
 
@@ -1783,11 +1783,11 @@ namespace Sense.Algorithm.Silicon
 
                                                     if (currProduct.SaveType == SaveNGType.区分Title)
                                                     {
-                                                        save = save + @"\" + tile + @"\";
+                                                        save = save + @"\" + waferTitle + @"\";
                                                     }
                                                     else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷类别)
                                                     {
-                                                        save = save + @"\" + tile + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + @"\";
+                                                        save = save + @"\" + waferTitle + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + @"\";
                                                     }
                                                     else if (currProduct.SaveType == SaveNGType.区分工位缺陷类别)
                                                     {
@@ -1799,7 +1799,7 @@ namespace Sense.Algorithm.Silicon
                                                     }
                                                     else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷名称)
                                                     {
-                                                        save = save + @"\" + tile + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[c].defectID) + @"\";
+                                                        save = save + @"\" + waferTitle + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + "_" + currProduct.GetNGClassName(smalls.SmallInfos[c].defectID) + @"\";
                                                     }
                                                     else if (currProduct.SaveType == SaveNGType.区分Title工位缺陷拼音名称)
                                                     {
@@ -1808,12 +1808,12 @@ namespace Sense.Algorithm.Silicon
                                                         {
                                                             NGClassName = "OK";
                                                         }
-                                                        save = save + @"\" + tile + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + "_" + NGClassName + @"\";
+                                                        save = save + @"\" + waferTitle + @"\" + pos + @"\" + smalls.SmallInfos[c].defectID + "_" + NGClassName + @"\";
                                                     }
                                                     else if (currProduct.SaveType == SaveNGType.区分Title光颜色)
                                                     {
                                                         //明场1白2蓝
-                                                        save = save + @"\" + tile;
+                                                        save = save + @"\" + waferTitle;
                                                         string lightName = i == 0 ? "白光" : "蓝光";
                                                         save = save + @"\" + lightName + @"\";
                                                     }
@@ -1843,7 +1843,7 @@ namespace Sense.Algorithm.Silicon
                                                     }
                                                     else if (CurrProduct.SaveMode == SaveNGMode.titleBigindex123)
                                                     {
-                                                        fileName = tile + "-" + "" + pos + "" + "-" + "" + bigIndex + "" + "-"
+                                                        fileName = waferTitle + "-" + "" + pos + "" + "-" + "" + bigIndex + "" + "-"
                                                        + "" + chipIndex + "" + "-" + "" + (i + 1) + "" + "." + format;
                                                     }
                                                     else if (CurrProduct.SaveMode == SaveNGMode.titleBigindexabc)
@@ -1851,7 +1851,7 @@ namespace Sense.Algorithm.Silicon
                                                         System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
                                                         byte[] byteArray = new byte[] { (byte)(97 + i) };
                                                         string channelLetter = asciiEncoding.GetString(byteArray);
-                                                        fileName = tile + "-" + "" + pos + "" + "-" + "" + bigIndex + "" + "-" + "" + chipIndex + ""
+                                                        fileName = waferTitle + "-" + "" + pos + "" + "-" + "" + bigIndex + "" + "-" + "" + chipIndex + ""
                                                                 + "_" + channelLetter + "." + format;
                                                     }
                                                     else if (CurrProduct.SaveMode == SaveNGMode.titleBigindexPosReverse)
@@ -1873,7 +1873,7 @@ namespace Sense.Algorithm.Silicon
 
                                                         string light = CmdResults[cmdIndex].result.Pos == InspectPos.Pos1 ? "2" : "1";
 
-                                                        fileName = tile + "-" + index + "-" + light + "." + format;
+                                                        fileName = waferTitle + "-" + index + "-" + light + "." + format;
                                                     }
 
 
