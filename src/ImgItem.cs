@@ -731,7 +731,7 @@ namespace Sense.Algorithm.Silicon
             double dAngle;
             float fCheckAngle;
             //--算出x方向到线的角度(0~360度)
-            dAngle = Math.Atan2(target.Y - origin.Y, target.X - origin.X) * 180 / 3.141592653589793;
+            dAngle = Math.Atan2(target.Y - origin.Y, target.X - origin.X) * 180 / Math.PI;
             if (dAngle < 0)
             {
                 dAngle = dAngle + 360;
